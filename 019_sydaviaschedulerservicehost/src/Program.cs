@@ -1,0 +1,62 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using Topshelf;
+using Topshelf.HostConfigurators;
+using Topshelf.ServiceConfigurators;
+
+namespace sydavia.scheduler.servicehost
+{
+    internal class Program
+    {
+        public static int Main(params string[] args)
+        {
+            CheckArgs(args);
+
+            // The Topshelf exit code is returned as the process exit code.
+            int returnValue = (int) HostFactory.Run(x =>
+            {
+                // Start and stop may take up to two minutes, covering database creation, agent
+                // startup and scheduler shutdown.
+                x.SetStartTimeout(TimeSpan.FromSeconds(120)); 
+                x.SetStopTimeout(TimeSpan.FromSeconds(120)); 
+
+                x.Service<ServiceClass>();
+                x.RunAsLocalSystem();
+
+                x.StartAutomatically();
+
+                x.SetDescription("SYDAVIA Software Manager ");
+                x.SetDisplayName("SYDAVIA Software Manager ");
+                x.SetServiceName("dexissoftwaremanager");
+
+                // Exceptions raised inside the host are only written to the console.
+                x.OnException(OnException);
+            });
+
+            return returnValue;
+        }
+
+        private static void OnException(Exception e)
+        {
+            Console.WriteLine(e);
+        }
+
+        private static void CheckArgs(IEnumerable<string> args)
+        {
+            foreach (var arg in args)
+            {
+                switch (arg)
+                {
+                    case "-prodAWS":
+                        // Runs before the host starts, so the development configuration file is
+                        // gone before any service code reads it; any other argument is ignored
+                        // here.
+                        File.Delete(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "DevelopmentConfiguration.ini"));
+                        break;
+                }
+            }
+        }
+        
+    }
+}

@@ -135,7 +135,7 @@ namespace sydavia.asdu.jobs
                     }
                     // HistorianPublisher is not null-checked here; a collected publisher throws
                     // after the loop, which the base Execute catches and logs.
-                    HistorianPublisher.AddEvent(ASDUConstants.ASDUEventGuid, Resources.Software_Manager, Environment.MachineName, Version,DateTime.Now,Resources.CleanupJob_Execute_Cleanup, EventSeverity.Information, Resources.CleanupJob_Execute_ASDU_cleanup_completed, Resources.CleanupJob_Execute_ASDU_cleanup_completed);
+                    HistorianPublisher.AddEvent(ASDUConstants.ASDUEventGuid, Resources.Software_Manager, Environment.MachineName, Version,DateTime.Now,Resources.CleanupJob_Execute_Cleanup, EventSeverity.Info, Resources.CleanupJob_Execute_ASDU_cleanup_completed, Resources.CleanupJob_Execute_ASDU_cleanup_completed);
                 }
             }finally
             {

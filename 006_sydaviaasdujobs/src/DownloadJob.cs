@@ -274,7 +274,7 @@ namespace sydavia.asdu.jobs
             _isCancelled = true;
             _downloader.Cancel();
             Log.Info("Canceled..." + ComponentId + "|" + Version);
-            HistorianPublisher?.AddEvent(new Guid(ComponentId), ComponentName, Environment.MachineName, Version, DateTime.Now, Resources.Category_Download, EventSeverity.Information, Resources.DownloadJob_Execute_Download_Cancelled, string.Format(Resources.DownloadJob_Execute_download_cancelled_0component_1version, ComponentName, Version));
+            HistorianPublisher?.AddEvent(new Guid(ComponentId), ComponentName, Environment.MachineName, Version, DateTime.Now, Resources.Category_Download, EventSeverity.Info, Resources.DownloadJob_Execute_Download_Cancelled, string.Format(Resources.DownloadJob_Execute_download_cancelled_0component_1version, ComponentName, Version));
         }
     }
 }

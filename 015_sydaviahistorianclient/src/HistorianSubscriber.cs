@@ -75,7 +75,7 @@ namespace sydavia.historianclient
                 {
                     Page = 0,
                     PageSize = DefaultPageSize,
-                    Severity = EventSeverity.Undefined,
+                    Severity = EventSeverity.Debug,
                     Component = null,
                     Version = null,
                     Category = null,

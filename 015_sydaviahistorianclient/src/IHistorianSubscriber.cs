@@ -8,8 +8,11 @@ namespace sydavia.historianclient
         void Start();
         void Stop();
 
-        void RequestEvents(string component, string version, string category, EventSeverity severity,
-            DateTime? startDate, DateTime? endDate);
+        /// <summary>
+        /// With no arguments: the newest events unfiltered (Debug matches any severity).
+        /// </summary>
+        void RequestEvents(string component = null, string version = null, string category = null,
+            EventSeverity severity = EventSeverity.Debug, DateTime? startDate = null, DateTime? endDate = null);
 
         /// <summary>
         /// Has no effect unless IsNextPageAvailable returns true.

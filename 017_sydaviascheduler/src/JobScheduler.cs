@@ -124,7 +124,7 @@ namespace sydavia.scheduler
         }
 
 
-        public string AddJob<T>(Dictionary<string, object> jobParams, TimeSpan delay, Guid? jobId = null)
+        public string AddJob<T>(Dictionary<string, object> jobParams, TimeSpan delay = default, Guid? jobId = null)
             where T : IJob
         {
             var actionId = (jobId ?? Guid.NewGuid()).ToString();

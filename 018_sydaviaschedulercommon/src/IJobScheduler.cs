@@ -48,7 +48,7 @@ namespace sydavia.scheduler.common
         /// <param name="jobParams">Parameters supplied for the run</param>
         /// <param name="jobId">The key (name) for the job added</param>
         /// <param name="delay">The delay for the first run</param>
-        string AddJob<T>(Dictionary<string, object> jobParams, TimeSpan delay, Guid? jobId = null) where T : IJob;
+        string AddJob<T>(Dictionary<string, object> jobParams, TimeSpan delay = default, Guid? jobId = null) where T : IJob;
 
         /// <summary>
         /// Schedules a chain of jobs to be executed sequentially.

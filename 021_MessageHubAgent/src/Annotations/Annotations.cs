@@ -276,4 +276,29 @@ namespace MessageHubAgent.Annotations
 		/// <summary>Indicates that the marked parameter should be evaluated to not null value</summary>
 		IS_NOT_NULL = 3,
 	}
+	/// <summary>The marked element is never null.</summary>
+	[AttributeUsage(AttributeTargets.Method | AttributeTargets.Parameter | AttributeTargets.Property |
+	                AttributeTargets.Delegate | AttributeTargets.Field | AttributeTargets.Event)]
+	public sealed class NotNullAttribute : Attribute
+	{}
+
+	/// <summary>The marked element may be null.</summary>
+	[AttributeUsage(AttributeTargets.Method | AttributeTargets.Parameter | AttributeTargets.Property |
+	                AttributeTargets.Delegate | AttributeTargets.Field | AttributeTargets.Event)]
+	public sealed class CanBeNullAttribute : Attribute
+	{}
+
+	/// <summary>The marked method raises PropertyChanged for the named property.</summary>
+	[AttributeUsage(AttributeTargets.Method)]
+	public sealed class NotifyPropertyChangedInvocatorAttribute : Attribute
+	{
+		public NotifyPropertyChangedInvocatorAttribute() {}
+
+		public NotifyPropertyChangedInvocatorAttribute(string parameterName)
+		{
+			ParameterName = parameterName;
+		}
+
+		public string ParameterName { get; private set; }
+	}
 }

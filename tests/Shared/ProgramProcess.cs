@@ -1,0 +1,102 @@
+/*
+ * Starts one of the product's programs under Mono the way the README does, and ends it when
+ * disposed. Shared by the test projects.
+ */
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Net;
+using System.Threading;
+
+namespace sydavia.tests
+{
+	public sealed class ProgramProcess : IDisposable
+	{
+		private readonly Process _process;
+
+		public static readonly string RepositoryRoot = FindRoot();
+
+		public ProgramProcess(string relativeExePath, string arguments = "")
+		{
+			var exe = Path.Combine(RepositoryRoot, relativeExePath);
+			var info = new ProcessStartInfo("mono", $"\"{exe}\" {arguments}")
+			{
+				WorkingDirectory = Path.GetDirectoryName(exe),
+				UseShellExecute = false,
+				RedirectStandardOutput = true,
+				RedirectStandardError = true,
+				RedirectStandardInput = true
+			};
+			info.EnvironmentVariables["MONO_IOMAP"] = "all";
+			_process = Process.Start(info);
+			_process.OutputDataReceived += (s, e) => Output.Append(e.Data).Append('\n');
+			_process.ErrorDataReceived += (s, e) => Output.Append(e.Data).Append('\n');
+			_process.BeginOutputReadLine();
+			_process.BeginErrorReadLine();
+		}
+
+		public System.Text.StringBuilder Output { get; } = new System.Text.StringBuilder();
+
+		public bool HasExited => _process.HasExited;
+
+		/// <summary>
+		/// Starts the message hub and waits until it answers on the URL it saved.
+		/// </summary>
+		public static ProgramProcess StartHub()
+		{
+			var hub = new ProgramProcess("022_MessageHubHost/bin/Debug/MessageHubHost.exe");
+			WaitFor(() => Answers(new MessageHubCommon.Settings.ServerConfiguration().StartUri), TimeSpan.FromSeconds(60));
+			return hub;
+		}
+
+		public static bool Answers(string hubUri)
+		{
+			try
+			{
+				var request = WebRequest.CreateHttp(hubUri.TrimEnd('/') + "/signalr/negotiate?clientProtocol=1.5");
+				request.Timeout = 2000;
+				using (request.GetResponse()) return true;
+			}
+			catch (WebException e) when (e.Response != null)
+			{
+				return true;
+			}
+			catch (WebException)
+			{
+				return false;
+			}
+		}
+
+		public static void WaitFor(Func<bool> condition, TimeSpan timeout)
+		{
+			var end = DateTime.UtcNow + timeout;
+			while (!condition())
+			{
+				if (DateTime.UtcNow > end) throw new TimeoutException("condition not met in " + timeout);
+				Thread.Sleep(200);
+			}
+		}
+
+		private static string FindRoot()
+		{
+			var dir = AppDomain.CurrentDomain.BaseDirectory;
+			while (!File.Exists(Path.Combine(dir, "sydavia.slnx"))) dir = Path.GetDirectoryName(dir);
+			return dir;
+		}
+
+		public void Dispose()
+		{
+			try
+			{
+				if (!_process.HasExited)
+				{
+					_process.Kill();
+					_process.WaitForExit(10000);
+				}
+			}
+			catch (InvalidOperationException)
+			{
+			}
+		}
+	}
+}

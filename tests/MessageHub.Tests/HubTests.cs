@@ -1,12 +1,18 @@
 using System;
 using System.Collections.Concurrent;
+using System.Collections.Generic;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using MessageHub.Models;
 using MessageHubAgent;
 using MessageHubAgent.Messaging;
 using MessageHubCommon;
+using MessageHubCommon.Models;
 using MessageHubCommon.Settings;
+using Microsoft.AspNet.SignalR;
+using Microsoft.Owin.Hosting;
+using Owin;
 using sydavia.tests;
 using Xunit;
 
@@ -14,6 +20,33 @@ using Xunit;
 
 namespace MessageHub.Tests
 {
+	/// <summary>
+	/// An agent that answers "ping" with "pingresponse" and keeps every other message it gets.
+	/// </summary>
+	public class PingAgent : MessageAgentBase
+	{
+		private readonly bool _answersPing;
+
+		public PingAgent(string name, bool answersPing = true) : base(new SignalRMessageClientFactory(), new AgentConfiguration(name), new Logger(name))
+		{
+			Name = name;
+			_answersPing = answersPing;
+			ConnectAsync();
+			ProgramProcess.WaitFor(() => Status == AgentStatus.Connected, TimeSpan.FromSeconds(30));
+		}
+
+		public override string Name { get; }
+
+		public BlockingCollection<MessageParams> Inbox { get; } = new BlockingCollection<MessageParams>();
+
+		protected override Dictionary<string, Func<MessageParams, HubMessageBase>> Messages =>
+			_answersPing
+				? new Dictionary<string, Func<MessageParams, HubMessageBase>> { ["ping"] = p => new HubMessageResponseBase(1, "pingresponse") }
+				: null;
+
+		protected override void ReceivedMessage(MessageParams msg) => Inbox.Add(msg);
+	}
+
 	public class HubTests : IDisposable
 	{
 		private readonly string _savedConfig;
@@ -31,40 +64,56 @@ namespace MessageHub.Tests
 			if (_savedConfig != null) File.WriteAllText(ServerConfiguration.ConfigFile, _savedConfig);
 		}
 
-		private static (IMessageClient client, BlockingCollection<MessageReceivedEventArgs> received) Connect(string name)
+		private static IMessageClientRpc ConnectRpc()
 		{
-			var client = new SignalRMessageClientFactory().GetMessageClient(new AgentConfiguration(name), new Logger(name));
-			client.Name = name;
-			var received = new BlockingCollection<MessageReceivedEventArgs>();
-			client.MessageReceived += (s, e) => received.Add(e);
+			var client = new SignalRMessageClientFactory().GetMessageClientRpc(new AgentConfiguration("rpc"), new Logger("rpc"));
 			client.Start();
 			ProgramProcess.WaitFor(() => client.Status == AgentStatus.Connected, TimeSpan.FromSeconds(30));
-			return (client, received);
+			return client;
 		}
 
 		[Fact]
-		public void Hub_BroadcastsToOthersAndRoutesRepliesToTheRequester()
+		public void Agents_HandlerReplyGoesToTheSenderOnly_OtherMessagesAreBroadcast()
 		{
 			using (ProgramProcess.StartHub())
+			using (var requester = new PingAgent("requester", false))
+			using (var service = new PingAgent("service"))
+			using (var bystander = new PingAgent("bystander", false))
 			{
-				var (requester, requesterInbox) = Connect("requester");
-				var (service, serviceInbox) = Connect("service");
-				var (bystander, bystanderInbox) = Connect("bystander");
+				requester.SendMessage(new HubMessageBase(1, "ping"));
 
-				requester.SendMessage(new HubMessageBase(1, "ping"), null);
+				// The service's handler answered; the reply reached the requester only, and the
+				// request itself went to everyone but its sender.
+				Assert.True(requester.Inbox.TryTake(out var reply, 10000));
+				Assert.Equal("pingresponse", reply.MsgBase.Message);
+				Assert.Equal("ping", bystander.Inbox.Take().MsgBase.Message);
+				Assert.False(bystander.Inbox.TryTake(out _, 1000));
 
-				Assert.True(serviceInbox.TryTake(out var request, 10000));
-				Assert.Equal("ping", request.Message["message"].ToString());
-				Assert.True(bystanderInbox.TryTake(out _, 10000));
-				Assert.False(requesterInbox.TryTake(out _, 1000));
+				service.SendMessage(new HubMessageBase(1, "notice"));
+				Assert.Equal("notice", requester.Inbox.Take().MsgBase.Message);
+				Assert.Equal("notice", bystander.Inbox.Take().MsgBase.Message);
+				Assert.False(service.Inbox.TryTake(out _, 1000));
+			}
+		}
 
-				service.SendMessage(request.Header.CreateResponseHeader(), new HubMessageBase(1, "pingresponse"), null);
+		[Fact]
+		public void Rpc_GetsTheReplyWithItsRequestId_OrNullAfterTimeout()
+		{
+			using (ProgramProcess.StartHub())
+			using (new PingAgent("service"))
+			{
+				var client = ConnectRpc();
+				var header = new MessageHeader();
+				var result = client.BeginSendMessageRpc(header, new HubMessageBase(1, "ping"));
+				Assert.True(result.AsyncWaitHandle.WaitOne(10000));
+				var reply = client.EndSendMessageRpc(result);
+				Assert.Equal(header.RequestId, reply.Header.RequestId);
+				Assert.Equal("pingresponse", reply.MsgBase.Message);
 
-				Assert.True(requesterInbox.TryTake(out var reply, 10000));
-				Assert.Equal(request.Header.RequestId, reply.Header.RequestId);
-				Assert.False(bystanderInbox.TryTake(out _, 1000));
-
-				foreach (var client in new[] { requester, service, bystander }) client.Stop();
+				var unanswered = client.BeginSendMessageRpc(new HubMessageBase(1, "nobodyanswers"), timeout: TimeSpan.FromSeconds(1));
+				Assert.True(unanswered.AsyncWaitHandle.WaitOne(10000));
+				Assert.Null(client.EndSendMessageRpc(unanswered));
+				client.Stop();
 			}
 		}
 
@@ -91,6 +140,45 @@ namespace MessageHub.Tests
 			{
 				Assert.True(ProgramProcess.Answers("http://localhost:8081/"));
 				Assert.False(ProgramProcess.Answers("http://localhost:8080/"));
+			}
+		}
+
+		[Fact]
+		public void Client_SendingWhileHubIsDown_Throws_ThenConnectsOnceHubIsUp()
+		{
+			var client = new SignalRMessageClientFactory().GetMessageClient(new AgentConfiguration("early"), new Logger("early"));
+			client.Start();
+			var error = Assert.Throws<InvalidOperationException>(() => client.SendMessage(new HubMessageBase(1, "ping"), null));
+			Assert.StartsWith("Connectivity to Hub not established", error.Message);
+
+			using (ProgramProcess.StartHub())
+			{
+				// An attempt that began while the hub was starting may take the client's 30 s
+				// timeout before the retry connects.
+				ProgramProcess.WaitFor(() => client.Status == AgentStatus.Connected, TimeSpan.FromSeconds(90));
+				client.SendMessage(new HubMessageBase(1, "ping"), null);
+				client.Stop();
+			}
+		}
+
+		[Fact]
+		public void Register_IsKeptWhileTheConnectionLives()
+		{
+			// The hub hosted here with a registry the test can read.
+			var registry = new DiscoveryServiceRegistry();
+			var resolver = new DefaultDependencyResolver();
+			resolver.Register(typeof(Hubs.MessageHub), () => new Hubs.MessageHub(registry));
+			using (WebApp.Start("http://localhost:8080/", app => app.MapSignalR("/signalr", new HubConfiguration { Resolver = resolver })))
+			{
+				var client = new SignalRMessageClientFactory().GetMessageClient(new AgentConfiguration("registered"), new Logger("registered"));
+				client.Start();
+				ProgramProcess.WaitFor(() => client.Status == AgentStatus.Connected, TimeSpan.FromSeconds(30));
+				client.SendRegistrationMessage(new ServiceDiscoveryInfo { Name = "registered" });
+				ProgramProcess.WaitFor(() => registry.GetAll().Count == 1, TimeSpan.FromSeconds(10));
+				Assert.Equal("registered", Assert.Single(registry.GetAll()).Name);
+
+				client.Stop();
+				ProgramProcess.WaitFor(() => registry.GetAll().Count == 0, TimeSpan.FromSeconds(30));
 			}
 		}
 	}

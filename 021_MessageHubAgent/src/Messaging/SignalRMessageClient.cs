@@ -226,9 +226,9 @@ namespace MessageHubAgent.Messaging
 			}
 			catch (Exception e)
 			{
-				// A failed connect is only logged at Debug level. No retry is scheduled from this
-				// method.
+				// A failed connect is logged at Debug level and retried like a dropped connection.
 				_logger.Debug(e.ToString());
+				OnDisconnected();
 			}
 
 			// Connected is raised after the status change, so handlers already see Status as

@@ -152,9 +152,9 @@ namespace sydavia.asdu.common
         private void GetRestrictedInternet(ASDUDownloadConfiguration config)
         {
             config.NetworkShare = Settings.GetSetting(RestrictedInternet, "NetworkShare", null);
-            config.Mode = OperationMode.FullInternet;
-            // A missing or invalid Mode falls back to FullInternet.
-            if (Enum.TryParse(Settings.GetSetting(RestrictedInternet, "Mode", OperationMode.FullInternet.ToString()),out OperationMode mode))
+            config.Mode = OperationMode.Bellaro40;
+            // A missing or invalid Mode falls back to Bellaro40.
+            if (Enum.TryParse(Settings.GetSetting(RestrictedInternet, "Mode", OperationMode.Bellaro40.ToString()),out OperationMode mode))
             {
                 config.Mode = mode;
             }

@@ -12,8 +12,8 @@ using Ninject;
 namespace sydavia.asdu.common
 {
     /// <summary>
-    /// Tries repositories in ascending Priority and stops at the first that succeeds or is
-    /// cancelled; a failure or exception falls through to the next.
+    /// Tries repositories in ascending Priority and stops at the first that succeeds or skips the
+    /// transfer as not needed; a failure or exception falls through to the next.
     /// </summary>
     public class MultiRepositoryArchiveService : IArchiveService
     {
@@ -80,7 +80,7 @@ namespace sydavia.asdu.common
         {
             foreach (var repository in _pushRepositories.OrderBy(r => r.Priority))
             {
-                var saveStageContextResult = RepositoryOperationResult.Failure;
+                var saveStageContextResult = RepositoryOperationResult.Error;
 
                 try
                 {
@@ -106,10 +106,10 @@ namespace sydavia.asdu.common
 							Log.Error($"{message} {exception}");
                         });
 
-                    // Cancellation counts as final, so lower-priority repositories are not tried
-                    // after a cancel.
+                    // A skipped push (the target already holds that hash) counts as final, so
+                    // lower-priority repositories are not tried after it.
                     if (saveStageContextResult == RepositoryOperationResult.Success ||
-                        saveStageContextResult == RepositoryOperationResult.Canceled)
+                        saveStageContextResult == RepositoryOperationResult.Skipped)
                     {
                         break;
                     }
@@ -120,7 +120,7 @@ namespace sydavia.asdu.common
                 }
                 finally
                 {
-                    // Logs the result even after an exception, which then reads Failure.
+                    // Logs the result even after an exception, which then reads Error.
                     Log.Info($"Push file (\"{sourceFilePath}\" to: \"{destination}\") result: {saveStageContextResult}");
                 }
             }
@@ -155,7 +155,7 @@ namespace sydavia.asdu.common
 
                     Log.Info($"Pull file (\"{sourceName}\" to \"{destinationFilePath}\") result: {result}");
 
-                    if (result == RepositoryOperationResult.Success || result == RepositoryOperationResult.Canceled)
+                    if (result == RepositoryOperationResult.Success || result == RepositoryOperationResult.Skipped)
                     {
                         return;
                     }

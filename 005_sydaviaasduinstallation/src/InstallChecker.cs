@@ -114,7 +114,7 @@ namespace sydavia.asdu.installation
                     FindOutMore = sc.FindOutMore,
                     ReleaseNotes = sc.ReleaseNotes,
                     Company = sc.ComponentDefinition.Company,
-                    State = sc.Location != null && File.Exists(Path.Combine(_installerBaseDirectory, sc.Location)) ? SoftwareStates.NewFileAvailable : SoftwareStates.NewAvailable,
+                    State = sc.Location != null && File.Exists(Path.Combine(_installerBaseDirectory, sc.Location)) ? SoftwareStates.Downloaded : SoftwareStates.NotInstalled,
                     FileName = sc.Location,
                     Modifiable = sc.ModifiableInstall,
                     CanRunUnattended = CanRunUnattended(productMatrixReader, sc.Component_Id, sc.Version),
@@ -132,7 +132,7 @@ namespace sydavia.asdu.installation
                         FindOutMore = sc.FindOutMore,
                         ReleaseNotes = sc.ReleaseNotes,
                         Company = sc.ComponentDefinition.Company,
-                        State = sc.Location != null && File.Exists(Path.Combine(_installerBaseDirectory, sc.Location)) ? SoftwareStates.UpdateFileAvailable : SoftwareStates.UpdateAvailable,
+                        State = sc.Location != null && File.Exists(Path.Combine(_installerBaseDirectory, sc.Location)) ? SoftwareStates.DownloadedUpdatesAvailable : SoftwareStates.UpdatesAvailable,
                         FileName = sc.Location,
                         Modifiable = sc.ModifiableInstall,
                         CanRunUnattended = CanRunUnattended(productMatrixReader, sc.Component_Id, sc.Version),
@@ -237,7 +237,7 @@ namespace sydavia.asdu.installation
             complist.ExceptWith(tmp.SelectMany(i => i));
             foreach (var comp in tmp)
             {
-                complist.Add(comp.MaxBy(i => i.VersionInfo));
+                complist.Add(comp.MaxBy(i => i.VersionInfo).First());
             }
         }
 
@@ -248,7 +248,7 @@ namespace sydavia.asdu.installation
                 return;
             }
 
-            var preStableItems = complist.Where(ni => ni.ReleaseStatus != ReleaseStatusEnum.Stable).ToList();
+            var preStableItems = complist.Where(ni => ni.ReleaseStatus != ReleaseStatusEnum.Released).ToList();
             complist.ExceptWith(preStableItems);
         }
 

@@ -1,4 +1,5 @@
 using System.IO;
+using DiscUtils;
 using DiscUtils.Iso9660;
 
 namespace sydavia.asdu.installation

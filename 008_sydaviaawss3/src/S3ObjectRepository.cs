@@ -64,16 +64,18 @@ namespace sydavia.aws.s3
                 string remoteFilenamePath = (_config.RemoteFileBaseDir + sourceName).Replace("\\", "/");
                 string checkSum = GetCheckSum(remoteFilenamePath);
                 // The caller compares the remote checksum against its own state, and a refusal is
-                // returned as RETRY rather than as a failure.
+                // returned as Skipped rather than as a failure.
                 if (!proceedWithTransfer(checkSum))
-                    return RepositoryOperationResult.RETRY;
+                    return RepositoryOperationResult.Skipped;
 
                 var partialSize = GetPartialSize(destinationFilePath);
 
                 var request = new GetObjectRequest()
                 {
                     BucketName = _config.CloudAddress,
-                    Key = remoteFilenamePath
+                    Key = remoteFilenamePath,
+                    // A partial file is resumed: only the bytes after it are requested and appended.
+                    ByteRange = partialSize > 0 ? new ByteRange($"bytes={partialSize}-") : null
                 };
                 using (GetObjectResponse objectResponse = _client.GetObject(request))
                 {
@@ -99,20 +101,20 @@ namespace sydavia.aws.s3
                         _statusAction = null;
                     }
                 }
-                return RepositoryOperationResult.SUCCEED;
+                return RepositoryOperationResult.Success;
             }
             catch (OperationCanceledException)
             {
-                return RepositoryOperationResult.CANCELED;
+                return RepositoryOperationResult.Cancelled;
             }
             catch (Exception x)
             {
                 onError(Resource.S3Downloader_Download_Error_downloading_file, x.Message);
                 var httpException = x as AmazonS3Exception;
                 if (httpException == null)
-                    return RepositoryOperationResult.FAILED;
-                // A 404 from S3 maps to FILENOTAVAILABLE, and every other error maps to FAILED.
-                return httpException.StatusCode == HttpStatusCode.NotFound ? RepositoryOperationResult.FILENOTAVAILABLE : RepositoryOperationResult.FAILED;
+                    return RepositoryOperationResult.Error;
+                // A 404 from S3 maps to SourceNotReachable, and every other error maps to Error.
+                return httpException.StatusCode == HttpStatusCode.NotFound ? RepositoryOperationResult.SourceNotReachable : RepositoryOperationResult.Error;
             }
         }
 
@@ -133,10 +135,10 @@ namespace sydavia.aws.s3
             }
             catch (Exception x)
             {
-                RepositoryOperationResult downloadStatus = RepositoryOperationResult.FAILED;
+                RepositoryOperationResult downloadStatus = RepositoryOperationResult.Error;
                 var httpException = x as AmazonS3Exception;
                 if (httpException != null)
-                    downloadStatus = httpException.StatusCode == HttpStatusCode.NotFound ? RepositoryOperationResult.FILENOTAVAILABLE : RepositoryOperationResult.FAILED;
+                    downloadStatus = httpException.StatusCode == HttpStatusCode.NotFound ? RepositoryOperationResult.SourceNotReachable : RepositoryOperationResult.Error;
 
                 throw new RepositoryException(Resource.S3Downloader_Download_Error_downloading_file, x.Message, downloadStatus);
             }

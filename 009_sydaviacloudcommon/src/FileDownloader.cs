@@ -1,7 +1,7 @@
 /*
  * Saves a named remote file to a ".part" path in the download folder by asking each pull
  * repository in ascending Priority order to fill it, stopping at the first Success, Skipped or
- * ErrorCancelled. A successful pull is checked against the hash that repository reported, then
+ * Cancelled. A successful pull is checked against the hash that repository reported, then
  * against the file's certificate and Authenticode signature. Only a file that passes is renamed to
  * drop ".part"; a failing one is deleted. Cancel sets a flag that repositories poll, and Download
  * clears it on entry.
@@ -81,7 +81,7 @@ namespace sydavia.cloud.common
 						// Any other result, including a caught exception, moves on to the next
 						// repository. The last result is returned, and Error is returned if there
 						// are no repositories.
-						if (result == RepositoryOperationResult.Success || result == RepositoryOperationResult.Skipped || result == RepositoryOperationResult.ErrorCancelled)
+						if (result == RepositoryOperationResult.Success || result == RepositoryOperationResult.Skipped || result == RepositoryOperationResult.Cancelled)
 							break;
 					}
 					catch (RepositoryException e)

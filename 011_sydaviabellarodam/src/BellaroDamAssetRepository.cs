@@ -36,6 +36,9 @@ namespace sydavia.bellaro.dam
 
         private void GetLocationInformation(string location)
         {
+            // Cleared first, so a location that is not found does not keep the previous pull's
+            // values.
+            LocationUri = BellaroDamAssetHash = SoftwareManagerHash = null;
             using (var reader = _readerFactory())
             {
                 var fileLocation = reader.GetBellaroFileLocation(location);
@@ -59,19 +62,19 @@ namespace sydavia.bellaro.dam
                 GetLocationInformation(sourceName);
                 if (LocationUri == null || SoftwareManagerHash == null)
                 {
-                    return RepositoryOperationResult.InvalidRequest;
+                    return RepositoryOperationResult.Error;
                 }
 
                 if (!proceedWithTransfer(SoftwareManagerHash))
                 {
-                    return RepositoryOperationResult.NotNecessary;
+                    return RepositoryOperationResult.Skipped;
                 }
                 
                 var destinationFileDirectory = Path.GetDirectoryName(destinationFilePath);
 
                 if (destinationFileDirectory == null)
                 {
-                    return RepositoryOperationResult.InvalidRequest;
+                    return RepositoryOperationResult.Error;
                 }
                 
                 // Declare local files needed for files downloader
@@ -111,7 +114,7 @@ namespace sydavia.bellaro.dam
                 {
                     // The retry loop failed. Perform the required cleanup steps and deliver an error.
                     File.Delete(tempFilePath);
-                    return RepositoryOperationResult.InvalidRequest;
+                    return RepositoryOperationResult.Error;
                 }
                 
                 // If the source is not a zip file, validate the download and extract it. Otherwise, use the downloaded file as is.
@@ -123,7 +126,7 @@ namespace sydavia.bellaro.dam
                         onError(
                             Resource.damDownloader_Download_Error_validating_download_,
                             zipFilePath);
-                        return RepositoryOperationResult.InvalidRequest;
+                        return RepositoryOperationResult.Error;
                     }
                     CommitZipFile(tempFilePath, zipFilePath);
                     ExtractZipFile(zipFilePath, destinationFileDirectory, cononicalSourceFilePath, onStatus);
@@ -140,7 +143,7 @@ namespace sydavia.bellaro.dam
                 onError(
                     Resource.damDownloader_Download_Error_downloading_file,
                     exception.Message);
-                return isCancellationRequested() ? RepositoryOperationResult.Cancelled : RepositoryOperationResult.InvalidRequest;
+                return isCancellationRequested() ? RepositoryOperationResult.Cancelled : RepositoryOperationResult.Error;
             }
         }
 
@@ -165,7 +168,7 @@ namespace sydavia.bellaro.dam
 
                     var totalBytesLength = httpWebResponse.ContentLength;
 
-                    var totalBytesRead = 0;
+                    long totalBytesRead = 0;
                     var lastProgress = -1;
 
                     using (var binaryReader = new BinaryReader(httpWebResponse.GetResponseStream() ?? throw new ArgumentNullException("GetResponseStream")))
@@ -178,6 +181,11 @@ namespace sydavia.bellaro.dam
                             }
 
                             var bytes = binaryReader.ReadBytes(PayloadSize);
+                            // The stream ended before the announced length: the download failed.
+                            if (bytes.Length == 0)
+                            {
+                                return false;
+                            }
 
                             fileDirectoryStream.Write(bytes, 0, bytes.Length);
 

@@ -41,11 +41,11 @@ namespace sydavia.filesystem.serviceprovider
 
                 if (!proceedWithTransfer.Invoke(GetHash(filename)))
                 {
-                    return RepositoryOperationResult.Cancel;
+                    return RepositoryOperationResult.Skipped;
                 }
 
                 using (var inFileStream = File.OpenRead(filename))
-                using (var outFileStream = new FileStream(destinationFilePath, FileMode.OpenOrCreate,
+                using (var outFileStream = new FileStream(destinationFilePath, FileMode.Create,
                     FileAccess.Write, FileShare.None))
                 {
                     CopyStreamWithProgress(inFileStream, outFileStream,
@@ -62,7 +62,7 @@ namespace sydavia.filesystem.serviceprovider
             {
                 onError(Resources.FileRetriever_Download_Error_downloading_file,
                     $"{Resources.Downloader_Download_Unable_to_find_networkshare}{Environment.NewLine}{ex}");
-                return RepositoryOperationResult.Exception;
+                return RepositoryOperationResult.Error;
             }
         }
 
@@ -79,13 +79,13 @@ namespace sydavia.filesystem.serviceprovider
                 destinationFile = new FileInfo(Path.Combine(_config.NetworkShare, destinationName));
                 if (string.CompareOrdinal(GetHash(destinationFile.FullName), hash) == 0)
                 {
-                    return RepositoryOperationResult.Cancel;
+                    return RepositoryOperationResult.Skipped;
                 }
 
                 using (var inFileStream = File.OpenRead(sourceFilePath))
                 {
                     destinationFile.Directory?.Create();
-                    using (var outFileStream = new FileStream(destinationFile.FullName, FileMode.OpenOrCreate,
+                    using (var outFileStream = new FileStream(destinationFile.FullName, FileMode.Create,
                         FileAccess.Write, FileShare.None))
                     {
                         CopyStreamWithProgress(inFileStream, outFileStream,
@@ -106,7 +106,7 @@ namespace sydavia.filesystem.serviceprovider
                 onError?.Invoke("Error pushing file: \"" + sourceFilePath + "\" to \"" + destinationFile?.FullName + "\"", ex);
             }
 
-            return RepositoryOperationResult.Exception;
+            return RepositoryOperationResult.Error;
         }
 
         private static void CopyStreamWithProgress(Stream source, Stream destination, Action<int> progress,

@@ -20,7 +20,7 @@ namespace sydavia.filesystem.serviceprovider
         public RepositoryOperationResult Pull(string sourceName, string destinationFilePath, Func<bool> isCancellationRequested,
             Action<int, string> onStatus, Action<string, string> onError, Func<string, bool> proceedWithTransfer)
         {
-            var status = RepositoryOperationResult.Exception;
+            var status = RepositoryOperationResult.Error;
             var requestId = Guid.NewGuid();
             var resetEvent = new ManualResetEvent(false);
             var lastResponse = default(DateTime);
@@ -28,7 +28,7 @@ namespace sydavia.filesystem.serviceprovider
             {
                 _agent.MessageReceived += MessageReceived;
                 _agent.SendUserModePull(requestId, sourceName, destinationFilePath);
-                return Wait(resetEvent, ref lastResponse) ? status : RepositoryOperationResult.Exception;
+                return Wait(resetEvent, ref lastResponse) ? status : RepositoryOperationResult.Error;
             }
             finally
             {
@@ -53,7 +53,7 @@ namespace sydavia.filesystem.serviceprovider
                         status = msg.CompleteResult;
                         resetEvent.Set();
                         break;
-                    case PullResponseType.ProceedWithTransfer:
+                    case PullResponseType.Proceed:
                         bool proceed = proceedWithTransfer?.Invoke(msg.Hash) ?? true;
                         _agent.SendUserModePullProceed(requestId, proceed);
                         break;
@@ -72,7 +72,7 @@ namespace sydavia.filesystem.serviceprovider
 
         public RepositoryOperationResult Push(string sourceFilePath, string destinationName, string hash, Action<int, string> onStatus, Action<string, Exception> onError)
         {
-            var status = RepositoryOperationResult.Exception;
+            var status = RepositoryOperationResult.Error;
             var requestId = Guid.NewGuid();
             var resetEvent = new ManualResetEvent(false);
             var lastResponse = default(DateTime);
@@ -81,7 +81,7 @@ namespace sydavia.filesystem.serviceprovider
                 _agent.MessageReceived += MessageReceived;
                 _agent.SendUserModePush(requestId, sourceFilePath, destinationName, hash);
 
-                return Wait(resetEvent, ref lastResponse) ? status : RepositoryOperationResult.Exception;
+                return Wait(resetEvent, ref lastResponse) ? status : RepositoryOperationResult.Error;
             }
             finally
             {

@@ -110,10 +110,10 @@ namespace sydavia.historianclient
 
                 case "geteventsresponse":
                     var ger = msg.GetMessage<GetEventsResponseMsgV1>();
-                    OnEventsReceived?.Invoke(null, new HistorianEventArgs(ger.Events));
                     // Overwritten on each response, so a null next page from the service ends
-                    // paging.
+                    // paging; set before the handlers run, so they see the new state.
                     _nextPage = ger.NextPage;
+                    OnEventsReceived?.Invoke(null, new HistorianEventArgs(ger.Events));
                     break;
             }
         }

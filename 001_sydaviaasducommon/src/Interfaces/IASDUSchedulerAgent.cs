@@ -10,14 +10,14 @@ namespace sydavia.asdu.common.Interfaces
     /// </summary>
     public interface IASDUSchedulerAgent : ISchedulerHubAgent
     {
-        void SendNotification(string componentId, string componentVersion, SoftwareNotificationType type, string msg, string title, SoftwareTaskTypes nextTask, object context);
-        void SoftwareStateChanged(string componentId, string componentVersion, SoftwareStates installed, object context);
+        void SendNotification(string componentId, string componentVersion, SoftwareNotificationType type, string msg, string title, SoftwareTaskTypes nextTask, object context = null);
+        void SoftwareStateChanged(string componentId, string componentVersion, SoftwareStates installed, object context = null);
 
         void SendComponentList(IEnumerable<ISoftwareComponent> installList, object context);
         
         void SendRunInstaller(System.Guid componentId, string componentVersion, string filePath, string arguments, object context);
 
-        void SendAutoInstallationNotification(string msg, string title, string jobChainId, object context);
+        void SendAutoInstallationNotification(string msg, string title, string jobChainId, object context = null);
 
         /// <summary>
         /// A copy request id ties together one pull or push and its later cancel or proceed

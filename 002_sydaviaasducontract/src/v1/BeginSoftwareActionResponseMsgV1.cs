@@ -5,13 +5,12 @@ using System;
 namespace sydavia.asdu.contract.v1
 {
     /// <summary>
-    /// This passes BeginSoftwareAction, not BeginSoftwareActionResponse, as its name, so it is sent
-    /// under the request's message name.
+    /// Sent under the response name, which the tray app waits for.
     /// </summary>
     public class BeginSoftwareActionResponseMsgV1 : HubMessageResponseBase
     {
         public BeginSoftwareActionResponseMsgV1()
-            : base(Version.Ver1, MessageNames.BeginSoftwareAction)
+            : base(Version.Ver1, MessageNames.BeginSoftwareActionResponse)
         { }
 
         [JsonProperty("componentid")]

@@ -42,9 +42,9 @@ namespace sydavia.asdu.installation.InstallationSignatureRunners
 
                             // A missing section or an empty section gives false rather than
                             // throwing.
-                            if (section is {Keys.Count: > 0} && section.Keys.Contains(this._signature.Name))
+                            if (section is {Keys.Count: > 0} && section.Keys.Contains(this._signature.IniName))
                             {
-                                result = section.Keys[this._signature.Name].Value == this._signature.IniValue;
+                                result = section.Keys[this._signature.IniName].Value == this._signature.IniValue;
                             }
                         }
                     }
@@ -66,7 +66,7 @@ namespace sydavia.asdu.installation.InstallationSignatureRunners
 
         private static bool CheckValidParameters(InstallationSignatureIni signature)
         {
-            return !string.IsNullOrWhiteSpace(signature.IniSection) && !string.IsNullOrWhiteSpace(signature.Name) && !string.IsNullOrWhiteSpace(signature.IniValue);
+            return !string.IsNullOrWhiteSpace(signature.IniSection) && !string.IsNullOrWhiteSpace(signature.IniName) && !string.IsNullOrWhiteSpace(signature.IniValue);
         }
     }
 }

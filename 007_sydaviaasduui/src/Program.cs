@@ -1,5 +1,4 @@
 using System;
-using sydavia.common.config;
 using WindowsRecipes.TaskbarSingleInstance;
 
 namespace sydavia.asdu.ui

@@ -62,9 +62,9 @@ namespace sydavia.historian
         events = AddStartDateFilter(events, request.Filter);
         events = AddEndDateFilter(events, request.Filter);
 
-        // Newest first is what the key-offset paging relies on to walk backwards through the
-        // records.
-        events = events.OrderByDescending(e => e.Date);
+        // Newest first by key is what the key-offset paging relies on to walk backwards through the
+        // records (events published together can be stored out of date order).
+        events = events.OrderByDescending(e => e.EventKey);
 
         return GetEvents(events, request.Filter);
       }

@@ -53,7 +53,7 @@ namespace sydavia.asdu.ui.Design
         }
 
         /// <summary>
-        /// Builds ten sample events over three products, covering each severity from Informational
+        /// Builds ten sample events over three products, covering each severity from Info
         /// to Critical so every severity style can be previewed.
         /// </summary>
         public IEnumerable<HistorianEventV1> GenerateEvents()
@@ -74,7 +74,7 @@ namespace sydavia.asdu.ui.Design
                     SoftwareSource          = "SYDAVIA 10",
                     Version                 = "10.1.1",
                     Date                    = dx10Components,
-                    Severity                = EventSeverity.Notice,
+                    Severity                = EventSeverity.Info,
                     Category                = "Install",
                     Summary                 = "Install Strt",
                     Details                 = "SYDAVIA installation started",
@@ -121,7 +121,7 @@ namespace sydavia.asdu.ui.Design
                     SoftwareSource          = "SYDAVIA 10",
                     Version                 = "10.2.1",
                     Date                    = dx10Components + new TimeSpan(0, 0, 7),
-                    Severity                = EventSeverity.Notice,
+                    Severity                = EventSeverity.Info,
                     Category                = "Install",
                     Summary                 = "Done install",
                     Details                 = "SYDAVIA installation completed",
@@ -133,7 +133,7 @@ namespace sydavia.asdu.ui.Design
                     SoftwareSource          = "DEXwrite",
                     Version                 = "9.1",
                     Date                    = dexWriteComponents + new TimeSpan(0, 0, 11),
-                    Severity                = EventSeverity.Notice,
+                    Severity                = EventSeverity.Info,
                     Category                = "Install",
                     Summary                 = "Start Install",
                     Details                 = "Installation of DEXwrite started",
@@ -145,7 +145,7 @@ namespace sydavia.asdu.ui.Design
                     SoftwareSource          = "DEXwrite",
                     Version                 = "9.1",
                     Date                    = dexWriteComponents + new TimeSpan(0, 0, 13),
-                    Severity                = EventSeverity.Notice,
+                    Severity                = EventSeverity.Info,
                     Category                = "Install",
                     Summary                 = "Abs Layer",
                     Details                 = "Installing datalayer abstraction library",
@@ -157,7 +157,7 @@ namespace sydavia.asdu.ui.Design
                     SoftwareSource          = "DEXwrite",
                     Version                 = "9.1",
                     Date                    = dexWriteComponents + new TimeSpan(0, 0, 17),
-                    Severity                = EventSeverity.Notice,
+                    Severity                = EventSeverity.Info,
                     Category                = "Install",
                     Summary                 = "Install Done!",
                     Details                 = "SYDAVIA installation completed",
@@ -169,7 +169,7 @@ namespace sydavia.asdu.ui.Design
                     SoftwareSource          = "DEXclaim",
                     Version                 = "9.3",
                     Date                    = dexClaimComponents + new TimeSpan(0, 0, 19),
-                    Severity                = EventSeverity.Informational,
+                    Severity                = EventSeverity.Info,
                     Category                = "Install",
                     Summary                 = "Install Strt",
                     Details                 = "DEXclaim installation started",

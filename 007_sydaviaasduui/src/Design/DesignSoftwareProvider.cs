@@ -34,7 +34,7 @@ namespace sydavia.asdu.ui.Design
 
         /// <summary>
         /// Each model is built with a null constructor argument. The states cover UpdatesAvailable
-        /// three times and NetContactEstablished, Downloaded and HaveUpdate once each. The result
+        /// four times and NotInstalled and Downloaded once each. The result
         /// is an ObservableCollection returned as IEnumerable.
         /// </summary>
         public IEnumerable<SoftwareModel> GetSoftware()
@@ -71,7 +71,7 @@ namespace sydavia.asdu.ui.Design
                                    ReleaseNotes = ReleaseNotes, 
                                    FindOutMoreContent = FindOutMore, 
                                    State =
-                                       Enums.SoftwareStates.NetContactEstablished, 
+                                       Enums.SoftwareStates.NotInstalled, 
                                    Version = "1.0.0"
                                }, 
                            new SoftwareModel(null)
@@ -97,7 +97,7 @@ namespace sydavia.asdu.ui.Design
                                {
                                    Title = "GotUpdates", 
                                    Description = "I got updates!", 
-                                   State = Enums.SoftwareStates.HaveUpdate, 
+                                   State = Enums.SoftwareStates.UpdatesAvailable, 
                                    ReleaseNotes = ReleaseNotes, 
                                    FindOutMoreContent = FindOutMore, 
                                    Version = "1.0.0"

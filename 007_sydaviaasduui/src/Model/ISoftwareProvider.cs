@@ -24,6 +24,6 @@ namespace sydavia.asdu.ui.Model
         /// software.
         /// </summary>
         bool IsAvailable { get; }
-        void ShowNotificationMessage(string sender, string title, string message, SoftwareNotificationType type, string action, string softwareId);
+        void ShowNotificationMessage(string sender, string title, string message, SoftwareNotificationType type, string action, string softwareId = null);
     }
 }

@@ -311,7 +311,7 @@ namespace sydavia.asdu.ui.Model
                     // carry.
                     beginMsg.NextSoftwareState = SoftwareStates.Downloaded;
                     State = SoftwareStates.Downloading;
-                    beginMsg.ActionType = SoftwareTaskTypes.DownloadAndInstall;
+                    beginMsg.ActionType = SoftwareTaskTypes.Download;
                     ShowProgress = true;                
                     break;
 
@@ -319,7 +319,7 @@ namespace sydavia.asdu.ui.Model
                 case SoftwareStates.UpdatesAvailable:
                     beginMsg.NextSoftwareState = SoftwareStates.DownloadedUpdatesAvailable;
                     State = SoftwareStates.DownloadingUpdatesAvailable;                    
-                    beginMsg.ActionType = SoftwareTaskTypes.DownloadAndInstall;
+                    beginMsg.ActionType = SoftwareTaskTypes.Download;
                     ShowProgress = true;                
                     break;
 
@@ -327,7 +327,7 @@ namespace sydavia.asdu.ui.Model
                 case SoftwareStates.Downloaded:
                     beginMsg.NextSoftwareState = SoftwareStates.Installed;
                     State = SoftwareStates.Installing;
-                    beginMsg.ActionType = SoftwareTaskTypes.InstallDownloaded;
+                    beginMsg.ActionType = SoftwareTaskTypes.Install;
                     break;
 
                 // Installing a downloaded update finishes in Installed, just like a fresh install,
@@ -335,7 +335,7 @@ namespace sydavia.asdu.ui.Model
                 case SoftwareStates.DownloadedUpdatesAvailable:
                     beginMsg.NextSoftwareState = SoftwareStates.Installed;
                     State = SoftwareStates.InstallingUpdatesAvailable;                    
-                    beginMsg.ActionType = SoftwareTaskTypes.InstallDownloaded;
+                    beginMsg.ActionType = SoftwareTaskTypes.Install;
                     break;
 
                 // do nothing
@@ -412,7 +412,7 @@ namespace sydavia.asdu.ui.Model
             {
                 ComponentId = ComponentId,
                 ComponentVersion = Version,
-                ActionType = SoftwareTaskTypes.Uninstall,
+                ActionType = SoftwareTaskTypes.Modify,
                 NextSoftwareState = SoftwareStates.Installed
             };
 

@@ -6,20 +6,19 @@ using System.Linq;
 using System.Threading;
 using System.Windows;
 using sydavia.asdu.common.Enums;
-using sydavia.asdu.common.Exceptions;
-using sydavia.asdu.common.Logging;
-using sydavia.asdu.common.Net.State;
 using sydavia.asdu.contract;
 using sydavia.asdu.contract.v1;
 using sydavia.asdu.ui.Properties;
 using sydavia.asdu.ui.View;
 using sydavia.cloud.common;
 using GalaSoft.MvvmLight.Messaging;
-using Hardcodet.Wpf.TaskbarNotification;
+using H.NotifyIcon;
 using MessageHubAgent;
 using MessageHubAgent.Messaging;
+using MessageHubCommon;
 using Microsoft.Toolkit.Uwp.Notifications;
 using Ninject;
+using Windows.UI.Notifications;
 
 namespace sydavia.asdu.ui.Model
 {
@@ -318,7 +317,7 @@ namespace sydavia.asdu.ui.Model
 
                 // A retry-update-check notification only reports a failed check to listeners; no
                 // toast is shown.
-                if (notification.NextTask == SoftwareTaskTypes.RetryUpdateCheck)
+                if (notification.NextTask == SoftwareTaskTypes.NotifyUpdateCheckFailed)
                 {
                     NotifySoftwareUpdated(SoftwareListUpdateType.UpdateCheckFailed);
                     return;
@@ -670,7 +669,7 @@ namespace sydavia.asdu.ui.Model
         {
             var msg = new BeginSoftwareActionMsgV1
             {
-                ActionType = SoftwareTaskTypes.FindInstalled,
+                ActionType = SoftwareTaskTypes.InstallCheck,
                 ComponentId = componentId,
                 ComponentVersion = componentVersion
             };

@@ -20,7 +20,7 @@ namespace sydavia.asdu.ui.View
 
             // Set all ViewModel, makes MVVM
             _vm = DataContext as MainViewModel;
-            // The view model is created by the markup, so it only exists after
+            // The markup takes the view model from the Locator, so it is there only after
             // InitializeComponent; it receives the window so it can close it.
             _vm.Window = this;
         }

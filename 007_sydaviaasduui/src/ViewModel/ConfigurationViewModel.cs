@@ -29,11 +29,11 @@ namespace sydavia.asdu.ui.ViewModel
       _navigationService = navigationService;
 
       var nav = new NavigationService("SettingsContainer");
-      nav.AddPage<SettingsPageView>("Settings");
-      nav.AddPage<EventViewerPage>("Events");
+      nav.AddPage<SettingsPageView>("SettingsPage", "Settings");
+      nav.AddPage<EventViewerPage>("EventViewerPage", "Events");
       if (ViewModelLocator.IsDebugMode)
       {
-        nav.AddPage<TestNotificationPage>("Toast");
+        nav.AddPage<TestNotificationPage>("ToastPage", "Toast");
       }
 
       _configNavigationService = nav;

@@ -81,12 +81,16 @@ namespace sydavia.asdu.ui.ViewModel
 
     private void OpenSettings()
     {
-      // The main window is opened first, so the settings view has somewhere to show.
+      // The main window is opened first, so the settings view has somewhere to show. The switch
+      // is queued below the window's loading, which shows the software page first.
       Open();
-      if (_mainViewModel.SettingsCommand?.CanExecute(null) == true)
+      Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Background, new System.Action(() =>
       {
-        _mainViewModel.SettingsCommand?.Execute(null);
-      }
+        if (_mainViewModel.SettingsCommand?.CanExecute(null) == true)
+        {
+          _mainViewModel.SettingsCommand?.Execute(null);
+        }
+      }));
     }
 
     private void CreateMainWindow()

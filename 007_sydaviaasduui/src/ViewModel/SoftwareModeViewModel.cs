@@ -49,7 +49,7 @@ namespace sydavia.asdu.ui.ViewModel
       {
         // Recounted on every add, remove or clear, so the badge follows list membership; a state
         // change on an item already in the list does not trigger a recount.
-        UpdateCount = Software.Count(s => s.State == SoftwareStates.UpdateAvailable || s.State == SoftwareStates.UpdateDownloaded);
+        UpdateCount = Software.Count(s => s.State == SoftwareStates.UpdatesAvailable || s.State == SoftwareStates.DownloadedUpdatesAvailable);
       }
     }
 

@@ -158,15 +158,15 @@ namespace sydavia.asdu.ui.ViewModel
                                                        .OrderByDescending(i => i.Title))
       {
         var svm = new SoftwareViewModel(sm, _navigationService);
-        // Every state not listed below goes to Installed, including UpdateAvailable, Updated and
-        // Error.
+        // Every state not listed below goes to Installed, including UpdatesAvailable and the
+        // other update states.
         var mode = SoftwareMode.Installed;
         switch (sm.State)
         {
-          case SoftwareStates.Available:
+          case SoftwareStates.NotInstalled:
           case SoftwareStates.Installing:
           case SoftwareStates.Downloaded:
-          case SoftwareStates.None:
+          case SoftwareStates.Downloading:
             mode = SoftwareMode.AddFeature;
             break;
         }
@@ -220,10 +220,10 @@ namespace sydavia.asdu.ui.ViewModel
       // the loop.
       foreach (var softwareItem in filteredModes[SoftwareMode.AddFeature].Software.Reverse())
       {
-        if (softwareItem.State != SoftwareStates.Available
+        if (softwareItem.State != SoftwareStates.NotInstalled
             && softwareItem.State != SoftwareStates.Downloaded
             && softwareItem.State != SoftwareStates.Installing
-            && softwareItem.State != SoftwareStates.None)
+            && softwareItem.State != SoftwareStates.Downloading)
         {
           filteredModes[SoftwareMode.AddFeature].Software.Remove(softwareItem);
           filteredModes[SoftwareMode.Installed].Software.Add(softwareItem);
@@ -240,11 +240,11 @@ namespace sydavia.asdu.ui.ViewModel
       var filteredModes = ModeFilters.ToDictionary(i => i.Mode, i => i);
       foreach (var softwareItem in filteredModes[SoftwareMode.Installed].Software.Reverse())
       {
-        if (softwareItem.State != SoftwareStates.Updated
-            && softwareItem.State != SoftwareStates.UpdateDownloaded
-            && softwareItem.State != SoftwareStates.Cancelled
-            && softwareItem.State != SoftwareStates.UpdateAvailable
-            && softwareItem.State != SoftwareStates.Error)
+        if (softwareItem.State != SoftwareStates.Installed
+            && softwareItem.State != SoftwareStates.DownloadedUpdatesAvailable
+            && softwareItem.State != SoftwareStates.DownloadingUpdatesAvailable
+            && softwareItem.State != SoftwareStates.UpdatesAvailable
+            && softwareItem.State != SoftwareStates.InstallingUpdatesAvailable)
         {
           filteredModes[SoftwareMode.Installed].Software.Remove(softwareItem);
           filteredModes[SoftwareMode.AddFeature].Software.Add(softwareItem);

@@ -145,7 +145,8 @@ namespace sydavia.asdu.ui.ViewModel
          this.RaisePropertyChanged(e.PropertyName);
          if (e.PropertyName.Equals("Progress"))
          {
-            // Progress below 100 can arrive while the state still reads Available or Update. A
+            // Progress below 100 can arrive while the state still reads NotInstalled or
+            // UpdatesAvailable. A
             // progress of 100 hides the bar, unless an error is showing, in which case the bar
             // stays visible next to the error.
             if (this._model.Progress < 100)
@@ -191,14 +192,14 @@ namespace sydavia.asdu.ui.ViewModel
       {
          switch (this.State)
          {
-            case SoftwareStates.Available:
+            case SoftwareStates.NotInstalled:
                this._model.State = SoftwareStates.Downloading;
                this.ShowProgress = true;
                this._model.Progress = currentProgress;
                break;
 
-            case SoftwareStates.Update:
-               this._model.State = SoftwareStates.UpdateDownloading;
+            case SoftwareStates.UpdatesAvailable:
+               this._model.State = SoftwareStates.DownloadingUpdatesAvailable;
                this.ShowProgress = true;
                this._model.Progress = currentProgress;
                break;
@@ -298,13 +299,12 @@ namespace sydavia.asdu.ui.ViewModel
       /// Downloading, installing and installed states are excluded, and so is any state not listed
       /// here.
       /// </summary>
-      public bool ActionAvailable => this.State == SoftwareStates.Available || this.State == SoftwareStates.Downloaded ||
-                                     this.State == SoftwareStates.UpdateAvailable ||
-                                     this.State == SoftwareStates.Update;
+      public bool ActionAvailable => this.State == SoftwareStates.NotInstalled || this.State == SoftwareStates.Downloaded ||
+                                     this.State == SoftwareStates.UpdatesAvailable ||
+                                     this.State == SoftwareStates.DownloadedUpdatesAvailable;
 
       /// <summary>
-      /// Update gets the Download text through the default branch, because it still has to download
-      /// before it can be applied.
+      /// A component not yet downloaded gets the Download text through the default branch.
       /// </summary>
       public string ActionText
       {
@@ -312,11 +312,12 @@ namespace sydavia.asdu.ui.ViewModel
          {
             switch (this.State)
             {
-               case SoftwareStates.UpdateAvailable:
+               case SoftwareStates.UpdatesAvailable:
                   
                   return Properties.Resources.SoftwareViewModel_ActionText_Update;
 
                case SoftwareStates.Downloaded:
+               case SoftwareStates.DownloadedUpdatesAvailable:
                   return Properties.Resources.SoftwareViewModel_ActionText_Install;
 
                case SoftwareStates.Installed:
@@ -337,10 +338,10 @@ namespace sydavia.asdu.ui.ViewModel
                case SoftwareStates.Installed:
                   return Properties.Resources.SoftwarePageViewModel_StatusText_Installed;
                case SoftwareStates.Downloading:
-               case SoftwareStates.UpdateDownloading:
+               case SoftwareStates.DownloadingUpdatesAvailable:
                   return Properties.Resources.SoftwarePageViewModel_StatusText_Downloading;
                case SoftwareStates.Installing:
-               case SoftwareStates.Updating:
+               case SoftwareStates.InstallingUpdatesAvailable:
                   return Properties.Resources.SoftwarePageViewModel_StatusText_Installing;
                default:
                   return "Unavailable";

@@ -1,5 +1,6 @@
 /*
- * Code-behind for a page whose markup holds only a TransitionFrame; it just loads that markup.
+ * Code-behind for the about page: the tabs of AboutViewModel (from the Locator), the chosen tab's
+ * control, the company website and the copyright; it just loads that markup.
  */
 using System.Windows.Controls;
 

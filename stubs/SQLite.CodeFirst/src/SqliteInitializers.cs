@@ -1,7 +1,8 @@
 /*
  * Stand-in for the SQLite.CodeFirst package (not served): the two database initializers the
  * contexts use. They build the model from the context's DbModelBuilder and create its tables,
- * keys, foreign keys and [Index] indexes in SQLite from the store metadata.
+ * keys, foreign keys and indexes in SQLite from the store metadata (index names get the table
+ * name in front, as SQLite wants them unique in the whole database).
  */
 using System.Collections.Generic;
 using System.Data.Entity;
@@ -73,9 +74,9 @@ namespace SQLite.CodeFirst
 
 				var indexes = type.Properties
 					.SelectMany(p => p.MetadataProperties.Select(m => m.Value).OfType<IndexAnnotation>().SelectMany(a => a.Indexes).Select(i => new { Property = p, Index = i }))
-					.GroupBy(x => x.Index.Name ?? $"IX_{Table(set)}_{x.Property.Name}");
+					.GroupBy(x => x.Index.Name ?? "IX_" + x.Property.Name);
 				foreach (var index in indexes)
-					sql.Add($"CREATE {(index.Any(x => x.Index.IsUnique) ? "UNIQUE " : "")}INDEX IF NOT EXISTS {Q(index.Key)} ON {Q(Table(set))} ({string.Join(", ", index.OrderBy(x => x.Index.Order).Select(x => Q(x.Property.Name)))});");
+					sql.Add($"CREATE {(index.Any(x => x.Index.IsUnique) ? "UNIQUE " : "")}INDEX IF NOT EXISTS {Q(Table(set) + "_" + index.Key)} ON {Q(Table(set))} ({string.Join(", ", index.OrderBy(x => x.Index.Order).Select(x => Q(x.Property.Name)))});");
 			}
 
 			foreach (var statement in sql)

@@ -62,33 +62,41 @@ namespace sydavia.asdu.dataservice
         {
             DbSettings.ConnectionStringInit();
             var databaseFile = DatabaseFile;
-            // The pulled copy is kept beside the database, so a repository holding the same file
-            // skips the transfer next time.
+            // The newest copy is pulled beside the database; a repository never resumes onto a
+            // copy left from an earlier reload.
             var downloadFile = databaseFile + ".download";
+            File.Delete(downloadFile);
             _archiveService.PullFile(Path.GetFileName(databaseFile), downloadFile);
 
-            if (!File.Exists(downloadFile))
-            {
-                Log?.Warn($"No product matrix could be pulled; using the cached one ({databaseFile}).");
-                return File.Exists(databaseFile) ? RepositoryOperationResult.Skipped : RepositoryOperationResult.Error;
-            }
-
-            if (File.Exists(databaseFile) && _validationTools.ComputeHash(downloadFile) == _validationTools.ComputeHash(databaseFile))
-            {
-                return RepositoryOperationResult.Skipped;
-            }
-
-            _productMatrixSync.EnterWriteLock();
             try
             {
-                File.Copy(downloadFile, databaseFile, true);
-                // A write-ahead log left from the replaced file must not be applied to the new one.
-                File.Delete(databaseFile + "-wal");
-                File.Delete(databaseFile + "-shm");
+                if (!File.Exists(downloadFile))
+                {
+                    Log?.Warn($"No product matrix could be pulled; using the cached one ({databaseFile}).");
+                    return File.Exists(databaseFile) ? RepositoryOperationResult.Skipped : RepositoryOperationResult.Error;
+                }
+
+                if (File.Exists(databaseFile) && _validationTools.ComputeHash(downloadFile) == _validationTools.ComputeHash(databaseFile))
+                {
+                    return RepositoryOperationResult.Skipped;
+                }
+
+                _productMatrixSync.EnterWriteLock();
+                try
+                {
+                    File.Copy(downloadFile, databaseFile, true);
+                    // A write-ahead log left from the replaced file must not be applied to the new one.
+                    File.Delete(databaseFile + "-wal");
+                    File.Delete(databaseFile + "-shm");
+                }
+                finally
+                {
+                    _productMatrixSync.ExitWriteLock();
+                }
             }
             finally
             {
-                _productMatrixSync.ExitWriteLock();
+                File.Delete(downloadFile);
             }
 
             Log?.Info($"Product matrix reloaded ({databaseFile}).");

@@ -46,10 +46,10 @@ namespace sydavia.asdu.jobs
         {
             await Task.Run(() =>
             {
-                // Archiving happens only in Edge or ContentServer mode; in any other mode the job
+                // Archiving happens only in BellaroOxygen or BellaroVentus mode; in any other mode the job
                 // does nothing.
-                if (_config.DownloadConfiguration.Mode!=OperationMode.Edge&&
-                    _config.DownloadConfiguration.Mode!=OperationMode.ContentServer)
+                if (_config.DownloadConfiguration.Mode!=OperationMode.BellaroOxygen&&
+                    _config.DownloadConfiguration.Mode!=OperationMode.BellaroVentus)
                 {
                     return;
                 }
@@ -94,14 +94,14 @@ namespace sydavia.asdu.jobs
 
         private void UpdateEntireOfflineRepository() 
         {
-            // Only in Edge mode are the product matrix and the app data configuration archived;
-            // ContentServer pushes files only.
-            if (_config.DownloadConfiguration.Mode==OperationMode.Edge)
+            // Only in BellaroOxygen mode are the product matrix and the app data configuration archived;
+            // BellaroVentus pushes files only.
+            if (_config.DownloadConfiguration.Mode==OperationMode.BellaroOxygen)
             {
                 _productMatrixMaintenance.Archive(); //this causes edge to talk with the cloud and update the product matrix on the content server. if trusted.
             }
 
-            if (_config.DownloadConfiguration.Mode==OperationMode.Edge)
+            if (_config.DownloadConfiguration.Mode==OperationMode.BellaroOxygen)
             {
                 _iotConfiguration.ArchiveAppDataConfig();
             }

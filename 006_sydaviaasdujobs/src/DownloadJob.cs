@@ -162,9 +162,8 @@ namespace sydavia.asdu.jobs
         private void SendDownloadedNotification()
         {
             var notificationAsDict = GetBaseJobParams();
-            notificationAsDict["type"]=SoftwareNotificationType.InstallMedia.ToString();
-            // This method has no caller in this class, and notifications are sent through
-            // SendNotifications instead.
+            notificationAsDict["type"]=SoftwareNotificationType.Information.ToString();
+            // Called from SendNotifications, in the other half of this partial class.
             notificationAsDict["notification"]=string.Format(Resources.DownloadJob_Execute__downloaded_successfully___Click_to_begin_installation_0component_1version, ComponentName, Version);
             notificationAsDict["title"]=Resources.DownloadJob_Execute_Download;
             notificationAsDict["nexttask"]=SoftwareTaskTypes.Install.ToString();
@@ -221,7 +220,7 @@ namespace sydavia.asdu.jobs
                 var downloadResult =_downloader.Download(relativePath);
                 // Media that already existed counts as success, so extraction and notification
                 // still run.
-                if (downloadResult == RepositoryOperationResult.Success||downloadResult==RepositoryOperationResult.Existed)
+                if (downloadResult == RepositoryOperationResult.Success||downloadResult==RepositoryOperationResult.Skipped)
                 {
                     return true;
                 }               

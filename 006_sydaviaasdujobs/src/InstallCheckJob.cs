@@ -71,20 +71,20 @@ namespace sydavia.asdu.jobs
                     // Only the hour and minute are compared, so auto-downloads are queued only
                     // when this job runs inside the configured start minute; any other run just
                     // logs and waits. If the job fires twice in that minute, components still in
-                    // DownloadAvailable are queued twice.
+                    // UpdatesAvailable are queued twice.
                     if (DateTime.Now.TimeOfDay.Hours == _updateConfig.StartTime.Hours &&
                         DateTime.Now.TimeOfDay.Minutes == _updateConfig.StartTime.Minutes)
                     {
-                        // Download-available components only. The queued DownloadJob gets
-                        // DownloadQueued as the next state.
-                        foreach (ISoftwareComponent component in components.Where(i => i.State == SoftwareStates.DownloadAvailable))
+                        // Updates not yet downloaded only. The queued DownloadJob gets
+                        // DownloadedUpdatesAvailable as the next state.
+                        foreach (ISoftwareComponent component in components.Where(i => i.State == SoftwareStates.UpdatesAvailable))
                         {
                             Dictionary<string, object> parameters =
                                 new Dictionary<string, object>
                             {
                                 {"componentId", component.ComponentId.ToString()},
                                 {"componentVersion", component.Version},
-                                {"nextSoftwareState",SoftwareStates.DownloadQueued.ToString()}
+                                {"nextSoftwareState",SoftwareStates.DownloadedUpdatesAvailable.ToString()}
                             };
 
                             HistorianPublisher.AddEvent(ASDUConstants.ASDUEventGuid,
@@ -108,14 +108,14 @@ namespace sydavia.asdu.jobs
                 }
 
                 // If there are downloads available,send notification.
-                if (components.Exists(c => c.State == SoftwareStates.DownloadAvailable))
+                if (components.Exists(c => c.State == SoftwareStates.UpdatesAvailable))
                 {
                     var notifyParams = GetBaseJobParams();
-                    notifyParams.Add("type", SoftwareNotificationType.JobCompletion.ToString());
+                    notifyParams.Add("type", SoftwareNotificationType.Success.ToString());
                     notifyParams.Add("notification",
                         Resources.InstallCheckJob_Execute_There_are_updates_available_for_download);
                     notifyParams.Add("title", Resources.InstallCheckJob_Execute_Updates_Available);
-                    notifyParams.Add("nexttask", SoftwareTaskTypes.ViewComponents.ToString());
+                    notifyParams.Add("nexttask", SoftwareTaskTypes.ShowMainWindow.ToString());
                     if (requestingUserMessage != null)
                     {
                         // Re-serialised because job parameters carry the message as a JSON string,

@@ -85,9 +85,9 @@ namespace sydavia.asdu.jobs
                 }
                 else
                 {
-                    // A missing installer resets the state to DownloadRequired and requeues a
+                    // A missing installer resets the state to PendingDownload and requeues a
                     // download with the same job data. Any user message is forwarded with it.
-                    SchedulerHubAgent.SoftwareStateChanged(ComponentId, Version, SoftwareStates.DownloadRequired);
+                    SchedulerHubAgent.SoftwareStateChanged(ComponentId, Version, SoftwareStates.PendingDownload);
                     SchedulerHubAgent.Scheduler.AddJob<DownloadJob>(context.MergedJobDataMap.ToDictionary(i => i.Key, i => i.Value));
                 }
             }

@@ -257,7 +257,7 @@ namespace sydavia.asdu.jobs
 			if (msg != null)
 				dataMap["message"] = JsonConvert.SerializeObject(msg);
 
-            // Apply and Install share the install job; any other task type is silently ignored and
+            // Install queues the install job; any other task type is silently ignored and
             // no job is queued.
             switch (actionType)
             {
@@ -267,11 +267,10 @@ namespace sydavia.asdu.jobs
 				case SoftwareTaskTypes.Download:
 					Scheduler.AddJob<DownloadJob>(dataMap, TimeSpan.Zero);
 					break;
-				case SoftwareTaskTypes.Apply:
 				case SoftwareTaskTypes.Install:
 					Scheduler.AddJob<InstallJob>(dataMap, TimeSpan.Zero);
 					break;
-				case SoftwareTaskTypes.InstalledListUpdate:
+				case SoftwareTaskTypes.InstallCheck:
 					Scheduler.AddJob<InstallCheckJob>(dataMap, TimeSpan.Zero);
 					break;
 				default:
@@ -290,7 +289,7 @@ namespace sydavia.asdu.jobs
 					ScheduleImmediateTask(beginAction.ActionType, beginAction.ComponentId, beginAction.ComponentVersion, beginAction.NextSoftwareState, msg);
 					break;
 				case "getfullcomponentlist":
-					ScheduleImmediateTask(SoftwareTaskTypes.InstalledListUpdate, Guid.Empty, string.Empty, null, msg);
+					ScheduleImmediateTask(SoftwareTaskTypes.InstallCheck, Guid.Empty, string.Empty, null, msg);
 					break;
 				case "autoinstallnotificationresponse":
 					DeferAutomaticSoftwareUpdate(msg);

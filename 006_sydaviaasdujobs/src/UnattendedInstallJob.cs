@@ -74,10 +74,10 @@ namespace sydavia.asdu.jobs
             Log.Info("Component installed successfully: " + _componentName + ", " + Version);
 
             var parameters = GetBaseJobParams();
-            parameters.Add("type", SoftwareNotificationType.JobCompletion.ToString());
+            parameters.Add("type", SoftwareNotificationType.Success.ToString());
             parameters.Add("notification", _componentName + Resources.InstallJob_Execute__installed_successfully);
             parameters.Add("title", Resources.InstallJob_Execute_Install);
-            parameters.Add("nexttask", SoftwareTaskTypes.CheckUpdates.ToString());
+            parameters.Add("nexttask", SoftwareTaskTypes.UpdateCheck.ToString());
             SchedulerHubAgent.Scheduler.AddJob<NotifyJob>(parameters);
 
             SchedulerHubAgent.SoftwareStateChanged(ComponentId, Version, SoftwareStates.Installed);
@@ -99,7 +99,7 @@ namespace sydavia.asdu.jobs
             parameters.Add("type", SoftwareNotificationType.Error.ToString());
             parameters.Add("notification", Resources.Installation_Component_Install_Failed + " " + _componentName);
             parameters.Add("title", Resources.InstallJob_Execute_Install);
-            parameters.Add("nexttask", SoftwareTaskTypes.CheckUpdates.ToString());
+            parameters.Add("nexttask", SoftwareTaskTypes.UpdateCheck.ToString());
             SchedulerHubAgent.Scheduler.AddJob<NotifyJob>(parameters);
 
             // Log failure

@@ -42,9 +42,9 @@ namespace sydavia.asdu.jobs
             var componentsToUpdate = new List<(string Title, int Order, string ComponentId, string Version, string Name)>();
             using (var reader = _readerFactory())
             {
-                // Queued components are included as well as available ones, so an auto-download
+                // Downloaded updates are included as well as available ones, so an auto-download
                 // already queued can still become an unattended install.
-                foreach (var component in _installChecker.GetLatestSoftwareComponents(reader).Where(i => i.State == SoftwareStates.DownloadAvailable || i.State == SoftwareStates.DownloadQueued))
+                foreach (var component in _installChecker.GetLatestSoftwareComponents(reader).Where(i => i.State == SoftwareStates.UpdatesAvailable || i.State == SoftwareStates.DownloadedUpdatesAvailable))
                 {
                     if (CanRunUnattended(reader, component, out var order))
                     {

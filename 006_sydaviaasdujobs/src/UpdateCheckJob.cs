@@ -32,11 +32,11 @@ namespace sydavia.asdu.jobs
             {
                 Log.Info("Downloading latest product definitions...");
 
-                // The OK and AlreadyUpToDate results log completion. Any other result is not
+                // The Success and Skipped (already up to date) results log completion. Any other result is not
                 // logged as an error, and the install check is still queued.
                 var loadResult = _productMatrixMaintenance.Reload();
-                if (loadResult == RepositoryOperationResult.OK || 
-                    loadResult == RepositoryOperationResult.AlreadyUpToDate)
+                if (loadResult == RepositoryOperationResult.Success || 
+                    loadResult == RepositoryOperationResult.Skipped)
                 {
                     HistorianPublisher.AddEvent(ASDUConstants.ASDUEventGuid, Resources.Software_Manager, Environment.MachineName, Version, DateTime.Now,
                         Resources.UpdateCheckJob_Execute_Update_Check, EventSeverity.Info, Resources.UpdateCheckJob_Execute_Update_Check_Complete, Resources.UpdateCheckJob_Execute_ASDU_Checked_for_updates);
@@ -72,7 +72,7 @@ namespace sydavia.asdu.jobs
             // Empty Guids are passed as the first two arguments, so this error is not tied to a
             // specific component.
             SchedulerHubAgent.SendNotification($"{Guid.Empty}", $"{Guid.Empty}", SoftwareNotificationType.Error, Resources.UpdateCheckJob_Execute_Update_Check_Error,
-                Resources.UpdateCheckJob_Execute_Update_Check, SoftwareTaskTypes.RecommendedActionsCheckUpdates);
+                Resources.UpdateCheckJob_Execute_Update_Check, SoftwareTaskTypes.NotifyUpdateCheckFailed);
         }
     }
 }

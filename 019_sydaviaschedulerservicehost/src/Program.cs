@@ -30,8 +30,9 @@ namespace sydavia.scheduler.servicehost
                 x.SetDisplayName("SYDAVIA Software Manager ");
                 x.SetServiceName("dexissoftwaremanager");
 
-                // Exceptions raised inside the host are only written to the console.
-                x.OnException(OnException);
+                // Exceptions raised inside the host are only written to the console (Topshelf 3
+                // has no OnException, so the domain's unhandled exceptions are taken).
+                AppDomain.CurrentDomain.UnhandledException += (s, e) => OnException((Exception) e.ExceptionObject);
             });
 
             return returnValue;

@@ -1,10 +1,12 @@
 /*
  * The product's logging: a thin wrapper over log4net. Without a log4net configuration, output
- * goes to the console.
+ * goes to the console from level Info up.
  */
 using System;
 using log4net;
 using log4net.Config;
+using log4net.Core;
+using log4net.Repository.Hierarchy;
 
 namespace MessageHubCommon
 {
@@ -26,6 +28,7 @@ namespace MessageHubCommon
 			if (!repository.Configured)
 			{
 				BasicConfigurator.Configure(repository);
+				((Hierarchy)repository).Root.Level = Level.Info;
 			}
 		}
 

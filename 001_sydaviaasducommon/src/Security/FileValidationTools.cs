@@ -18,8 +18,13 @@ namespace sydavia.asdu.common.Security
     /// </summary>
     public class FileValidationTools : IFileValidation
     {
+        /// <summary>
+        /// Null when there is no file at the path (a pull's destination before the first copy).
+        /// </summary>
         public string ComputeHash(string path)
         {
+            if (!File.Exists(path))
+                return null;
             using (var md5 = MD5.Create())
             using (var stream = File.OpenRead(path))
             {

@@ -67,9 +67,9 @@ namespace sydavia.asdu.installation.InstallationSignatureRunners
     private bool CheckRegistryKeyIsValid(InstallationSignatureRegistrySubKeyEntry subKey, InstallationSignatureRegistry signature)
     {
       var isInstalled = false;
-      // Path.Combine joins with a backslash, so "HKEY_LOCAL_MACHINE" and "SOFTWARE\\X" become
-      // "HKEY_LOCAL_MACHINE\\SOFTWARE\\X".
-      var keyName = Path.Combine(signature.RootKey, subKey.SubKey);
+      // Joined with a backslash on every system (Path.Combine would use "/" off Windows), so
+      // "HKEY_LOCAL_MACHINE" and "SOFTWARE\\X" become "HKEY_LOCAL_MACHINE\\SOFTWARE\\X".
+      var keyName = signature.RootKey.TrimEnd('\\') + "\\" + subKey.SubKey;
 
       if (!keyName.StartsWith("HKEY_"))
         throw new InstallationSignatureException($"{_signature.Name} {Resources.SignatureValidationDefaultErrorMessage} - {Resources.SignatureValidationInvalidRegistryEntry}: " + keyName);

@@ -1,6 +1,7 @@
 /*
  * The tray app's plain classes, run under Mono without WPF: the user-mode pull that answers the
- * service's usermodepull, and the package install's rule for a group missing from the machine.
+ * service's usermodepull, and the package install's rules for a group missing from the machine
+ * and for a package passed while the app is still connecting.
  */
 using System;
 using System.Collections.Concurrent;
@@ -112,14 +113,22 @@ namespace TrayApp.Tests
 		private class Provider : ISoftwareProvider
 		{
 			public List<SoftwareModel> Software { get; } = new List<SoftwareModel>();
-			public IEnumerable<SoftwareModel> GetSoftware() => Software;
+			// Nothing is listed before the provider has connected.
+			public IEnumerable<SoftwareModel> GetSoftware() => IsAvailable ? Software : new List<SoftwareModel>();
 			public EventHandler<SoftwareListUpdateEventArg> SoftwareUpdatedEventHandler { get; set; }
 			public void CheckForUpdates(bool waitOnResponse) { }
-			public bool IsAvailable => true;
+			public bool IsAvailable { get; set; } = true;
 			public void ShowNotificationMessage(string sender, string title, string message, SoftwareNotificationType type, string action, string softwareId = null) { }
 			public bool SendNotifications { get; set; }
 			public void AppNotificationResponse(ToastArguments args) { }
 			public event PropertyChangedEventHandler PropertyChanged;
+		}
+
+		private string Manifest(Guid componentId)
+		{
+			var manifest = Path.Combine(_dir, "package.json");
+			File.WriteAllText(manifest, "[{\"groupName\":\"Viewer suite\",\"skipComponentsFoundCheck\":false,\"components\":[{\"componentName\":\"Viewer\",\"componentId\":\"" + componentId + "\",\"updateOnly\":false}]}]");
+			return manifest;
 		}
 
 		[Fact]
@@ -128,8 +137,7 @@ namespace TrayApp.Tests
 			var componentId = Guid.NewGuid();
 			var provider = new Provider();
 			provider.Software.Add(new SoftwareModel(null) { ComponentId = componentId, Title = "Viewer", Version = "2.0", State = SoftwareStates.NotInstalled });
-			var manifest = Path.Combine(_dir, "package.json");
-			File.WriteAllText(manifest, "[{\"groupName\":\"Viewer suite\",\"skipComponentsFoundCheck\":false,\"components\":[{\"componentName\":\"Viewer\",\"componentId\":\"" + componentId + "\",\"updateOnly\":false}]}]");
+			var manifest = Manifest(componentId);
 			var statuses = new List<PackageStatusEventArg>();
 			var installer = new PackageInstaller(provider, null) { PackageStatusEventHandler = (s, e) => statuses.Add(e) };
 
@@ -141,6 +149,23 @@ namespace TrayApp.Tests
 			Assert.Empty(installer.PackageComponents);
 			Assert.Equal(SoftwareStates.NotInstalled, provider.Software[0].State);
 			Assert.False(installer.InstallingPackage);
+		}
+
+		[Fact]
+		public void PackagePassedWhileTheAppConnectsWaitsForTheSoftwareList()
+		{
+			var componentId = Guid.NewGuid();
+			var provider = new Provider { IsAvailable = false };
+			provider.Software.Add(new SoftwareModel(null) { ComponentId = componentId, Title = "Viewer", Version = "2.0", State = SoftwareStates.Installed });
+			var statuses = new List<PackageStatusEventArg>();
+			var installer = new PackageInstaller(provider, null) { PackageStatusEventHandler = (s, e) => statuses.Add(e) };
+
+			var install = installer.InstallPackageAsync(Manifest(componentId));
+			System.Threading.Thread.Sleep(500);
+			provider.IsAvailable = true;
+
+			Assert.True(install.Wait(10000));
+			Assert.False(statuses.Last().IsError, statuses.Last().Status);
 		}
 	}
 }

@@ -96,6 +96,9 @@ namespace sydavia.asdu.ui.Model
                 var groups = ReadManifest(packageLocation);
 
                 Status(Resources.PackageInstaller_InstallPackage_Checking_for_updates_to_your_system, false);
+                // A package passed at the app's start finds the provider still connecting: the
+                // update check and the component list need the connection.
+                SpinWait.SpinUntil(() => _provider.IsAvailable, TimeSpan.FromSeconds(30));
                 _provider.CheckForUpdates(true);
 
                 _packageComponents = GetComponentsToInstall(groups);

@@ -412,7 +412,10 @@ namespace sydavia.asdu.ui.Model
             {
                 ComponentId = ComponentId,
                 ComponentVersion = Version,
-                ActionType = SoftwareTaskTypes.Modify,
+                // The service has no modify job: its install job runs the component's installer
+                // again (a modifiable installer offers its changes), fetching the media first when
+                // it is gone.
+                ActionType = SoftwareTaskTypes.Install,
                 NextSoftwareState = SoftwareStates.Installed
             };
 

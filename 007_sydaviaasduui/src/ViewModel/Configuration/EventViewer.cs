@@ -76,12 +76,26 @@ namespace sydavia.asdu.ui.ViewModel.Configuration
 
             // CanGetNextPage is re-checked only after each received batch.
             NextPageCommand = new RelayCommand(GetNextPage, CanGetNextPage);
+            FilterCommand = new RelayCommand(FilterOnSummary);
 
             // Started in the constructor, so events can arrive before the view binds.
             _historianSubscriber.Start();
         }
 
         public Event NextPageEvent { get; set; }
+
+        /// <summary>
+        /// The filters the page sends with a new request (FilterCommand); empty text, Debug and no
+        /// date match everything.
+        /// </summary>
+        public string ComponentFilter { get; set; }
+        public string VersionFilter { get; set; }
+        public string CategoryFilter { get; set; }
+        public EventSeverity SeverityFilter { get; set; } = EventSeverity.Debug;
+        public DateTime? StartDateFilter { get; set; }
+        public DateTime? EndDateFilter { get; set; }
+        public Array Severities => Enum.GetValues(typeof(EventSeverity));
+        public RelayCommand FilterCommand { get; }
 
         private bool CanGetNextPage()
         {
@@ -97,7 +111,7 @@ namespace sydavia.asdu.ui.ViewModel.Configuration
         {
             // The clear runs on the UI thread before the request is sent.
             _onUiThread.Run(Events.Clear);
-            _historianSubscriber.RequestEvents();
+            _historianSubscriber.RequestEvents(ComponentFilter, VersionFilter, CategoryFilter, SeverityFilter, StartDateFilter, EndDateFilter);
         }
 
         public void GetNextPage()

@@ -94,7 +94,12 @@ namespace sydavia.bellaro.dam
                 var downloaded = false;
                 for (var attempt = 0; attempt <= 3; ++attempt)
                 {
-                    if (isCancellationRequested()) return RepositoryOperationResult.Cancelled;
+                    if (isCancellationRequested())
+                    {
+                        // A cancelled download leaves no partial file behind, as a failed one does not.
+                        File.Delete(tempFilePath);
+                        return RepositoryOperationResult.Cancelled;
+                    }
                     if (attempt > 0)
                     {
                         var duration = TimeSpan.FromSeconds(Math.Pow(3, attempt));

@@ -3,7 +3,8 @@
  * WinVerifyTrust for a file (WTD_CHOICE_FILE) is given: it checks the file's Authenticode
  * signature and its certificate chain against the machine's trusted roots
  * (/etc/ssl/certs/ca-certificates.crt) by running Debian's `osslsigncode verify`. A close call
- * (WTD_STATEACTION_CLOSE) has no state to free and succeeds.
+ * (WTD_STATEACTION_CLOSE) has no state to free and succeeds. Paths built with backslashes, which
+ * Mono maps for managed code (MONO_IOMAP), are mapped here too when no file has that very name.
  */
 #include <stdint.h>
 #include <stdlib.h>
@@ -74,6 +75,9 @@ int32_t WinVerifyTrust(void *hwnd, void *pgActionID, WINTRUST_DATA *data)
 
 	char *path = to_utf8(data->pFile->pcwszFilePath);
 	if (!path) return TRUST_E_SUBJECT_NOT_TRUSTED;
+	if (access(path, F_OK) != 0)
+		for (char *c = path; *c; c++)
+			if (*c == '\\') *c = '/';
 
 	char *argv[] = { "osslsigncode", "verify", "-ignore-crl", "-in", path, NULL };
 	if (data->fdwRevocationChecks != WTD_REVOKE_NONE)

@@ -40,6 +40,11 @@ namespace sydavia.tests
 		public bool HasExited => _process.HasExited;
 
 		/// <summary>
+		/// Writes one line to the program's standard input.
+		/// </summary>
+		public void Send(string line) => _process.StandardInput.WriteLine(line);
+
+		/// <summary>
 		/// Starts the message hub and waits until it answers on the URL it saved.
 		/// </summary>
 		public static ProgramProcess StartHub()

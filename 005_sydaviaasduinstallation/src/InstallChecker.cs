@@ -140,9 +140,9 @@ namespace sydavia.asdu.installation
                     })
                     .ToList<ISoftwareComponent>());
             // Installed components that have an update are left out, so each component id appears
-            // once, either as an update or as installed.
+            // either as an update or as installed (with every installed version when not normalized).
             result.AddRange(
-                InstalledComponents.ExceptBy(ComponentUpdates, i => i.Component_Id)
+                InstalledComponents.Where(i => ComponentUpdates.All(u => u.Component_Id != i.Component_Id))
                     .Select(sc => new SoftwareComponent
                     {
                         Description = sc.Description,

@@ -55,8 +55,9 @@ namespace sydavia.asdu.jobs
                 }
 
                 var jobData = context.MergedJobDataMap;
-                var componentId = jobData.GetString("componentId");
-                var version = jobData.GetString("componentVersion");
+                // The hourly run carries no component (Quartz 3's GetString throws for a missing key).
+                jobData.TryGetString("componentId", out var componentId);
+                jobData.TryGetString("componentVersion", out var version);
 
                 try
                 {
@@ -118,8 +119,8 @@ namespace sydavia.asdu.jobs
         {
             using (var reader=_readerFactory())
             {
-                //gets the relative path and removes the leading \ since the file system returns \ but the relative path does not start with \
-                var relPath =arg.Substring(_config.DownloadConfiguration.DownloadLocation.Length).TrimStart('\\');;
+                //gets the relative path and removes the leading separator (\ or /) since the file system returns it but the relative path does not start with one
+                var relPath =arg.Substring(_config.DownloadConfiguration.DownloadLocation.Length).TrimStart('\\', '/');;
                 return reader.IsComponentVersionFile(relPath);
             }
         }

@@ -66,8 +66,9 @@ namespace sydavia.asdu.jobs
             try
             {
                 var jobData = context.MergedJobDataMap;
-                ComponentId=jobData.GetString("componentId");
-                Version=jobData.GetString("componentVersion");
+                // Scheduled runs carry no component (Quartz 3's GetString throws for a missing key).
+                jobData.TryGetString("componentId", out ComponentId);
+                jobData.TryGetString("componentVersion", out Version);
                 var downloadLocation = _downloadConfig.DownloadLocation;
 
                 using (var reader=_readerFactory())
@@ -99,15 +100,16 @@ namespace sydavia.asdu.jobs
                                 continue;
                             }
 
+                            var notInstalled = component.State==SoftwareStates.NotInstalled||component.State==SoftwareStates.Downloaded;
                             //if not installed and not modifiable delete
-                            if (component.State==SoftwareStates.NotInstalled&&!component.Modifiable)
+                            if (notInstalled&&!component.Modifiable)
                             {
                                 Log?.Info("Cleaning up non-modifiable installation media in: \"" + dirInfo.FullName + "\"");
                                 cleaned++;
                                 dirInfo.Delete(true);
                             }
                             //if installed or mounted, or if modifiable and not installed, delete when a newer version exists
-                            else if (component.State==SoftwareStates.Installed||component.State==SoftwareStates.Mounted||(component.Modifiable&&component.State==SoftwareStates.NotInstalled))
+                            else if (component.State==SoftwareStates.Installed||component.State==SoftwareStates.Mounted||(component.Modifiable&&notInstalled))
                             {
                                 //for older delete
                                 if (!components.Any(sc => sc.ComponentId==component.ComponentId&&new Version(sc.Version)>new Version(component.Version)))

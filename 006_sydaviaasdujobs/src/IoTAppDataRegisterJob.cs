@@ -16,7 +16,7 @@ namespace sydavia.asdu.jobs
         /// Gets/sets the factory to produce loggers.
         /// </summary>
         [Inject]
-        private Func<string, ILogger> LoggerFactory { get; set; }
+        public Func<string, ILogger> LoggerFactory { get; set; }
 
         /// <summary>
         /// Access to the logger

@@ -1,0 +1,200 @@
+/*
+ * The software manager's scheduled jobs and service commands through the real programs (hub,
+ * event manager, service): cleanup of installation media, IoT app-data registration, the archive
+ * to the central repository, test events; and the update check, the service commands 200-203, a
+ * config.ini edit read back while running, a malformed value and an empty product matrix.
+ */
+using System;
+using System.Collections.Concurrent;
+using System.IO;
+using System.Linq;
+using MessageHubAgent;
+using MessageHubAgent.Messaging;
+using MessageHubCommon;
+using Newtonsoft.Json.Linq;
+using Quartz;
+using SoftwareManager.Tests;
+using sydavia.asdu.common;
+using sydavia.asdu.common.Security;
+using sydavia.asdu.contract.v1;
+using sydavia.asdu.jobs;
+using sydavia.common.Settings;
+using sydavia.historian.contract;
+using sydavia.historian.contract.Messaging.v1;
+using sydavia.historianclient;
+using sydavia.tests;
+using Xunit;
+using SoftwareTaskTypes = sydavia.asdu.common.Enums.SoftwareTaskTypes;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace ScheduledJobs.Tests
+{
+	public class ScheduledJobsTests : IClassFixture<SoftwareManagerService>
+	{
+		private static readonly TimeSpan Timeout = TimeSpan.FromSeconds(90);
+		private static readonly JobKey UpdateCheckJobKey = new JobKey("9b0ff55b-fc84-46db-975c-02710ce7fce2", typeof(UpdateCheckJob).FullName);
+		private readonly SoftwareManagerService _manager;
+
+		public ScheduledJobsTests(SoftwareManagerService manager)
+		{
+			_manager = manager;
+		}
+
+		private TrayApp TrayApp => _manager.TrayApp;
+
+		private AddEventMsgV1 EventSince(DateTime since, string category) =>
+			TrayApp.Next<AddEventMsgV1>("addevent", e => e.Category == category && e.Date >= since.AddSeconds(-1), Timeout).FirstOrDefault();
+
+		[Fact]
+		public void Command200_RunsEveryJobNow_CleanupRemovesMediaOfMissingSupersededAndFailedComponents()
+		{
+			var since = DateTime.Now;
+			_manager.Service.Send("200");
+
+			Assert.NotNull(EventSince(since, "Cleanup"));
+			Assert.NotNull(EventSince(since, "Update check"));
+			// Viewer 1.0 is superseded by the installed 2.0; Checker is downloaded, not installed; Editor's download failed.
+			Assert.False(Directory.Exists(SoftwareManagerService.Media("viewer1")));
+			Assert.False(Directory.Exists(SoftwareManagerService.Media("checker")));
+			Assert.False(Directory.Exists(SoftwareManagerService.Media("editor")));
+			// Viewer 2.0 and Tool are installed and newest.
+			Assert.True(File.Exists(SoftwareManagerService.Media("viewer2/setup.exe")));
+			Assert.True(File.Exists(SoftwareManagerService.Media("tool/setup.exe")));
+		}
+
+		[Fact]
+		public void IoTAppDataRegistration_WritesTheScheduleIntoTheFolderTheRegistryNames()
+		{
+			var schedule = Path.Combine(SoftwareManagerService.IotRoot, ASDUConstants.SydaviaConnectProductId, "schedule.json");
+			ProgramProcess.WaitFor(() => File.Exists(schedule), Timeout);
+
+			var json = JObject.Parse(File.ReadAllText(schedule));
+			Assert.Equal(ASDUConstants.SydaviaConnectProductId, (string)json["productId"]);
+			Assert.Equal("iot_2.iotApplicationConfig_1", (string)json["messageType"]);
+		}
+
+		[Fact]
+		public void CentralArchive_PushesMediaAppDataAndProductMatrixAtStart_AndAFileAfterItsDownload()
+		{
+			string Shared(string path) => Path.Combine(SoftwareManagerService.Share, path);
+			ProgramProcess.WaitFor(() => File.Exists(Shared("tool/setup.exe.hash")) && File.Exists(Shared("viewer2/setup.exe.hash")), Timeout);
+
+			Assert.Equal(new FileValidationTools().ComputeHash(Shared("tool/setup.exe")), File.ReadAllText(Shared("tool/setup.exe.hash")));
+			Assert.Equal("{}", File.ReadAllText(Shared($"AppData/{ASDUConstants.SydaviaConnectProductId}/config.json")));
+			Assert.NotEmpty(Directory.GetFiles(SoftwareManagerService.Share, "ProductMatrix_archive_*.db"));
+			// Only files of component versions are archived.
+			Assert.False(File.Exists(Shared("editor/setup.exe.err")));
+			Assert.False(File.Exists(Shared("checker/readme.txt")));
+
+			// After a download, the download job queues the archive of that one file.
+			Directory.CreateDirectory(SoftwareManagerService.Media("beta"));
+			File.WriteAllText(SoftwareManagerService.Media("beta/setup.exe"), "beta");
+			_manager.JobStoreClient.ScheduleJob(JobBuilder.Create<CentralizedRepositoryArchiveJob>().UsingJobData("componentId", ProductMatrix.Beta.ToString()).UsingJobData("componentVersion", "1.0").Build(),
+				TriggerBuilder.Create().StartNow().Build()).Wait();
+			ProgramProcess.WaitFor(() => File.Exists(Shared("beta/setup.exe.hash")), Timeout);
+			Assert.Equal("beta", File.ReadAllText(Shared("beta/setup.exe")));
+		}
+
+		[Fact]
+		public void TestEvents_AreRemovedAtStart_AndEachRunOfOneScheduledWithIdAndCntLogsAnEventAndCountsUp()
+		{
+			Assert.False(_manager.JobStoreClient.CheckExists(SoftwareManagerService.TestEventJobKey).Result);
+
+			var id = Guid.NewGuid();
+			_manager.JobStoreClient.ScheduleJob(JobBuilder.Create<CreateTestEventJob>().WithIdentity(SoftwareManagerService.TestEventJobKey).UsingJobData("Id", id.ToString()).UsingJobData("Cnt", 5).Build(),
+				// Past the 30 s in which the service looks at its store, so that the runs are not late and one follows the other.
+				TriggerBuilder.Create().StartAt(DateTimeOffset.Now.AddSeconds(35)).WithSimpleSchedule(s => s.WithIntervalInSeconds(5).WithRepeatCount(1)).Build()).Wait();
+
+			var events = TrayApp.Next<AddEventMsgV1>("addevent", e => e.ComponentId == id, Timeout, 2);
+			Assert.Equal(new[] { "5\r\n6\r\n6\r\nEnd", "6\r\n7\r\n7\r\nEnd" }, events.Select(e => e.Details));
+			Assert.Equal(2, LoggedTestEvents(id, 2));
+		}
+
+		[Fact]
+		public void UpdateCheck_LogsAnEventAndAnswersWithTheComponentList()
+		{
+			var since = DateTime.Now;
+			var answers = TrayApp.Next<HubMessageBase>("getfullcomponentlistresponse", m => true, TimeSpan.Zero).Count;
+			TrayApp.SendMessage(new BeginSoftwareActionMsgV1 { ActionType = SoftwareTaskTypes.UpdateCheck });
+
+			Assert.Equal(EventSeverity.Info, EventSince(since, "Update check")?.Severity);
+			var lists = TrayApp.Next<GetFullComponentsListResponseMsgV1>("getfullcomponentlistresponse", m => true, Timeout, answers + 1);
+			Assert.Contains(lists.Last().Components, c => c.ComponentId == ProductMatrix.Editor);
+		}
+
+		[Fact]
+		public void Commands201To203_LogTheScheduleAndRunTheUnattendedInstallSchedulerNowAndSoon()
+		{
+			const string run = "Running the unattended installer scheduler job";
+			int Runs() => _manager.Service.Output.ToString().Split(new[] { run }, StringSplitOptions.None).Length - 1;
+
+			_manager.Service.Send("201");
+			ProgramProcess.WaitFor(() => _manager.Service.Output.ToString().Contains("---Job Schedule---"), Timeout);
+			ProgramProcess.WaitFor(() => _manager.Service.Output.ToString().Contains("command 201 done"), Timeout);
+			Assert.Contains("Type:" + typeof(CleanupJob).FullName, _manager.Service.Output.ToString());
+
+			var before = Runs();
+			_manager.Service.Send("202");
+			ProgramProcess.WaitFor(() => Runs() == before + 1, Timeout);
+			_manager.Service.Send("203");
+			ProgramProcess.WaitFor(() => Runs() == before + 2, Timeout);
+		}
+
+		[Fact]
+		public void ConfigEdits_AreReadBackWhileRunning_AndAMalformedStartTimeFallsBackToMidnight()
+		{
+			var settings = new IniSettings(ASDUConstants.ASDUConfigFile);
+			TimeSpan? UpdateCheckTime() => _manager.JobStoreClient.GetTriggersOfJob(UpdateCheckJobKey).Result.SingleOrDefault()?.GetNextFireTimeUtc()?.ToLocalTime().TimeOfDay;
+
+			settings.WriteSetting("UpdateCheck", "StartTime", "05:30:00");
+			ProgramProcess.WaitFor(() => UpdateCheckTime() == new TimeSpan(5, 30, 0), Timeout);
+
+			settings.WriteSetting("UpdateCheck", "StartTime", "half past five");
+			ProgramProcess.WaitFor(() => UpdateCheckTime() == TimeSpan.Zero, Timeout);
+			Assert.False(_manager.Service.HasExited);
+		}
+
+		[Fact]
+		public void ComponentList_OfAProductMatrixWithoutComponents_IsEmpty()
+		{
+			SoftwareManagerService.Sql(ProductMatrix.DatabaseFile, "CREATE TABLE Saved AS SELECT * FROM SystemDefinitionComponentVersions", "DELETE FROM SystemDefinitionComponentVersions");
+			try
+			{
+				var answers = TrayApp.Next<HubMessageBase>("getfullcomponentlistresponse", m => true, TimeSpan.Zero).Count;
+				TrayApp.SendMessage(new GetFullComponentsListMsgV1());
+				var lists = TrayApp.Next<GetFullComponentsListResponseMsgV1>("getfullcomponentlistresponse", m => true, Timeout, answers + 1);
+				Assert.Empty(lists.Last().Components);
+			}
+			finally
+			{
+				SoftwareManagerService.Sql(ProductMatrix.DatabaseFile, "INSERT INTO SystemDefinitionComponentVersions SELECT * FROM Saved", "DROP TABLE Saved");
+			}
+		}
+
+		/// <summary>
+		/// How many test events of that component the event manager holds, as the tray app reads
+		/// them, once there are as many as expected or after 30 s.
+		/// </summary>
+		private static int LoggedTestEvents(Guid componentId, int expected)
+		{
+			using (var subscriber = new HistorianSubscriber("scheduledjobs-events", new SignalRMessageClientFactory()))
+			{
+				var pages = new BlockingCollection<int>();
+				subscriber.OnEventsReceived += (s, e) => pages.Add(e.Events.Count(h => h.ComponentId == componentId));
+				subscriber.Start();
+				// The unfiltered page a subscriber gets on connecting is left aside.
+				pages.TryTake(out _, TimeSpan.FromSeconds(30));
+				var count = 0;
+				var end = DateTime.UtcNow.AddSeconds(30);
+				while (count < expected && DateTime.UtcNow < end)
+				{
+					subscriber.RequestEvents("EventTest", null, null, EventSeverity.Debug, null, null);
+					pages.TryTake(out count, TimeSpan.FromSeconds(5));
+				}
+
+				return count;
+			}
+		}
+	}
+}

@@ -452,17 +452,17 @@ namespace sydavia.asdu.jobs
 
             // Setup the trigger specific per day of week. Each day has only one per week
 		    var config = _configService.UnattendedInstallSchedulerConfiguration;
-            // When auto-execute is off, every day receives a null hour, which removes that day's
+            // When auto-execute is off, every day receives a null time, which removes that day's
             // trigger; a day with no configured slot is cleared the same way.
             var enabled = config.AutoExecute;
 
-            Scheduler.UpdateWeeklyTrigger(jobDetail, DayOfWeek.Monday, enabled ? config.Monday?.Hours : null, $"Default - {DayOfWeek.Monday}");
-            Scheduler.UpdateWeeklyTrigger(jobDetail, DayOfWeek.Tuesday, enabled ? config.Tuesday?.Hours : null, $"Default - {DayOfWeek.Tuesday}");
-            Scheduler.UpdateWeeklyTrigger(jobDetail, DayOfWeek.Wednesday, enabled ? config.Wednesday?.Hours : null, $"Default - {DayOfWeek.Wednesday}");
-            Scheduler.UpdateWeeklyTrigger(jobDetail, DayOfWeek.Thursday, enabled ? config.Thursday?.Hours : null, $"Default - {DayOfWeek.Thursday}");
-            Scheduler.UpdateWeeklyTrigger(jobDetail, DayOfWeek.Friday, enabled ? config.Friday?.Hours : null, $"Default - {DayOfWeek.Friday}");
-            Scheduler.UpdateWeeklyTrigger(jobDetail, DayOfWeek.Saturday, enabled ? config.Saturday?.Hours : null, $"Default - {DayOfWeek.Saturday}");
-            Scheduler.UpdateWeeklyTrigger(jobDetail, DayOfWeek.Sunday, enabled ? config.Sunday?.Hours : null, $"Default - {DayOfWeek.Sunday}");
+            Scheduler.UpdateWeeklyTrigger(jobDetail, DayOfWeek.Monday, enabled ? config.Monday : null, $"Default - {DayOfWeek.Monday}");
+            Scheduler.UpdateWeeklyTrigger(jobDetail, DayOfWeek.Tuesday, enabled ? config.Tuesday : null, $"Default - {DayOfWeek.Tuesday}");
+            Scheduler.UpdateWeeklyTrigger(jobDetail, DayOfWeek.Wednesday, enabled ? config.Wednesday : null, $"Default - {DayOfWeek.Wednesday}");
+            Scheduler.UpdateWeeklyTrigger(jobDetail, DayOfWeek.Thursday, enabled ? config.Thursday : null, $"Default - {DayOfWeek.Thursday}");
+            Scheduler.UpdateWeeklyTrigger(jobDetail, DayOfWeek.Friday, enabled ? config.Friday : null, $"Default - {DayOfWeek.Friday}");
+            Scheduler.UpdateWeeklyTrigger(jobDetail, DayOfWeek.Saturday, enabled ? config.Saturday : null, $"Default - {DayOfWeek.Saturday}");
+            Scheduler.UpdateWeeklyTrigger(jobDetail, DayOfWeek.Sunday, enabled ? config.Sunday : null, $"Default - {DayOfWeek.Sunday}");
         }
 
         /// <summary>

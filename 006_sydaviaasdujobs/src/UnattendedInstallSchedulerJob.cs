@@ -67,8 +67,8 @@ namespace sydavia.asdu.jobs
                 Log.Info("Scheduling unattended installation for: " + component.Title + " " + component.Version);
 
                 Dictionary<string, object> parameters = GetBaseJobParams();
-                parameters.Add("componentId", component.ComponentId);
-                parameters.Add("componentVersion", component.Version);
+                parameters["componentId"] = component.ComponentId;
+                parameters["componentVersion"] = component.Version;
                 // Each chain runs download, then silent install, then an install check that logs
                 // whether the install took effect.
                 var jobId = SchedulerHubAgent.Scheduler.ScheduleChainedJobs(new []{ typeof(DownloadJob), typeof(UnattendedInstallJob), typeof(InstallCheckJob)}, parameters, delay);

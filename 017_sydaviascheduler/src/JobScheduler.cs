@@ -70,7 +70,7 @@ namespace sydavia.scheduler
             return job;
         }
 
-        public void UpdateWeeklyTrigger(IJobDetail jobDetail, DayOfWeek day, int? hour = null,
+        public void UpdateWeeklyTrigger(IJobDetail jobDetail, DayOfWeek day, TimeSpan? time = null,
             string description = null)
         {
             // The trigger name joins the job key text and the day, so each job has at most one
@@ -80,14 +80,14 @@ namespace sydavia.scheduler
 
             Log?.Debug($"Removing scheduled job trigger: {triggerKey.Name} {triggerKey.Group}");
 
-            // A null hour only removes the day's existing trigger, which lets callers clear a
+            // A null time only removes the day's existing trigger, which lets callers clear a
             // weekday.
-            if (hour == null)
+            if (time == null)
                 return;
 
             var triggerBuilder = TriggerBuilder.Create().WithIdentity(triggerKey)
                 .WithSchedule(CronScheduleBuilder
-                    .WeeklyOnDayAndHourAndMinute(day, hour.Value, 0)
+                    .WeeklyOnDayAndHourAndMinute(day, time.Value.Hours, time.Value.Minutes)
                     .WithMisfireHandlingInstructionDoNothing())
                 .ForJob(jobDetail.Key);
 

@@ -14,7 +14,7 @@ namespace sydavia.scheduler.common
     /// a trigger, so the job it names must already exist in the scheduler; the trigger-only
     /// overload relies on that pairing. AddDurableJob returns the IJobDetail rather than an id, and
     /// per its summary the job persists only after being triggered once after Start.
-    /// UpdateWeeklyTrigger leaves hour and description optional as null, so callers may change just
+    /// UpdateWeeklyTrigger leaves time and description optional as null, so callers may change just
     /// the day. GetJobDetail may return null for an unknown id, so check JobExists or test the
     /// result first.
     /// </summary>
@@ -127,13 +127,13 @@ namespace sydavia.scheduler.common
         void TriggerJob(JobKey jobKey);
 
         /// <summary>
-        /// Updates the weekly trigger based on the job detail, day, and hour.
+        /// Updates the weekly trigger based on the job detail, day, and time of day.
         /// </summary>
         /// <param name="jobDetail">The job detail</param>
         /// <param name="day">The new day</param>
-        /// <param name="hour">The new hour</param>
+        /// <param name="time">The new time of day (hour and minute)</param>
         /// <param name="description">Custom description</param>
-        void UpdateWeeklyTrigger(IJobDetail jobDetail, DayOfWeek day, int? hour = null, string description = null);
+        void UpdateWeeklyTrigger(IJobDetail jobDetail, DayOfWeek day, TimeSpan? time = null, string description = null);
 
         /// <summary>
         /// Removes a trigger by its trigger key.

@@ -2,19 +2,22 @@
  * The hub and the software manager service under Mono (file-share mode) with a product matrix of
  * components to install, a signed test installer (a small managed program that writes the file its
  * component's installation signature looks for, with the arguments it was given), [AutoInstall]
- * set to a minute soon after the start, and a stand-in for the tray app that keeps every message.
+ * set to a minute soon after the start, a downloaded new component whose installer is not signed, and a stand-in for the tray app that keeps every message.
  * The settings, product matrix and job store it changes are put back as they were.
  */
 using System;
 using System.CodeDom.Compiler;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.Collections.Specialized;
 using System.IO;
 using System.Linq;
 using MessageHubAgent;
 using MessageHubAgent.Messaging;
 using MessageHubCommon;
 using Microsoft.CSharp;
+using Quartz;
+using Quartz.Impl;
 using sydavia.asdu.common;
 using sydavia.asdu.common.Security;
 using sydavia.asdu.db.productmatrix;
@@ -100,6 +103,8 @@ namespace Install.Tests
 		/// <summary>New components: Editor downloaded, Paint only in the share.</summary>
 		public static readonly Component Editor = new Component(5, "Editor", silent: false);
 		public static readonly Component Paint = new Component(6, "Paint", silent: false);
+		/// <summary>A new component downloaded with an unsigned installer.</summary>
+		public static readonly Component Unsigned = new Component(7, "Unsigned");
 
 		private readonly Dictionary<string, byte[]> _savedFiles = new Dictionary<string, byte[]>();
 		private readonly Signer _signer;
@@ -114,7 +119,8 @@ namespace Install.Tests
 			foreach (var file in new[] { ASDUConstants.ASDUConfigFile, JobStore, Matrix, Matrix + "-wal", Matrix + "-shm" })
 				_savedFiles[file] = File.Exists(file) ? File.ReadAllBytes(file) : null;
 			_signer = new Signer(Folder);
-			var installer = _signer.Sign(CompileInstaller());
+			var unsigned = CompileInstaller();
+			var installer = _signer.Sign(unsigned);
 			foreach (var component in new[] { Viewer, Tool, Driver, Notes, Paint })
 			{
 				var file = Path.Combine(Share, component.Location);
@@ -124,6 +130,8 @@ namespace Install.Tests
 			}
 			Directory.CreateDirectory(Path.GetDirectoryName(Editor.DownloadedFile));
 			File.WriteAllBytes(Editor.DownloadedFile, installer);
+			Directory.CreateDirectory(Path.GetDirectoryName(Unsigned.DownloadedFile));
+			File.WriteAllBytes(Unsigned.DownloadedFile, unsigned);
 			WriteProductMatrix();
 
 			File.Delete(JobStore);
@@ -151,6 +159,22 @@ namespace Install.Tests
 		/// </summary>
 		public T Expect<T>(string name, Func<T, bool> match, TimeSpan timeout) where T : HubMessageBase =>
 			TrayApp.Next(name, match, timeout) ?? throw new Exception($"No {name} came. Service output:\n{Service.Output}");
+
+		/// <summary>
+		/// Stores the job to run now in the service's job store through a scheduler that is never started;
+		/// the service's scheduler runs it (it looks at its store at least every 30 s).
+		/// </summary>
+		public void RunNow(IJobDetail job)
+		{
+			var properties = new NameValueCollection();
+			foreach (var line in File.ReadAllLines(Path.Combine(ProgramProcess.RepositoryRoot, "019_sydaviaschedulerservicehost/quartz.config")))
+				if (!line.StartsWith("#") && line.Contains("="))
+					properties[line.Substring(0, line.IndexOf('=')).Trim()] = line.Substring(line.IndexOf('=') + 1).Trim();
+			properties["quartz.dataSource.SchedulerTaskStore.connectionString"] = $"Data Source={JobStore};Version=3;";
+			var store = new StdSchedulerFactory(properties).GetScheduler().Result;
+			store.ScheduleJob(job, TriggerBuilder.Create().StartNow().Build()).Wait();
+			store.Shutdown().Wait();
+		}
 
 		/// <summary>
 		/// A managed program that writes its arguments into the file named by the first one.
@@ -181,7 +205,7 @@ namespace Install.Tests
 				system.ComponentVersions.Add(Version(definition, "1.0", installed, null, 0));
 				system.ComponentVersions.Add(Version(definition, "2.0", component.Marker, component, ++order));
 			}
-			foreach (var component in new[] { Editor, Paint })
+			foreach (var component in new[] { Editor, Paint, Unsigned })
 				system.ComponentVersions.Add(Version(new ComponentDefinition { Id = component.Id, Name = component.Name, Type = "Application", Company = "Tests" }, "1.0", component.Marker, component, 0));
 
 			Directory.CreateDirectory(ASDUConstants.ASDUDataPath);

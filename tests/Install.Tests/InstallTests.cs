@@ -2,16 +2,21 @@
  * Installing through the real programs: the tray app's beginsoftwareaction Install (InstallJob),
  * the unattended install at the [AutoInstall] time (UnattendedInstallSchedulerJob's chains of
  * download, UnattendedInstallJob and install check), the answers to its reminder
- * (autoinstallnotificationresponse) and the notifications NotifyJob sends.
+ * (autoinstallnotificationresponse), the notifications NotifyJob sends, the install check's
+ * automatic downloads at the [Downloads] start time and an unattended install of an unsigned installer.
  */
 using System;
 using System.Collections.Generic;
 using System.Data.SQLite;
 using System.IO;
 using System.Linq;
+using System.Threading;
+using Quartz;
 using sydavia.asdu.common;
 using sydavia.asdu.common.Enums;
 using sydavia.asdu.contract.v1;
+using sydavia.asdu.jobs;
+using sydavia.common.Settings;
 using sydavia.historian.contract;
 using sydavia.historian.contract.Messaging.v1;
 using sydavia.tests;
@@ -53,6 +58,42 @@ namespace Install.Tests
 			var notification = _service.Expect<NotificationMsgV1>("notificationmessage", m => m.Title == "Updates available", Timeout);
 			Assert.Equal((SoftwareNotificationType.Success, "There are updates available for download", SoftwareTaskTypes.ShowMainWindow),
 				(notification.NotificationType, notification.NotificationMessage, notification.NextTask));
+		}
+
+		[Fact]
+		public void InstallCheck_AtTheDownloadStartTime_DownloadsTheAvailableUpdates_AndSaysUpdatesAreAvailable()
+		{
+			var notes = InstallService.Notes;
+			// The check must run within the start minute.
+			if (DateTime.Now.Second > 40) Thread.Sleep(TimeSpan.FromSeconds(61 - DateTime.Now.Second));
+			var earlierNotices = 0;
+			_service.TrayApp.Next<NotificationMsgV1>("notificationmessage", m => m.Title == "Updates available" && ++earlierNotices < 0, TimeSpan.Zero);
+			SetDownloads("True", DateTime.Now.ToString("HH:mm:00"));
+			try
+			{
+				_service.TrayApp.SendMessage(new GetFullComponentsListMsgV1());
+
+				_service.Expect<AddEventMsgV1>("addevent", e => e.Category == "Automatic download" && e.Summary == notes.Name, Timeout);
+				ProgramProcess.WaitFor(() => File.Exists(notes.DownloadedFile), Timeout);
+				// A notice after those already received.
+				_service.Expect<NotificationMsgV1>("notificationmessage", m => m.Title == "Updates available" && --earlierNotices < 0, Timeout);
+			}
+			finally
+			{
+				SetDownloads("False", "00:00:00");
+			}
+		}
+
+		[Fact]
+		public void UnattendedInstall_OfAnUnsignedInstaller_DoesNotStartIt_AndReportsAnError()
+		{
+			var unsigned = InstallService.Unsigned;
+			_service.RunNow(JobBuilder.Create<UnattendedInstallJob>().UsingJobData("componentId", unsigned.Id.ToString()).UsingJobData("componentVersion", "1.0").Build());
+
+			var notification = _service.Expect<NotificationMsgV1>("notificationmessage", m => m.ComponentId == unsigned.Id, TimeSpan.FromSeconds(90));
+			Assert.Equal((SoftwareNotificationType.Error, "Install", "Component install failed:  Unsigned"), (notification.NotificationType, notification.Title, notification.NotificationMessage));
+			_service.Expect<AddEventMsgV1>("addevent", e => e.ComponentId == unsigned.Id && e.Severity == EventSeverity.Error, Timeout);
+			Assert.False(File.Exists(unsigned.Marker));
 		}
 
 		[Fact]
@@ -106,6 +147,22 @@ namespace Install.Tests
 			var reminder = _service.Expect<AutoInstallNotificationMsgV1>("autoinstallnotification", m => m.NotificationMessage == $"{component.Name} 2.0 will be installed automatically.", wait > Timeout ? wait : Timeout);
 			Assert.Equal("Automatic installation", reminder.Title);
 			return reminder.ChainedJobId;
+		}
+
+		/// <summary>
+		/// Sets [Downloads] AutoExecute and StartTime. The service re-reads config.ini when its write time
+		/// changes, so the whole file is swapped in first, then touched: the service reads it once, complete.
+		/// </summary>
+		private static void SetDownloads(string autoExecute, string startTime)
+		{
+			var file = ASDUConstants.ASDUConfigFile;
+			File.Copy(file, file + ".new", true);
+			var settings = new IniSettings(file + ".new");
+			settings.WriteSetting("Downloads", "AutoExecute", autoExecute);
+			settings.WriteSetting("Downloads", "StartTime", startTime);
+			File.Replace(file + ".new", file, null);
+			File.SetLastWriteTimeUtc(file, DateTime.UtcNow);
+			Thread.Sleep(2000);
 		}
 
 		private static int ChainJobs(string chain) =>

@@ -16,7 +16,6 @@ using sydavia.asdu.common;
 using sydavia.asdu.common.Enums;
 using sydavia.asdu.contract.v1;
 using sydavia.asdu.jobs;
-using sydavia.common.Settings;
 using sydavia.historian.contract;
 using sydavia.historian.contract.Messaging.v1;
 using sydavia.tests;
@@ -149,21 +148,12 @@ namespace Install.Tests
 			return reminder.ChainedJobId;
 		}
 
-		/// <summary>
-		/// Sets [Downloads] AutoExecute and StartTime. The service re-reads config.ini when its write time
-		/// changes, so the whole file is swapped in first, then touched: the service reads it once, complete.
-		/// </summary>
-		private static void SetDownloads(string autoExecute, string startTime)
-		{
-			var file = ASDUConstants.ASDUConfigFile;
-			File.Copy(file, file + ".new", true);
-			var settings = new IniSettings(file + ".new");
-			settings.WriteSetting("Downloads", "AutoExecute", autoExecute);
-			settings.WriteSetting("Downloads", "StartTime", startTime);
-			File.Replace(file + ".new", file, null);
-			File.SetLastWriteTimeUtc(file, DateTime.UtcNow);
-			Thread.Sleep(2000);
-		}
+		private static void SetDownloads(string autoExecute, string startTime) =>
+			SettingsFile.Edit(ASDUConstants.ASDUConfigFile, settings =>
+			{
+				settings.WriteSetting("Downloads", "AutoExecute", autoExecute);
+				settings.WriteSetting("Downloads", "StartTime", startTime);
+			});
 
 		private static int ChainJobs(string chain) =>
 			Query("SELECT COUNT(*) FROM QRTZ_JOB_DETAILS WHERE JOB_GROUP = @g", chain, r => r.GetInt32(0)).Single();

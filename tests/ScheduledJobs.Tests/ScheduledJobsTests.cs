@@ -18,7 +18,6 @@ using sydavia.asdu.common;
 using sydavia.asdu.common.Security;
 using sydavia.asdu.contract.v1;
 using sydavia.asdu.jobs;
-using sydavia.common.Settings;
 using sydavia.historian.contract;
 using sydavia.historian.contract.Messaging.v1;
 using sydavia.historianclient;
@@ -144,13 +143,12 @@ namespace ScheduledJobs.Tests
 		[Fact]
 		public void ConfigEdits_AreReadBackWhileRunning_AndAMalformedStartTimeFallsBackToMidnight()
 		{
-			var settings = new IniSettings(ASDUConstants.ASDUConfigFile);
 			TimeSpan? UpdateCheckTime() => _manager.JobStoreClient.GetTriggersOfJob(UpdateCheckJobKey).Result.SingleOrDefault()?.GetNextFireTimeUtc()?.ToLocalTime().TimeOfDay;
 
-			settings.WriteSetting("UpdateCheck", "StartTime", "05:30:00");
+			SettingsFile.Edit(ASDUConstants.ASDUConfigFile, settings => settings.WriteSetting("UpdateCheck", "StartTime", "05:30:00"));
 			ProgramProcess.WaitFor(() => UpdateCheckTime() == new TimeSpan(5, 30, 0), Timeout);
 
-			settings.WriteSetting("UpdateCheck", "StartTime", "half past five");
+			SettingsFile.Edit(ASDUConstants.ASDUConfigFile, settings => settings.WriteSetting("UpdateCheck", "StartTime", "half past five"));
 			ProgramProcess.WaitFor(() => UpdateCheckTime() == TimeSpan.Zero, Timeout);
 			Assert.False(_manager.Service.HasExited);
 		}

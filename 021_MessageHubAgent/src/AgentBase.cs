@@ -98,7 +98,6 @@ namespace MessageHubAgent
 		{
 			if (_disposed || !disposing) return;
 			_disposed = true;
-			MessageClient.Stop();
 			MessageClient.Dispose();
 		}
 	}

@@ -73,9 +73,10 @@ namespace sydavia.asdu.installation
             // present; otherwise the normal arguments are used.
             installProcess.StartInfo.Arguments = preferUnattendedMode && !string.IsNullOrWhiteSpace(runcmd.CommandSilent) ? runcmd.CommandSilent : runcmd.Command;
             installProcess.StartInfo.WorkingDirectory = directory?.FullName ?? "";
-            // The file is named relative to the working directory (shell execute finds it there on
-            // Windows, Mono does not).
-            installProcess.StartInfo.FileName = Path.Combine(installProcess.StartInfo.WorkingDirectory, command.File);
+            // A file in the working directory is named with it (shell execute finds it there on
+            // Windows, Mono does not); any other file, such as msiexec, is started as given.
+            var fileInFolder = Path.Combine(installProcess.StartInfo.WorkingDirectory, command.File);
+            installProcess.StartInfo.FileName = File.Exists(fileInFolder) ? fileInFolder : command.File;
             installProcess.EnableRaisingEvents = true;
             installProcess.Start();
             // This polls once per second and blocks the caller with no timeout until the process

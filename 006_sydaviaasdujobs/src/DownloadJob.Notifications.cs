@@ -25,7 +25,7 @@ namespace sydavia.asdu.jobs
                 ? JsonConvert.DeserializeObject<MessageParams>(jobData.GetString("message"))
                 : null;
 
-            if (Enum.TryParse(jobData.GetString("nextSoftwareState"), out SoftwareStates nextState))
+            if (jobData.TryGetString("nextSoftwareState", out var nextSoftwareState) && Enum.TryParse(nextSoftwareState, out SoftwareStates nextState))
             {
                 SchedulerHubAgent.SoftwareStateChanged(ComponentId, Version, nextState, requestingUserMessage);
             }

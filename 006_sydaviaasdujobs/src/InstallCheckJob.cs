@@ -26,12 +26,14 @@ namespace sydavia.asdu.jobs
     public class InstallCheckJob : ASDUJob
     {      
         private readonly ASDUDownloadConfiguration _downloadConfig;
+        private readonly ASDUDownloadConfiguration _updateConfig;
         private readonly IInstallChecker _installChecker;
         private readonly System.Func<IProductMatrixReader> _readerFactory;
         public InstallCheckJob(ISchedulerConfigurationService configurationService, IInstallChecker installChecker, IASDUSchedulerAgent schedulerAgent, IHistorianPublisher historianPublisher, System.Func<IProductMatrixReader> readerFactory) : base(schedulerAgent, historianPublisher)
         {
             _installChecker = installChecker;
             _downloadConfig = configurationService.DownloadConfiguration;
+            _updateConfig = configurationService.UpdateCheckConfiguration;
             _readerFactory = readerFactory;
         }
 
@@ -67,11 +69,11 @@ namespace sydavia.asdu.jobs
                 if (_downloadConfig.AutoExecute)
                 {
                     // Only the hour and minute are compared, so auto-downloads are queued only
-                    // when this job runs inside the [Downloads] start minute; any other run just
+                    // when this job runs inside the configured start minute; any other run just
                     // logs and waits. If the job fires twice in that minute, components still in
                     // UpdatesAvailable are queued twice.
-                    if (DateTime.Now.TimeOfDay.Hours == _downloadConfig.StartTime.Hours &&
-                        DateTime.Now.TimeOfDay.Minutes == _downloadConfig.StartTime.Minutes)
+                    if (DateTime.Now.TimeOfDay.Hours == _updateConfig.StartTime.Hours &&
+                        DateTime.Now.TimeOfDay.Minutes == _updateConfig.StartTime.Minutes)
                     {
                         // Updates not yet downloaded only. The queued DownloadJob gets
                         // DownloadedUpdatesAvailable as the next state.
@@ -101,7 +103,7 @@ namespace sydavia.asdu.jobs
                     }
                     else
                     {
-                        Log.Info($"Automatic downloads will be scheduled at the next download start time: {_downloadConfig.StartTime}");
+                        Log.Info($"Automatic downloads will be scheduled at next update check time: {_updateConfig.StartTime}");
                     }
                 }
 

@@ -244,9 +244,9 @@ namespace sydavia.asdu.jobs
         /// <summary>
         /// Job data values are strings: an absent next state becomes an empty string, and the
         /// originating message is stored as JSON so the job can answer on the same header and
-        /// context.
+        /// context. Returns the queued job's action id, or null when no job is queued.
         /// </summary>
-        private void ScheduleImmediateTask(SoftwareTaskTypes actionType, Guid componentId, string componentVersion, SoftwareStates? nextState = null,  MessageParams msg = null)
+        private string ScheduleImmediateTask(SoftwareTaskTypes actionType, Guid componentId, string componentVersion, SoftwareStates? nextState = null,  MessageParams msg = null)
 		{
 			var dataMap = new Dictionary<string, object>
 			{
@@ -262,19 +262,15 @@ namespace sydavia.asdu.jobs
             switch (actionType)
             {
 				case SoftwareTaskTypes.UpdateCheck:
-					Scheduler.AddJob<UpdateCheckJob>(dataMap, TimeSpan.Zero);
-					break;
+					return Scheduler.AddJob<UpdateCheckJob>(dataMap, TimeSpan.Zero);
 				case SoftwareTaskTypes.Download:
-					Scheduler.AddJob<DownloadJob>(dataMap, TimeSpan.Zero);
-					break;
+					return Scheduler.AddJob<DownloadJob>(dataMap, TimeSpan.Zero);
 				case SoftwareTaskTypes.Install:
-					Scheduler.AddJob<InstallJob>(dataMap, TimeSpan.Zero);
-					break;
+					return Scheduler.AddJob<InstallJob>(dataMap, TimeSpan.Zero);
 				case SoftwareTaskTypes.InstallCheck:
-					Scheduler.AddJob<InstallCheckJob>(dataMap, TimeSpan.Zero);
-					break;
+					return Scheduler.AddJob<InstallCheckJob>(dataMap, TimeSpan.Zero);
 				default:
-					break;
+					return null;
             }
 		}
 
@@ -286,7 +282,10 @@ namespace sydavia.asdu.jobs
 			{
 				case "beginsoftwareaction":
 					var beginAction = msg.GetMessage<BeginSoftwareActionMsgV1>();
-					ScheduleImmediateTask(beginAction.ActionType, beginAction.ComponentId, beginAction.ComponentVersion, beginAction.NextSoftwareState, msg);
+					var actionId = ScheduleImmediateTask(beginAction.ActionType, beginAction.ComponentId, beginAction.ComponentVersion, beginAction.NextSoftwareState, msg);
+					// A download or an install answers its sender with the action id that cancel uses.
+					if (beginAction.ActionType == SoftwareTaskTypes.Download || beginAction.ActionType == SoftwareTaskTypes.Install)
+						SendMessage(msg.Header.CreateResponseHeader(), new BeginSoftwareActionResponseMsgV1 { ComponentId = beginAction.ComponentId, ComponentVersion = beginAction.ComponentVersion, ActionId = new Guid(actionId) }, msg.Context);
 					break;
 				case "getfullcomponentlist":
 					ScheduleImmediateTask(SoftwareTaskTypes.InstallCheck, Guid.Empty, string.Empty, null, msg);

@@ -8,11 +8,14 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Threading;
+using Newtonsoft.Json.Linq;
+using sydavia.asdu.common;
 using sydavia.asdu.common.Security;
 using sydavia.asdu.dataservice;
 using sydavia.bellaro.dam;
 using sydavia.asdu.common.Enums;
 using sydavia.asdu.contract.v1;
+using sydavia.asdu.ui.Model;
 using sydavia.cloud.common.Enum;
 using sydavia.historian.contract;
 using sydavia.historian.contract.Messaging.v1;
@@ -88,6 +91,9 @@ namespace Download.Tests
 
 			Assert.NotNull(TrayApp.Next<SoftwareProgressMsgV1>("softwareprogress", m => m.ComponentId == Repositories.FromS3.Id, Expect.Timeout));
 			TrayApp.Downloaded(Repositories.FromS3);
+			// Only the missing bytes were asked of S3.
+			var get = File.ReadLines(Repositories.S3Requests).Select(JObject.Parse).Last(r => (string)r["method"] == "GET" && ((string)r["url"]).Contains(Repositories.FromS3.Location));
+			Assert.Equal("bytes=100000-", (string)get["headers"]["Range"]);
 		}
 
 		[Fact]
@@ -115,10 +121,12 @@ namespace Download.Tests
 		public void Cancel_StopsARunningDownload()
 		{
 			_manager.BeginDownload(Repositories.Slow);
-			var progress = TrayApp.Next<SoftwareProgressMsgV1>("softwareprogress", m => m.ComponentId == Repositories.Slow.Id, Expect.Timeout);
-			Assert.NotNull(progress);
+			// The action id comes from the service's reply to the request.
+			var begun = TrayApp.Next<BeginSoftwareActionResponseMsgV1>("beginsoftwareactionresponse", m => m.ComponentId == Repositories.Slow.Id, Expect.Timeout);
+			Assert.NotNull(begun);
+			Assert.NotNull(TrayApp.Next<SoftwareProgressMsgV1>("softwareprogress", m => m.ComponentId == Repositories.Slow.Id, Expect.Timeout));
 
-			TrayApp.SendMessage(new CancelSoftwareActionMsgV1 { ActionId = progress.ActionId });
+			TrayApp.SendMessage(new CancelSoftwareActionMsgV1 { ActionId = begun.ActionId });
 
 			Assert.Equal("Download cancelled", TrayApp.Event(Repositories.Slow, EventSeverity.Info).Summary);
 			// The job ends without a file or a partial one, and without an error report: the user asked for it.
@@ -190,15 +198,21 @@ namespace Download.Tests
 		public void Download_FallsBackToTheTrayAppsCopy_WhenTheShareLacksTheFile()
 		{
 			var component = Repositories.FromTrayApp;
+			// The tray app's own handler answers; the share it reads (config.ini's) gets the file
+			// once the service has failed to find it there and asks, as the user reaches a share
+			// the service cannot.
+			var handler = new UserModeSystemIoRepositoryMessageHandler(new IniSchedulerConfigurationService(), TrayApp.SendMessage);
+			TrayApp.Handlers["usermodepullproceed"] = handler.UserModePullProceed;
+			TrayApp.Handlers["usermodepullcancel"] = handler.UserModePullCancel;
+			TrayApp.Handlers["usermodepull"] = message =>
+			{
+				var shared = Path.Combine(Repositories.Share, component.Location);
+				Directory.CreateDirectory(Path.GetDirectoryName(shared));
+				File.WriteAllBytes(shared, component.File);
+				File.WriteAllText(shared + ".hash", Repositories.Md5(component.File));
+				return handler.UserModePull(message);
+			};
 			_manager.BeginDownload(component);
-
-			// Answered as the tray app does: the hash to confirm, then (once the service proceeds) the copy and its result.
-			var pull = TrayApp.Next<UserModePullMsgV1>("usermodepull", m => m.SourceName == component.Location, Expect.Timeout);
-			Assert.NotNull(pull);
-			TrayApp.SendMessage(new UserModePullMsgResponseV1 { RequestId = pull.RequestId, Response = PullResponseType.Proceed, Hash = Repositories.Md5(component.File) });
-			Assert.NotNull(TrayApp.Next<UserModePullProceedMsgV1>("usermodepullproceed", m => m.RequestId == pull.RequestId && m.Proceed, Expect.Timeout));
-			File.WriteAllBytes(pull.DestinationFilePath, component.File);
-			TrayApp.SendMessage(new UserModePullMsgResponseV1 { RequestId = pull.RequestId, Response = PullResponseType.Complete, CompleteResult = RepositoryOperationResult.Success });
 
 			TrayApp.Downloaded(component);
 		}

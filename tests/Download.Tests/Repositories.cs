@@ -35,6 +35,7 @@ namespace Download.Tests
 		public static readonly string Downloads = ASDUConstants.ASDUDownloadPath;
 		public static readonly string Share = Path.Combine(Folder, "share");
 		public static readonly string Web = Path.Combine(Folder, "web");
+		public static readonly string S3Requests = Path.Combine(Folder, "s3-requests.jsonl");
 		public static readonly string CredentialsFile = Path.Combine(ASDUConstants.ASDURootPath, ".aws", "profile");
 
 		/// <summary>The components: where each one's file lives.</summary>
@@ -70,6 +71,9 @@ namespace Download.Tests
 
 			var s3Port = FreePort();
 			S3Endpoint = $"http://127.0.0.1:{s3Port}";
+			// moto records each request it serves, headers included, in this file.
+			Environment.SetEnvironmentVariable("MOTO_ENABLE_RECORDING", "True");
+			Environment.SetEnvironmentVariable("MOTO_RECORDER_FILEPATH", S3Requests);
 			_moto = Start("moto_server", $"-H 127.0.0.1 -p {s3Port}");
 			ProgramProcess.WaitFor(() => Answers(S3Endpoint), TimeSpan.FromSeconds(60));
 			// The S3 client of the service reads its endpoint from this variable (AWS SDK 3.7).

@@ -33,9 +33,18 @@ namespace Download.Tests
 
 		public BlockingCollection<MessageParams> Inbox { get; } = new BlockingCollection<MessageParams>();
 
+		/// <summary>
+		/// Handlers of the tray app's own, by message name, that answer a message after it is kept.
+		/// </summary>
+		public Dictionary<string, Func<MessageParams, HubMessageBase>> Handlers { get; } = new Dictionary<string, Func<MessageParams, HubMessageBase>>();
+
 		protected override Dictionary<string, Func<MessageParams, HubMessageBase>> Messages => null;
 
-		protected override void ReceivedMessage(MessageParams msg) => Inbox.Add(msg);
+		protected override void ReceivedMessage(MessageParams msg)
+		{
+			Inbox.Add(msg);
+			if (Handlers.TryGetValue(msg.MsgBase.Message, out var handler)) handler(msg);
+		}
 
 		/// <summary>
 		/// The first message of that name that matches, waiting up to the timeout; null if none came.

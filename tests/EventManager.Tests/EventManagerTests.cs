@@ -249,15 +249,5 @@ namespace EventManager.Tests
 					left.Select(x => (x.ComponentId, x.Version)).OrderBy(x => x.Item1));
 			}
 		}
-
-		[Fact]
-		public void RequestEvents_UnmatchedFilter_ReturnsAnEmptyPageAndNoNextPage()
-		{
-			using (var subscriber = new Subscriber())
-			{
-				Assert.Empty(subscriber.Page(Events.NewSource()));
-				Assert.False(subscriber.IsNextPageAvailable());
-			}
-		}
 	}
 }

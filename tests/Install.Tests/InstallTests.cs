@@ -3,7 +3,7 @@
  * the unattended install at the [AutoInstall] time (UnattendedInstallSchedulerJob's chains of
  * download, UnattendedInstallJob and install check), the answers to its reminder
  * (autoinstallnotificationresponse), the notifications NotifyJob sends, the install check's
- * automatic downloads at the [Downloads] start time and an unattended install of an unsigned installer.
+ * automatic downloads at the [UpdateCheck] start time and an unattended install of an unsigned installer.
  */
 using System;
 using System.Collections.Generic;
@@ -60,26 +60,22 @@ namespace Install.Tests
 		}
 
 		[Fact]
-		public void InstallCheck_AtTheDownloadStartTime_DownloadsTheAvailableUpdates_AndSaysUpdatesAreAvailable()
+		public void InstallCheck_AtTheUpdateCheckStartTime_DownloadsTheAvailableUpdates()
 		{
 			var notes = InstallService.Notes;
 			// The check must run within the start minute.
 			if (DateTime.Now.Second > 40) Thread.Sleep(TimeSpan.FromSeconds(61 - DateTime.Now.Second));
-			var earlierNotices = 0;
-			_service.TrayApp.Next<NotificationMsgV1>("notificationmessage", m => m.Title == "Updates available" && ++earlierNotices < 0, TimeSpan.Zero);
-			SetDownloads("True", DateTime.Now.ToString("HH:mm:00"));
+			SetAutoDownload("True", DateTime.Now.ToString("HH:mm:00"));
 			try
 			{
 				_service.TrayApp.SendMessage(new GetFullComponentsListMsgV1());
 
 				_service.Expect<AddEventMsgV1>("addevent", e => e.Category == "Automatic download" && e.Summary == notes.Name, Timeout);
 				ProgramProcess.WaitFor(() => File.Exists(notes.DownloadedFile), Timeout);
-				// A notice after those already received.
-				_service.Expect<NotificationMsgV1>("notificationmessage", m => m.Title == "Updates available" && --earlierNotices < 0, Timeout);
 			}
 			finally
 			{
-				SetDownloads("False", "00:00:00");
+				SetAutoDownload("False", "00:00:00");
 			}
 		}
 
@@ -106,6 +102,8 @@ namespace Install.Tests
 			// The chain starts two minutes after the reminder.
 			_service.Expect<SoftwareStateChangedMsgV1>("softwarestatechanged", m => m.ComponentId == viewer.Id && m.State == SoftwareStates.Installed, TimeSpan.FromMinutes(4));
 			Assert.True(File.Exists(viewer.DownloadedFile));
+			// The chain's download step finishes as a requested download does.
+			_service.Expect<AddEventMsgV1>("addevent", e => e.ComponentId == viewer.Id && e.Category == "Download" && e.Details == "Viewer 2.0 downloaded successfully. Click to begin installation.", Timeout);
 			Assert.Equal($"{viewer.Marker} /silent", File.ReadAllText(viewer.Marker));
 			var notification = _service.Expect<NotificationMsgV1>("notificationmessage", m => m.ComponentId == viewer.Id && m.Title == "Install", Timeout);
 			Assert.Equal((SoftwareNotificationType.Success, "Viewer installed successfully", SoftwareTaskTypes.UpdateCheck),
@@ -148,11 +146,11 @@ namespace Install.Tests
 			return reminder.ChainedJobId;
 		}
 
-		private static void SetDownloads(string autoExecute, string startTime) =>
+		private static void SetAutoDownload(string autoExecute, string updateCheckStartTime) =>
 			SettingsFile.Edit(ASDUConstants.ASDUConfigFile, settings =>
 			{
 				settings.WriteSetting("Downloads", "AutoExecute", autoExecute);
-				settings.WriteSetting("Downloads", "StartTime", startTime);
+				settings.WriteSetting("UpdateCheck", "StartTime", updateCheckStartTime);
 			});
 
 		private static int ChainJobs(string chain) =>

@@ -4,15 +4,10 @@ using System.Collections.Generic;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
-using MessageHub.Models;
 using MessageHubAgent;
 using MessageHubAgent.Messaging;
 using MessageHubCommon;
-using MessageHubCommon.Models;
 using MessageHubCommon.Settings;
-using Microsoft.AspNet.SignalR;
-using Microsoft.Owin.Hosting;
-using Owin;
 using sydavia.tests;
 using Xunit;
 
@@ -158,27 +153,6 @@ namespace MessageHub.Tests
 				ProgramProcess.WaitFor(() => client.Status == AgentStatus.Connected, TimeSpan.FromSeconds(90));
 				client.SendMessage(new HubMessageBase(1, "ping"), null);
 				client.Stop();
-			}
-		}
-
-		[Fact]
-		public void Register_IsKeptWhileTheConnectionLives()
-		{
-			// The hub hosted here with a registry the test can read.
-			var registry = new DiscoveryServiceRegistry();
-			var resolver = new DefaultDependencyResolver();
-			resolver.Register(typeof(Hubs.MessageHub), () => new Hubs.MessageHub(registry));
-			using (WebApp.Start("http://localhost:8080/", app => app.MapSignalR("/signalr", new HubConfiguration { Resolver = resolver })))
-			{
-				var client = new SignalRMessageClientFactory().GetMessageClient(new AgentConfiguration("registered"), new Logger("registered"));
-				client.Start();
-				ProgramProcess.WaitFor(() => client.Status == AgentStatus.Connected, TimeSpan.FromSeconds(30));
-				client.SendRegistrationMessage(new ServiceDiscoveryInfo { Name = "registered" });
-				ProgramProcess.WaitFor(() => registry.GetAll().Count == 1, TimeSpan.FromSeconds(10));
-				Assert.Equal("registered", Assert.Single(registry.GetAll()).Name);
-
-				client.Stop();
-				ProgramProcess.WaitFor(() => registry.GetAll().Count == 0, TimeSpan.FromSeconds(30));
 			}
 		}
 	}

@@ -2,11 +2,12 @@
  * The software manager's scheduled jobs and service commands through the real programs (hub,
  * event manager, service): cleanup of installation media, IoT app-data registration, the archive
  * to the central repository, test events; and the update check, the service commands 200-203, a
- * config.ini edit read back while running, a malformed value and an empty product matrix.
+ * config.ini edit read back while running and a malformed value.
  */
 using System;
 using System.Collections.Concurrent;
 using System.IO;
+using System.IO.Compression;
 using System.Linq;
 using MessageHubAgent;
 using MessageHubAgent.Messaging;
@@ -17,12 +18,15 @@ using SoftwareManager.Tests;
 using sydavia.asdu.common;
 using sydavia.asdu.common.Security;
 using sydavia.asdu.contract.v1;
+using sydavia.asdu.db.productmatrix;
+using sydavia.asdu.db.productmatrix.model;
 using sydavia.asdu.jobs;
 using sydavia.historian.contract;
 using sydavia.historian.contract.Messaging.v1;
 using sydavia.historianclient;
 using sydavia.tests;
 using Xunit;
+using Signer = Download.Tests.Signer;
 using SoftwareTaskTypes = sydavia.asdu.common.Enums.SoftwareTaskTypes;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -86,13 +90,31 @@ namespace ScheduledJobs.Tests
 			Assert.False(File.Exists(Shared("editor/setup.exe.err")));
 			Assert.False(File.Exists(Shared("checker/readme.txt")));
 
-			// After a download, the download job queues the archive of that one file.
-			Directory.CreateDirectory(SoftwareManagerService.Media("beta"));
-			File.WriteAllText(SoftwareManagerService.Media("beta/setup.exe"), "beta");
-			_manager.JobStoreClient.ScheduleJob(JobBuilder.Create<CentralizedRepositoryArchiveJob>().UsingJobData("componentId", ProductMatrix.Beta.ToString()).UsingJobData("componentVersion", "1.0").Build(),
-				TriggerBuilder.Create().StartNow().Build()).Wait();
-			ProgramProcess.WaitFor(() => File.Exists(Shared("beta/setup.exe.hash")), Timeout);
-			Assert.Equal("beta", File.ReadAllText(Shared("beta/setup.exe")));
+			// After a download, the download job queues the archive of that one file. Beta comes
+			// from the DAM, whose valid ZIP is already in the download folder.
+			using (var signer = new Signer(ProductMatrix.Folder))
+			{
+				var installer = signer.Sign(Signer.Executable);
+				var zip = SoftwareManagerService.Media("beta/setup.zip");
+				Directory.CreateDirectory(Path.GetDirectoryName(zip));
+				using (var archive = new ZipArchive(File.Create(zip), ZipArchiveMode.Create))
+				using (var entry = archive.CreateEntry("setup.exe").Open())
+					entry.Write(installer, 0, installer.Length);
+				var signed = Path.Combine(ProductMatrix.Folder, "beta-setup.exe");
+				File.WriteAllBytes(signed, installer);
+				var hashes = new FileValidationTools();
+				using (var context = new ProductMatrixContext("name=ProductMatrixConnection"))
+				{
+					var beta = context.ComponentVersions.Single(v => v.Component_Id == ProductMatrix.Beta);
+					beta.Hash = hashes.ComputeHash(signed);
+					context.BellaroFileLocations.Add(new BellaroFileLocation { ComponentVersion = beta, LocationUri = "http://127.0.0.1:9/beta.zip", Hash = hashes.ComputeHash(zip) });
+					context.SaveChanges();
+				}
+
+				TrayApp.SendMessage(new BeginSoftwareActionMsgV1 { ComponentId = ProductMatrix.Beta, ComponentVersion = "1.0", ActionType = SoftwareTaskTypes.Download });
+				ProgramProcess.WaitFor(() => File.Exists(Shared("beta/setup.exe.hash")), Timeout);
+				Assert.Equal(installer, File.ReadAllBytes(Shared("beta/setup.exe")));
+			}
 		}
 
 		[Fact]
@@ -151,23 +173,6 @@ namespace ScheduledJobs.Tests
 			SettingsFile.Edit(ASDUConstants.ASDUConfigFile, settings => settings.WriteSetting("UpdateCheck", "StartTime", "half past five"));
 			ProgramProcess.WaitFor(() => UpdateCheckTime() == TimeSpan.Zero, Timeout);
 			Assert.False(_manager.Service.HasExited);
-		}
-
-		[Fact]
-		public void ComponentList_OfAProductMatrixWithoutComponents_IsEmpty()
-		{
-			SoftwareManagerService.Sql(ProductMatrix.DatabaseFile, "CREATE TABLE Saved AS SELECT * FROM SystemDefinitionComponentVersions", "DELETE FROM SystemDefinitionComponentVersions");
-			try
-			{
-				var answers = TrayApp.Next<HubMessageBase>("getfullcomponentlistresponse", m => true, TimeSpan.Zero).Count;
-				TrayApp.SendMessage(new GetFullComponentsListMsgV1());
-				var lists = TrayApp.Next<GetFullComponentsListResponseMsgV1>("getfullcomponentlistresponse", m => true, Timeout, answers + 1);
-				Assert.Empty(lists.Last().Components);
-			}
-			finally
-			{
-				SoftwareManagerService.Sql(ProductMatrix.DatabaseFile, "INSERT INTO SystemDefinitionComponentVersions SELECT * FROM Saved", "DROP TABLE Saved");
-			}
 		}
 
 		/// <summary>

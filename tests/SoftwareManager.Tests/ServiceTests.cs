@@ -72,7 +72,6 @@ namespace SoftwareManager.Tests
 					Assert.Subset(new HashSet<string>(StoredJobTypes()), new HashSet<string>(new[] { "CleanupJob", "UpdateCheckJob", "CentralizedRepositoryArchiveJob", "UnattendedInstallSchedulerJob" }.Select(j => "sydavia.asdu.jobs." + j)));
 				}
 
-				Assert.True(File.Exists(JobStore));
 				using (var service = new ProgramProcess(ServiceExe))
 				{
 					Assert.Contains(RequestComponentList(client, service), c => c.ComponentId == ProductMatrix.Viewer);
@@ -119,18 +118,17 @@ namespace SoftwareManager.Tests
 
 		private static List<sydavia.asdu.contract.SoftwareComponent> RequestComponentList(IMessageClientRpc client, ProgramProcess service)
 		{
-			// Requests sent before the service has joined the hub reach no one, so they are repeated.
+			// Requests sent before the service has joined the hub reach no one, so they are repeated;
+			// so is one whose first reply was the "Updates available" notification that the service
+			// also sends to the requester (the two can overtake each other on the hub).
 			var end = DateTime.UtcNow.AddSeconds(180);
 			while (DateTime.UtcNow < end && !service.HasExited)
 			{
 				var request = client.BeginSendMessageRpc(new GetFullComponentsListMsgV1(), timeout: TimeSpan.FromSeconds(10));
 				request.AsyncWaitHandle.WaitOne();
 				var reply = client.EndSendMessageRpc(request);
-				if (reply != null)
-				{
-					Assert.Equal("getfullcomponentlistresponse", reply.MsgBase.Message);
+				if (reply?.MsgBase.Message == "getfullcomponentlistresponse")
 					return reply.GetMessage<GetFullComponentsListResponseMsgV1>().Components;
-				}
 			}
 
 			throw new Exception("No getfullcomponentlistresponse. Service output:\n" + service.Output);

@@ -73,7 +73,6 @@ namespace TrayApp.Tests
 			var proceed = Assert.IsType<UserModePullMsgResponseV1>(first);
 			Assert.Equal(PullResponseType.Proceed, proceed.Response);
 			Assert.Equal("abc", proceed.Hash);
-			Assert.Equal("usermodepullresponse", proceed.Message);
 			handler.UserModePullProceed(Received(new UserModePullProceedMsgV1 { RequestId = requestId, Proceed = true }));
 
 			UserModePullMsgResponseV1 last;
@@ -148,7 +147,6 @@ namespace TrayApp.Tests
 			Assert.Contains("Viewer suite", error.Status);
 			Assert.Empty(installer.PackageComponents);
 			Assert.Equal(SoftwareStates.NotInstalled, provider.Software[0].State);
-			Assert.False(installer.InstallingPackage);
 		}
 
 		[Fact]

@@ -2,7 +2,6 @@
  * The clients that registered with the hub, by connection id; shared by every hub instance.
  */
 using System.Collections.Concurrent;
-using System.Collections.Generic;
 using MessageHubCommon.Models;
 
 namespace MessageHub.Models
@@ -14,7 +13,5 @@ namespace MessageHub.Models
 		public void Add(string connectionId, ServiceDiscoveryInfo info) => _entries[connectionId] = info;
 
 		public void Remove(string connectionId) => _entries.TryRemove(connectionId, out _);
-
-		public IReadOnlyCollection<ServiceDiscoveryInfo> GetAll() => (IReadOnlyCollection<ServiceDiscoveryInfo>)_entries.Values;
 	}
 }

@@ -9,7 +9,6 @@ using System;
 using System.CodeDom.Compiler;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
-using System.Collections.Specialized;
 using System.IO;
 using System.Linq;
 using MessageHubAgent;
@@ -17,7 +16,6 @@ using MessageHubAgent.Messaging;
 using MessageHubCommon;
 using Microsoft.CSharp;
 using Quartz;
-using Quartz.Impl;
 using sydavia.asdu.common;
 using sydavia.asdu.common.Security;
 using sydavia.asdu.db.productmatrix;
@@ -161,17 +159,11 @@ namespace Install.Tests
 			TrayApp.Next(name, match, timeout) ?? throw new Exception($"No {name} came. Service output:\n{Service.Output}");
 
 		/// <summary>
-		/// Stores the job to run now in the service's job store through a scheduler that is never started;
-		/// the service's scheduler runs it (it looks at its store at least every 30 s).
+		/// Stores the job to run now in the service's job store; the service's scheduler runs it.
 		/// </summary>
 		public void RunNow(IJobDetail job)
 		{
-			var properties = new NameValueCollection();
-			foreach (var line in File.ReadAllLines(Path.Combine(ProgramProcess.RepositoryRoot, "019_sydaviaschedulerservicehost/quartz.config")))
-				if (!line.StartsWith("#") && line.Contains("="))
-					properties[line.Substring(0, line.IndexOf('=')).Trim()] = line.Substring(line.IndexOf('=') + 1).Trim();
-			properties["quartz.dataSource.SchedulerTaskStore.connectionString"] = $"Data Source={JobStore};Version=3;";
-			var store = new StdSchedulerFactory(properties).GetScheduler().Result;
+			var store = JobStoreScheduler.Open(JobStore);
 			store.ScheduleJob(job, TriggerBuilder.Create().StartNow().Build()).Wait();
 			store.Shutdown().Wait();
 		}

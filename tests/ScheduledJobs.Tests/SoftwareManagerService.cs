@@ -9,7 +9,6 @@
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
-using System.Collections.Specialized;
 using System.Data.SQLite;
 using System.IO;
 using System.Linq;
@@ -18,7 +17,6 @@ using MessageHubAgent.Messaging;
 using MessageHubCommon;
 using Microsoft.Win32;
 using Quartz;
-using Quartz.Impl;
 using SoftwareManager.Tests;
 using sydavia.asdu.common;
 using sydavia.asdu.jobs;
@@ -109,7 +107,7 @@ namespace ScheduledJobs.Tests
 			// The job store as the service makes it, holding a test-event job from an earlier run.
 			File.Delete(JobStore);
 			Sql(JobStore, File.ReadAllText(Path.Combine(ProgramProcess.RepositoryRoot, "019_sydaviaschedulerservicehost/tables_sqlite.sql")));
-			JobStoreClient = OpenJobStore();
+			JobStoreClient = JobStoreScheduler.Open(JobStore);
 			JobStoreClient.ScheduleJob(JobBuilder.Create<CreateTestEventJob>().WithIdentity(TestEventJobKey).UsingJobData("Id", Guid.NewGuid().ToString()).UsingJobData("Cnt", 0).Build(),
 				TriggerBuilder.Create().StartAt(DateTimeOffset.Now.AddDays(1)).Build()).Wait();
 
@@ -135,20 +133,6 @@ namespace ScheduledJobs.Tests
 					using (var command = new SQLiteCommand(text, connection))
 						command.ExecuteNonQuery();
 			}
-		}
-
-		/// <summary>
-		/// A scheduler on the service's job store that is never started: it only stores jobs, which
-		/// the service's scheduler then runs (it looks at its store at least every 30 s).
-		/// </summary>
-		private static IScheduler OpenJobStore()
-		{
-			var properties = new NameValueCollection();
-			foreach (var line in File.ReadAllLines(Path.Combine(ProgramProcess.RepositoryRoot, "019_sydaviaschedulerservicehost/quartz.config")))
-				if (!line.StartsWith("#") && line.Contains("="))
-					properties[line.Substring(0, line.IndexOf('=')).Trim()] = line.Substring(line.IndexOf('=') + 1).Trim();
-			properties["quartz.dataSource.SchedulerTaskStore.connectionString"] = $"Data Source={JobStore};Version=3;";
-			return new StdSchedulerFactory(properties).GetScheduler().Result;
 		}
 
 		public void Dispose()

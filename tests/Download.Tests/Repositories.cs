@@ -56,7 +56,8 @@ namespace Download.Tests
 		public readonly string S3Endpoint;
 		private readonly Process _moto;
 		private readonly Process _web;
-		private readonly HttpListener _slow;
+		private readonly TcpListener _slow;
+		private readonly Thread _slowServer;
 		private readonly string _savedCredentials;
 
 		public Repositories()
@@ -85,10 +86,10 @@ namespace Download.Tests
 			_web = Start("python3", $"-m http.server {webPort} --bind 127.0.0.1 --directory \"{Web}\"");
 			ProgramProcess.WaitFor(() => Answers($"http://127.0.0.1:{webPort}/"), TimeSpan.FromSeconds(30));
 			var slowPort = FreePort();
-			_slow = new HttpListener();
-			_slow.Prefixes.Add($"http://127.0.0.1:{slowPort}/");
+			_slow = new TcpListener(IPAddress.Loopback, slowPort);
 			_slow.Start();
-			new Thread(ServeSlowly) { IsBackground = true }.Start();
+			_slowServer = new Thread(ServeSlowly) { IsBackground = true };
+			_slowServer.Start();
 
 			using (var s3 = new AmazonS3Client(new BasicAWSCredentials("test", "test"), new AmazonS3Config { ServiceURL = S3Endpoint, ForcePathStyle = true }))
 			{
@@ -206,32 +207,37 @@ namespace Download.Tests
 		/// </summary>
 		private void ServeSlowly()
 		{
-			while (_slow.IsListening)
+			while (true)
 			{
+				TcpClient client;
 				try
 				{
-					var response = _slow.GetContext().Response;
-					response.ContentLength64 = 100 * 1024 * 1024;
-					var chunk = new byte[16 * 1024];
-					new Thread(() =>
-					{
-						try
-						{
-							while (true)
-							{
-								response.OutputStream.Write(chunk, 0, chunk.Length);
-								response.OutputStream.Flush();
-								Thread.Sleep(500);
-							}
-						}
-						catch (Exception)
-						{
-						}
-					}) { IsBackground = true }.Start();
+					client = _slow.AcceptTcpClient();
 				}
-				catch (Exception)
+				catch (Exception e) when (e is SocketException || e is ObjectDisposedException)
 				{
+					return;
 				}
+				new Thread(() =>
+				{
+					try
+					{
+						var stream = client.GetStream();
+						stream.Read(new byte[64 * 1024], 0, 64 * 1024);
+						var header = Encoding.ASCII.GetBytes($"HTTP/1.1 200 OK\r\nContent-Length: {100 * 1024 * 1024}\r\n\r\n");
+						stream.Write(header, 0, header.Length);
+						var chunk = new byte[16 * 1024];
+						while (true)
+						{
+							stream.Write(chunk, 0, chunk.Length);
+							Thread.Sleep(500);
+						}
+					}
+					catch (Exception)
+					{
+						client.Close();
+					}
+				}) { IsBackground = true }.Start();
 			}
 		}
 
@@ -266,7 +272,10 @@ namespace Download.Tests
 			{
 				try { process.Kill(); process.WaitForExit(5000); } catch (InvalidOperationException) { }
 			}
-			_slow.Close();
+			_slow.Stop();
+			// The server's thread ends before the test domain unloads: Mono aborts when it unloads a
+			// domain where a listener still waits (an HttpListener did so even once closed).
+			_slowServer.Join(5000);
 			File.Delete(CredentialsFile);
 			if (_savedCredentials != null) File.WriteAllText(CredentialsFile, _savedCredentials);
 			Signer.Dispose();

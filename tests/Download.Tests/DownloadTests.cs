@@ -201,20 +201,23 @@ namespace Download.Tests
 			// The tray app's own handler answers; the share it reads (config.ini's) gets the file
 			// once the service has failed to find it there and asks, as the user reaches a share
 			// the service cannot.
-			var handler = new UserModeSystemIoRepositoryMessageHandler(new IniSchedulerConfigurationService(), TrayApp.SendMessage);
-			TrayApp.Handlers["usermodepullproceed"] = handler.UserModePullProceed;
-			TrayApp.Handlers["usermodepullcancel"] = handler.UserModePullCancel;
-			TrayApp.Handlers["usermodepull"] = message =>
+			using (var settings = new TrayAppSettings())
 			{
-				var shared = Path.Combine(Repositories.Share, component.Location);
-				Directory.CreateDirectory(Path.GetDirectoryName(shared));
-				File.WriteAllBytes(shared, component.File);
-				File.WriteAllText(shared + ".hash", Repositories.Md5(component.File));
-				return handler.UserModePull(message);
-			};
-			_manager.BeginDownload(component);
+				var handler = new UserModeSystemIoRepositoryMessageHandler(settings, TrayApp.SendMessage);
+				TrayApp.Handlers["usermodepullproceed"] = handler.UserModePullProceed;
+				TrayApp.Handlers["usermodepullcancel"] = handler.UserModePullCancel;
+				TrayApp.Handlers["usermodepull"] = message =>
+				{
+					var shared = Path.Combine(Repositories.Share, component.Location);
+					Directory.CreateDirectory(Path.GetDirectoryName(shared));
+					File.WriteAllBytes(shared, component.File);
+					File.WriteAllText(shared + ".hash", Repositories.Md5(component.File));
+					return handler.UserModePull(message);
+				};
+				_manager.BeginDownload(component);
 
-			TrayApp.Downloaded(component);
+				TrayApp.Downloaded(component);
+			}
 		}
 	}
 }

@@ -65,6 +65,16 @@ namespace Download.Tests
 		private List<MessageParams> Received { get; } = new List<MessageParams>();
 	}
 
+	/// <summary>
+	/// The tray app's settings, read from config.ini as the tray app reads them. Its watch on the
+	/// file ends when disposed, as the tray app's ends when it closes: one left on reloads the file
+	/// at each later edit on this test host's thread pool, and the next fixture's start stalls.
+	/// </summary>
+	public sealed class TrayAppSettings : IniSchedulerConfigurationService, IDisposable
+	{
+		public void Dispose() => PreferenceWatcher.Dispose();
+	}
+
 	public abstract class SoftwareManager : IDisposable
 	{
 		private const string ServiceExe = "019_sydaviaschedulerservicehost/bin/Debug/sydavia.scheduler.servicehost.exe";

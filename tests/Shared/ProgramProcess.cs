@@ -50,7 +50,15 @@ namespace sydavia.tests
 		public static ProgramProcess StartHub()
 		{
 			var hub = new ProgramProcess("022_MessageHubHost/bin/Debug/MessageHubHost.exe");
-			WaitFor(() => Answers(new MessageHubCommon.Settings.ServerConfiguration().StartUri), TimeSpan.FromSeconds(60));
+			try
+			{
+				WaitFor(() => Answers(new MessageHubCommon.Settings.ServerConfiguration().StartUri), TimeSpan.FromSeconds(60));
+			}
+			catch (TimeoutException e)
+			{
+				hub.Dispose();
+				throw new TimeoutException("The hub did not answer:\n" + hub.Output, e);
+			}
 			return hub;
 		}
 

@@ -148,11 +148,18 @@ namespace ScheduledJobs.Tests
 		public void Commands201To203_LogTheScheduleAndRunTheUnattendedInstallSchedulerNowAndSoon()
 		{
 			const string run = "Running the unattended installer scheduler job";
-			int Runs() => _manager.Service.Output.ToString().Split(new[] { run }, StringSplitOptions.None).Length - 1;
+			int Count(string text) => _manager.Service.Output.ToString().Split(new[] { text }, StringSplitOptions.None).Length - 1;
+			int Runs() => Count(run);
 
-			_manager.Service.Send("201");
-			ProgramProcess.WaitFor(() => _manager.Service.Output.ToString().Contains("---Job Schedule---"), Timeout);
-			ProgramProcess.WaitFor(() => _manager.Service.Output.ToString().Contains("command 201 done"), Timeout);
+			// A one-time job that ends while 201 reads the schedule fails that listing (the host logs
+			// it and goes on), so the listing is asked for again until one is logged.
+			ProgramProcess.WaitFor(() =>
+			{
+				var listings = Count("command 201 done");
+				_manager.Service.Send("201");
+				ProgramProcess.WaitFor(() => Count("command 201 done") > listings, Timeout);
+				return _manager.Service.Output.ToString().Contains("---Job Schedule---");
+			}, Timeout);
 			Assert.Contains("Type:" + typeof(CleanupJob).FullName, _manager.Service.Output.ToString());
 
 			var before = Runs();

@@ -13,6 +13,7 @@ namespace sydavia.tests
 	public sealed class ProgramProcess : IDisposable
 	{
 		private readonly Process _process;
+		private readonly System.Text.StringBuilder _output = new System.Text.StringBuilder();
 
 		public static readonly string RepositoryRoot = FindRoot();
 
@@ -29,13 +30,17 @@ namespace sydavia.tests
 			};
 			info.EnvironmentVariables["MONO_IOMAP"] = "all";
 			_process = Process.Start(info);
-			_process.OutputDataReceived += (s, e) => Output.Append(e.Data).Append('\n');
-			_process.ErrorDataReceived += (s, e) => Output.Append(e.Data).Append('\n');
+			// Standard output and error arrive on two threads while a test reads them.
+			_process.OutputDataReceived += (s, e) => { lock (_output) _output.Append(e.Data).Append('\n'); };
+			_process.ErrorDataReceived += (s, e) => { lock (_output) _output.Append(e.Data).Append('\n'); };
 			_process.BeginOutputReadLine();
 			_process.BeginErrorReadLine();
 		}
 
-		public System.Text.StringBuilder Output { get; } = new System.Text.StringBuilder();
+		public string Output
+		{
+			get { lock (_output) return _output.ToString(); }
+		}
 
 		public bool HasExited => _process.HasExited;
 

@@ -118,7 +118,7 @@ namespace Download.Tests
 			Service.Dispose();
 			_hub.Dispose();
 			// What the service wrote, for looking into a failure.
-			File.WriteAllText(Path.Combine(Repositories.Folder, "service.log"), Service.Output.ToString());
+			File.WriteAllText(Path.Combine(Repositories.Folder, "service.log"), Service.Output);
 			foreach (var saved in _savedFiles)
 			{
 				File.Delete(saved.Key);

@@ -110,7 +110,7 @@ namespace EventManager.Tests
 			using (ProgramProcess.StartHub())
 			using (var service = new ProgramProcess("016_sydaviahistorianservice/bin/Debug/sydavia.historianservice.exe"))
 			{
-				ProgramProcess.WaitFor(() => service.Output.ToString().Contains("HistorianServerAgent connected"), TimeSpan.FromSeconds(60));
+				ProgramProcess.WaitFor(() => service.Output.Contains("HistorianServerAgent connected"), TimeSpan.FromSeconds(60));
 				using (var subscriber = new Subscriber())
 				{
 					var source = Events.NewSource();

@@ -148,7 +148,7 @@ namespace ScheduledJobs.Tests
 		public void Commands201To203_LogTheScheduleAndRunTheUnattendedInstallSchedulerNowAndSoon()
 		{
 			const string run = "Running the unattended installer scheduler job";
-			int Count(string text) => _manager.Service.Output.ToString().Split(new[] { text }, StringSplitOptions.None).Length - 1;
+			int Count(string text) => _manager.Service.Output.Split(new[] { text }, StringSplitOptions.None).Length - 1;
 			int Runs() => Count(run);
 
 			// A one-time job that ends while 201 reads the schedule fails that listing (the host logs
@@ -158,9 +158,9 @@ namespace ScheduledJobs.Tests
 				var listings = Count("command 201 done");
 				_manager.Service.Send("201");
 				ProgramProcess.WaitFor(() => Count("command 201 done") > listings, Timeout);
-				return _manager.Service.Output.ToString().Contains("---Job Schedule---");
+				return _manager.Service.Output.Contains("---Job Schedule---");
 			}, Timeout);
-			Assert.Contains("Type:" + typeof(CleanupJob).FullName, _manager.Service.Output.ToString());
+			Assert.Contains("Type:" + typeof(CleanupJob).FullName, _manager.Service.Output);
 
 			var before = Runs();
 			_manager.Service.Send("202");

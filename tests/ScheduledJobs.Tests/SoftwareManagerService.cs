@@ -143,7 +143,7 @@ namespace ScheduledJobs.Tests
 			_hub.Dispose();
 			JobStoreClient.Shutdown().Wait();
 			// What the service wrote, for looking into a failure.
-			File.WriteAllText(Path.Combine(ProductMatrix.Folder, "service.log"), Service.Output.ToString());
+			File.WriteAllText(Path.Combine(ProductMatrix.Folder, "service.log"), Service.Output);
 			File.Delete(ASDUConstants.ASDUConfigFile);
 			if (_savedConfig != null) File.WriteAllText(ASDUConstants.ASDUConfigFile, _savedConfig);
 			using (var key = Registry.LocalMachine.CreateSubKey(ConnectKey))

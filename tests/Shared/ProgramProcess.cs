@@ -31,8 +31,9 @@ namespace sydavia.tests
 			info.EnvironmentVariables["MONO_IOMAP"] = "all";
 			_process = Process.Start(info);
 			// Standard output and error arrive on two threads while a test reads them.
-			_process.OutputDataReceived += (s, e) => { lock (_output) _output.Append(e.Data).Append('\n'); };
-			_process.ErrorDataReceived += (s, e) => { lock (_output) _output.Append(e.Data).Append('\n'); };
+			DataReceivedEventHandler append = (s, e) => { lock (_output) _output.Append(e.Data).Append('\n'); };
+			_process.OutputDataReceived += append;
+			_process.ErrorDataReceived += append;
 			_process.BeginOutputReadLine();
 			_process.BeginErrorReadLine();
 		}

@@ -99,15 +99,41 @@ namespace MessageHub.Tests
 			{
 				var client = ConnectRpc();
 				var header = new MessageHeader();
-				var result = client.BeginSendMessageRpc(header, new HubMessageBase(1, "ping"));
-				Assert.True(result.AsyncWaitHandle.WaitOne(10000));
-				var reply = client.EndSendMessageRpc(result);
+				// End, called at once, waits for the reply.
+				var reply = client.EndSendMessageRpc(client.BeginSendMessageRpc(header, new HubMessageBase(1, "ping")));
 				Assert.Equal(header.RequestId, reply.Header.RequestId);
 				Assert.Equal("pingresponse", reply.MsgBase.Message);
 
 				var unanswered = client.BeginSendMessageRpc(new HubMessageBase(1, "nobodyanswers"), timeout: TimeSpan.FromSeconds(1));
 				Assert.True(unanswered.AsyncWaitHandle.WaitOne(10000));
 				Assert.Null(client.EndSendMessageRpc(unanswered));
+				client.Stop();
+			}
+		}
+
+		[Fact]
+		public void Client_RestartedFromManyThreadsAtOnce_EndsWithOneConnection()
+		{
+			using (ProgramProcess.StartHub())
+			using (var sender = new PingAgent("sender", false))
+			{
+				var client = new SignalRMessageClientFactory().GetMessageClient(new AgentConfiguration("restarted"), new Logger("restarted"));
+				var received = new BlockingCollection<string>();
+				client.MessageReceived += (s, e) => received.Add(e.Message["message"]?.ToString());
+				client.Start();
+				ProgramProcess.WaitFor(() => client.Status == AgentStatus.Connected, TimeSpan.FromSeconds(30));
+
+				for (var round = 0; round < 5; round++)
+				{
+					System.Threading.Tasks.Parallel.For(0, 64, i => client.Restart());
+					System.Threading.Thread.Sleep(3000);
+					ProgramProcess.WaitFor(() => client.Status == AgentStatus.Connected, TimeSpan.FromSeconds(30));
+
+					// One connection left, so the notice arrives once.
+					sender.SendMessage(new HubMessageBase(1, "notice"));
+					Assert.Equal("notice", received.Take());
+					Assert.False(received.TryTake(out _, 2000));
+				}
 				client.Stop();
 			}
 		}

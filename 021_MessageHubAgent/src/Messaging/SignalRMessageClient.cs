@@ -57,6 +57,8 @@ namespace MessageHubAgent.Messaging
 	{
 		private volatile IHubProxy _hubProxy;
 		private volatile HubConnection _connection;
+		// Guards taking and clearing _connection, which connect attempts, drops and Stop do on pool threads.
+		private readonly object _connectionLock = new object();
 
 		private readonly ILogger _logger;
 		private readonly IAgentConfiguration _configuration;
@@ -112,6 +114,7 @@ namespace MessageHubAgent.Messaging
 			// Dispose, Stop or Dispose(true).
 			if (!isDisposing)
 				return;
+			_configuration.PropertyChanged -= ConfigurationChanged;
 			Disconnect();
 		}
 
@@ -203,13 +206,21 @@ namespace MessageHubAgent.Messaging
 			try
 			{
 				_logger.Info(Name + " Attempting connection to " + _configuration.HubUri);
-				_connection = new HubConnection(_configuration.HubUri);
+				HubConnection connection;
+				// The check is repeated under the lock, so of two overlapping retries only one
+				// builds a connection; this attempt then works on its own, even if a drop clears the field.
+				lock (_connectionLock)
+				{
+					if (_connection != null)
+						return;
+					connection = _connection = new HubConnection(_configuration.HubUri);
+				}
 				// These handlers are attached before Start. Disconnect and OnDisconnected detach
 				// them before disposing, so a connection that has been thrown away cannot start
 				// another retry.
-				_connection.Closed += OnDisconnected;
-				_connection.Reconnected += OnReconnected;
-				_hubProxy = _connection.CreateHubProxy("MessageHub");
+				connection.Closed += OnDisconnected;
+				connection.Reconnected += OnReconnected;
+				_hubProxy = connection.CreateHubProxy("MessageHub");
 				// Null values are omitted, property names become camelCase, dates use ISO format
 				// and JSON is written without indentation.
 				_hubProxy.JsonSerializer.NullValueHandling = NullValueHandling.Ignore;
@@ -221,7 +232,7 @@ namespace MessageHubAgent.Messaging
 				// right after connecting are delivered.
 				_hubProxy.On<MessageHeader, JObject, JObject>("ProcessMessage", ProcessMessage);
 
-				await _connection.Start();
+				await connection.Start();
 				OnConnectedInternal();
 			}
 			catch (Exception e)
@@ -252,7 +263,14 @@ namespace MessageHubAgent.Messaging
 			// returns early instead of reconnecting.
 			Status = AgentStatus.Shutdown;
 
-			if (_connection == null)
+			HubConnection connection;
+			lock (_connectionLock)
+			{
+				connection = _connection;
+				_connection = null;
+			}
+
+			if (connection == null)
 			{
 				return;
 			}
@@ -263,15 +281,14 @@ namespace MessageHubAgent.Messaging
 
 			// The handlers are detached before Stop, so the Closed event caused by this stop does
 			// not start a reconnect.
-			_connection.Closed -= OnDisconnected;
-			_connection.Reconnected -= OnReconnected;
-			if (_connection.State == ConnectionState.Connected)
+			connection.Closed -= OnDisconnected;
+			connection.Reconnected -= OnReconnected;
+			if (connection.State == ConnectionState.Connected)
 			{
-				_connection.Stop();
+				connection.Stop();
 			}
 
-			_connection.Dispose();
-			_connection = null;
+			connection.Dispose();
 		}
 
 		private void OnConnectedInternal()
@@ -299,14 +316,21 @@ namespace MessageHubAgent.Messaging
 			}
 
 			// Clearing the field lets the null check in ConnectAsyncTask build a fresh connection
-			// on the next attempt.
-			if (_connection != null)
+			// on the next attempt. It is taken under the lock, so of two drops at once only one
+			// disposes it.
+			HubConnection connection;
+			lock (_connectionLock)
 			{
-				_connection.Closed -= OnDisconnected;
-				_connection.Reconnected -= OnReconnected;
-
-				_connection.Dispose();
+				connection = _connection;
 				_connection = null;
+			}
+
+			if (connection != null)
+			{
+				connection.Closed -= OnDisconnected;
+				connection.Reconnected -= OnReconnected;
+
+				connection.Dispose();
 			}
 
 			// Disconnected is raised once per drop. Calls made while Status is already

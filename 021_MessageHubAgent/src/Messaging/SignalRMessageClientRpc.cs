@@ -4,8 +4,8 @@
  * RequestId, ProcessMessage removes the entry and completes the result instead of raising
  * MessageReceived. A result also completes without a reply when its optional timer fires, or once
  * it has been pending for at least one minute at the time of the next incoming message. Completion
- * sets the wait handle and runs the callback once, and EndSendMessageRpc hands back the reply as
- * MessageParams, or null.
+ * sets the wait handle and runs the callback once, and EndSendMessageRpc waits for completion and
+ * hands back the reply as MessageParams, or null.
  */
 using System;
 using System.Collections.Generic;
@@ -202,15 +202,18 @@ namespace MessageHubAgent.Messaging
 				throw new InvalidOperationException("Result was not created using BeginSendMessageRpc");
 			}
 
+			// This waits until the reply, the timeout or the one-minute sweep completes the result,
+			// then closes its wait handle.
+			syncResult.AsyncWaitHandle.WaitOne();
+			syncResult.AsyncWaitHandle.Close();
+
 			lock (_pendingAsyncResults)
 			{
-				// The entry is removed even if no reply arrived, so a later reply with this
-				// RequestId goes to MessageReceived instead.
+				// A reply or the sweep has removed the entry already; a timeout leaves it for this.
 				_pendingAsyncResults.Remove(syncResult.RequestId);
 			}
 
-			// This returns without waiting. Before completion, and after a timeout or expiry, the
-			// value is null.
+			// After a timeout or expiry the value is null.
 			return syncResult.AsyncState as MessageParams;
 		}
 	}

@@ -51,18 +51,20 @@ namespace sydavia.asdu.jobs
             }
             else
             {
+                bool installResult;
                 try
                 {
                     // The true argument asks the installer for silent mode. A false result and any
-                    // exception are both reported as failure.
-                    var installResult = _installer.Install(ComponentId, Version, true);
-                    if (installResult) ReportInstallationSuccess();
-                    else ReportInstallationFailure();
+                    // exception from the install are both reported as failure.
+                    installResult = _installer.Install(ComponentId, Version, true);
                 }
-                catch
+                catch (Exception ex)
                 {
-                    ReportInstallationFailure();
-                }                
+                    Log.Error(ex.Message + "\r\n" + ex.StackTrace);
+                    installResult = false;
+                }
+                if (installResult) ReportInstallationSuccess();
+                else ReportInstallationFailure();
             }
         }
 

@@ -32,14 +32,19 @@ namespace sydavia.asdu.jobs
             {
                 Log.Info("Downloading latest product definitions...");
 
-                // The Success and Skipped (already up to date) results log completion. Any other result is not
-                // logged as an error, and the install check is still queued.
+                // The Success and Skipped (already up to date) results log completion. Any other result is
+                // reported as an error, as a thrown one is, and no install check is queued.
                 var loadResult = _productMatrixMaintenance.Reload();
                 if (loadResult == RepositoryOperationResult.Success || 
                     loadResult == RepositoryOperationResult.Skipped)
                 {
                     HistorianPublisher.AddEvent(ASDUConstants.ASDUEventGuid, Resources.Software_Manager, Environment.MachineName, Version, DateTime.Now,
                         Resources.UpdateCheckJob_Execute_Update_Check, EventSeverity.Info, Resources.UpdateCheckJob_Execute_Update_Check_Complete, Resources.UpdateCheckJob_Execute_ASDU_Checked_for_updates);
+                }
+                else
+                {
+                    Error($"{Resources.UpdateCheckJob_Execute_Update_Check_Error}: {loadResult}");
+                    return;
                 }
 
                 var parameters = GetBaseJobParams();

@@ -68,7 +68,7 @@ namespace sydavia.asdu.installation
             }
 
             // The "runas" verb only takes effect with shell execute, which asks for elevation.
-            Process installProcess = new Process() { StartInfo = { UseShellExecute = true, Verb = "runas" } };
+            using Process installProcess = new Process() { StartInfo = { UseShellExecute = true, Verb = "runas" } };
             // The silent arguments are used only when unattended mode is preferred and they are
             // present; otherwise the normal arguments are used.
             installProcess.StartInfo.Arguments = preferUnattendedMode && !string.IsNullOrWhiteSpace(runcmd.CommandSilent) ? runcmd.CommandSilent : runcmd.Command;

@@ -151,11 +151,12 @@ namespace sydavia.asdu.installation.InstallationSignatureRunners
         case RegistryValueKind.Binary: return comparisonKey.Value == BitConverter.ToString((byte[]) actualRegistryValue).Replace('-', ',');
 
         case RegistryValueKind.DWord:
-          var dWordValue = int.Parse(comparisonKey.Value);
+          // An unsigned value above the signed maximum is read as the registry's signed DWORD.
+          var dWordValue = uint.TryParse(comparisonKey.Value, out var unsignedDWord) ? unchecked((int) unsignedDWord) : int.Parse(comparisonKey.Value);
           return (int) actualRegistryValue == dWordValue;
 
         case RegistryValueKind.QWord:
-          var qWordValue = long.Parse(comparisonKey.Value);
+          var qWordValue = ulong.TryParse(comparisonKey.Value, out var unsignedQWord) ? unchecked((long) unsignedQWord) : long.Parse(comparisonKey.Value);
           return (long) actualRegistryValue == qWordValue;
 
         case RegistryValueKind.ExpandString:

@@ -1,7 +1,8 @@
 /*
  * The tray app's plain classes, run under Mono without WPF: the user-mode pull that answers the
- * service's usermodepull, and the package install's rules for a group missing from the machine
- * and for a package passed while the app is still connecting.
+ * service's usermodepull, the package install's rules for a group missing from the machine
+ * and for a package passed while the app is still connecting, and the software page's tabs and
+ * list rebuilds.
  */
 using System;
 using System.Collections.Concurrent;
@@ -9,6 +10,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using MessageHubAgent;
 using MessageHubCommon;
 using Microsoft.Toolkit.Uwp.Notifications;
@@ -18,6 +20,7 @@ using sydavia.asdu.common.Enums;
 using sydavia.asdu.common.Interfaces;
 using sydavia.asdu.contract.v1;
 using sydavia.asdu.ui.Model;
+using sydavia.asdu.ui.ViewModel;
 using sydavia.cloud.common.Enum;
 using sydavia.scheduler.common;
 using Xunit;
@@ -164,6 +167,48 @@ namespace TrayApp.Tests
 
 			Assert.True(install.Wait(10000));
 			Assert.False(statuses.Last().IsError, statuses.Last().Status);
+		}
+
+		private class UiThread : IOnUiThread
+		{
+			public void Run(Action action) => action();
+		}
+
+		private static SoftwarePageViewModel LoadedPage(Provider provider)
+		{
+			var page = new SoftwarePageViewModel(provider, null, new UiThread(), null);
+			page.LoadCommand.Execute(null);
+			return page;
+		}
+
+		[Fact]
+		public void StateChangeKeepsAPendingInstallInTheInstalledTab()
+		{
+			var provider = new Provider();
+			provider.Software.Add(new SoftwareModel(null) { Title = "Viewer", State = SoftwareStates.PendingInstall });
+			var page = LoadedPage(provider);
+
+			// What the handler runs for a State update (its closure also names WPF's Application,
+			// which Mono lacks).
+			typeof(SoftwarePageViewModel).GetMethod("UpdateSoftwareModes", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(page, null);
+
+			Assert.Single(page.ModeFilters.Single(m => m.Mode == SoftwareMode.Installed).Software);
+		}
+
+		[Fact]
+		public void SearchDetachesTheItemsItReplaces()
+		{
+			var provider = new Provider();
+			var model = new SoftwareModel(null) { Title = "Viewer", State = SoftwareStates.Installed };
+			provider.Software.Add(model);
+			var page = LoadedPage(provider);
+
+			page.SearchFilter = "viewer";
+
+			// Only the item now listed listens to the model (its handler names WPF, so the model
+			// raises nothing here).
+			var listeners = (Delegate)typeof(GalaSoft.MvvmLight.ObservableObject).GetField("PropertyChanged", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(model);
+			Assert.Single(listeners.GetInvocationList());
 		}
 	}
 }

@@ -118,6 +118,10 @@ namespace sydavia.asdu.ui.ViewModel
     private void PopulateSoftware()
     {
       _log?.Info("Populating software for package install");
+      foreach (var softwareItem in Software)
+      {
+        softwareItem.Cleanup();
+      }
       Software.Clear();
       // Sorted by title, Z before A.
       foreach (var sm in _packageInstaller.PackageComponents.OrderByDescending(i => i.Title))

@@ -114,6 +114,7 @@ namespace sydavia.asdu.ui.ViewModel
       catch (Exception ex)
       {
         _log?.Error("Error checking for updates:  " + ex.Message + " " + ex.StackTrace);
+        Updating = false;
         MessageBox.Show(Resources.SoftwarePageViewModel_UpdateCheckFailed, Resources.SoftwarePageViewModel_UpdateCheckFailed_Caption, MessageBoxButton.OK, MessageBoxImage.Error);
       }
     }
@@ -128,10 +129,15 @@ namespace sydavia.asdu.ui.ViewModel
 
     private void PopulateSoftware()
     {
-      // Both lists are cleared before they are refilled, so an item appears in exactly one tab.
+      // Both lists are cleared before they are refilled, so an item appears in exactly one tab; the
+      // items cleared stop listening to their models.
       var filteredModes = ModeFilters.ToDictionary(i => i.Mode, i => i);
       foreach (var pairs in filteredModes)
       {
+        foreach (var softwareItem in pairs.Value.Software)
+        {
+          softwareItem.Cleanup();
+        }
         pairs.Value.Software.Clear();
       }
       foreach (var sm in _provider.GetSoftware().Where(s =>
@@ -232,8 +238,8 @@ namespace sydavia.asdu.ui.ViewModel
     }
 
     /// <summary>
-    /// An Installed item whose state is none of these moves to AddFeature. This list of states is
-    /// not the exact mirror of the split used in PopulateSoftware.
+    /// An Installed item whose state is none of these moves to AddFeature. These are the states
+    /// PopulateSoftware puts in Installed, so an item moves only to the tab a rebuild gives it.
     /// </summary>
     private void SyncModeUpdates()
     {
@@ -244,7 +250,10 @@ namespace sydavia.asdu.ui.ViewModel
             && softwareItem.State != SoftwareStates.DownloadedUpdatesAvailable
             && softwareItem.State != SoftwareStates.DownloadingUpdatesAvailable
             && softwareItem.State != SoftwareStates.UpdatesAvailable
-            && softwareItem.State != SoftwareStates.InstallingUpdatesAvailable)
+            && softwareItem.State != SoftwareStates.InstallingUpdatesAvailable
+            && softwareItem.State != SoftwareStates.PendingDownload
+            && softwareItem.State != SoftwareStates.PendingInstall
+            && softwareItem.State != SoftwareStates.Mounted)
         {
           filteredModes[SoftwareMode.Installed].Software.Remove(softwareItem);
           filteredModes[SoftwareMode.AddFeature].Software.Add(softwareItem);

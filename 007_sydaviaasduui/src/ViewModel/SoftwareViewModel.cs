@@ -356,5 +356,11 @@ namespace sydavia.asdu.ui.ViewModel
       public bool ShowActionStatus => !this.ActionAvailable && !this.Modifiable && this.State != SoftwareStates.Installed;
 
       public bool ShowStatus => !this.ActionAvailable && !this.Modifiable && this.State == SoftwareStates.Installed;
+
+      public override void Cleanup()
+      {
+         this._model.PropertyChanged -= this.ModelOnPropertyChanged;
+         base.Cleanup();
+      }
    }
 }

@@ -51,7 +51,13 @@ namespace sydavia.asdu.ui.ViewModel
       public ApplicationInformationViewModel AppInfo => Kernel.Get<ApplicationInformationViewModel>();
       public IPackageInstaller PackageInstaller => Kernel.Get<IPackageInstaller>();
       internal IEnumerable<INotificationService> NotificationServices => Kernel.GetAll<INotificationService>();
-      public EventViewerViewModel EventViewer => Kernel.Get<EventViewerViewModel>();
+      /// <summary>
+      /// The event viewer and test notification view models are not bound, so each get makes a new
+      /// one; the last one a view got is kept for Cleanup.
+      /// </summary>
+      private static EventViewerViewModel _eventViewer;
+      private static TestNotificationViewModel _testNotification;
+      public EventViewerViewModel EventViewer => _eventViewer = Kernel.Get<EventViewerViewModel>();
       /// <summary>
       /// This is only bound in DesignModules. At runtime Ninject tries to self-bind the concrete
       /// type, and the null-conditional covers a null provider.
@@ -60,10 +66,11 @@ namespace sydavia.asdu.ui.ViewModel
       public static bool IsDebugMode { get; set; } = false;
 
       public TestNotificationViewModel TestNotificationViewModel =>
-         Kernel.Get<TestNotificationViewModel>();
+         _testNotification = Kernel.Get<TestNotificationViewModel>();
       /// <summary>
       /// Cleanup resolves the singletons in this order, so a view model not yet created is
-      /// constructed here only to be cleaned up.
+      /// constructed here only to be cleaned up; of the event viewer and test notification view
+      /// models, only the last ones the views got are cleaned.
       /// </summary>
       public static void Cleanup()
       {
@@ -71,10 +78,10 @@ namespace sydavia.asdu.ui.ViewModel
          Kernel.Get<MainViewModel>().Cleanup();
          Kernel.Get<ConfigurationViewModel>().Cleanup();
          Kernel.Get<SettingsPageViewModel>().Cleanup();
-         Kernel.Get<EventViewerViewModel>().Cleanup();
+         _eventViewer?.Cleanup();
          Kernel.Get<SoftwarePageViewModel>().Cleanup();
          Kernel.Get<PackagePageViewModel>().Cleanup();
-         Kernel.Get<TestNotificationViewModel>().Cleanup();
+         _testNotification?.Cleanup();
       }
    }
 

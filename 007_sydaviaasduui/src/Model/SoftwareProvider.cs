@@ -206,7 +206,7 @@ namespace sydavia.asdu.ui.Model
                     throw new Exception(Resources.SoftwareProvider_RunInstaller_Invalid_signing_certificate_);
                 }
 
-                var p = new Process
+                using var p = new Process
                 {
                     StartInfo =
                     {
@@ -408,15 +408,15 @@ namespace sydavia.asdu.ui.Model
             switch (type)
             {
                 case SoftwareNotificationType.Error:
-                    appLogo = new Uri("file:///%programdata%/SYDAVIA Imaging/Software Manager/toast/images/toast-error.png");
+                    appLogo = new Uri(Environment.ExpandEnvironmentVariables("file:///%programdata%/SYDAVIA Imaging/Software Manager/toast/images/toast-error.png"));
                     ShowNotificationMessage(sender, title, message, action, softwareId, appLogo);
                     break;
                 case SoftwareNotificationType.Warning:
-                    appLogo = new Uri("file:///%programdata%/SYDAVIA Imaging/Software Manager/toast/images/toast-warning.png");
+                    appLogo = new Uri(Environment.ExpandEnvironmentVariables("file:///%programdata%/SYDAVIA Imaging/Software Manager/toast/images/toast-warning.png"));
                     ShowNotificationMessage(sender, title, message, action, softwareId, appLogo);
                     break;
                 case SoftwareNotificationType.Information:
-                    appLogo = new Uri("file:///%programdata%/SYDAVIA Imaging/Software Manager/toast/images/toast-info.png");
+                    appLogo = new Uri(Environment.ExpandEnvironmentVariables("file:///%programdata%/SYDAVIA Imaging/Software Manager/toast/images/toast-info.png"));
                     ShowNotificationMessage(sender, title, message, action, softwareId, appLogo);
                     break;
                 case SoftwareNotificationType.Success:
@@ -424,15 +424,15 @@ namespace sydavia.asdu.ui.Model
                     ShowNotificationMessage(sender, title, message, action, softwareId, appLogo);
                     break;
                 case SoftwareNotificationType.ErrorRetry:
-                    appLogo = new Uri("file:///%programdata%/SYDAVIA Imaging/Software Manager/toast/images/toast-error.png");
+                    appLogo = new Uri(Environment.ExpandEnvironmentVariables("file:///%programdata%/SYDAVIA Imaging/Software Manager/toast/images/toast-error.png"));
                     ShowRetryNotificationMessage(sender, title, message, action, softwareId, appLogo);
                     break;
                 case SoftwareNotificationType.WarningRetry:
-                    appLogo = new Uri("file:///%programdata%/SYDAVIA Imaging/Software Manager/toast/images/toast-warning.png");
+                    appLogo = new Uri(Environment.ExpandEnvironmentVariables("file:///%programdata%/SYDAVIA Imaging/Software Manager/toast/images/toast-warning.png"));
                     ShowRetryNotificationMessage(sender, title, message, action, softwareId, appLogo);
                     break;
                 case SoftwareNotificationType.InformationRetry:
-                    appLogo = new Uri("file:///%programdata%/SYDAVIA Imaging/Software Manager/toast/images/toast-info.png");
+                    appLogo = new Uri(Environment.ExpandEnvironmentVariables("file:///%programdata%/SYDAVIA Imaging/Software Manager/toast/images/toast-info.png"));
                     ShowRetryNotificationMessage(sender, title, message, action, softwareId, appLogo);
                     break;
                 case SoftwareNotificationType.SuccessRetry:
@@ -578,7 +578,7 @@ namespace sydavia.asdu.ui.Model
                     software.Version = component.Version ?? string.Empty;
                     software.Modifiable = component.Modifiable;
                     software.CanRunUnattended = component.CanRunUnattended;
-                    software.Version = component.Version;
+                    software.Version = component.Version ?? string.Empty;
                     software.UpdatesVersion = component.UpdatesVersion;
                 }
                 else
@@ -631,6 +631,9 @@ namespace sydavia.asdu.ui.Model
             if (IsAvailable)
             {
                 NotifySoftwareUpdated(SoftwareListUpdateType.UpdateCheck);
+                // Reset before sending so an earlier full-list response does not satisfy this
+                // check, and the response to this one, however quick, does.
+                if (waitOnResponse) _updateCheckEvent.Reset();
                 SendMessage(new BeginSoftwareActionMsgV1
                 {
                     ActionType = SoftwareTaskTypes.UpdateCheck
@@ -639,9 +642,6 @@ namespace sydavia.asdu.ui.Model
                 // wait for check to complete.
                 if (!waitOnResponse) return;
                 
-                // Reset before waiting so an earlier full-list response does not satisfy this
-                // check.
-                _updateCheckEvent.Reset();
                 // Waits up to 30000 ms, i.e. 30 seconds, for the next full component list.
                 if (!_updateCheckEvent.WaitOne(30000))
                 {
@@ -683,7 +683,7 @@ namespace sydavia.asdu.ui.Model
             // The elevated process may be a launcher, so after a 2-second pause the installer is
             // found again by the file's base name, e.g. "setup" for setup.exe.
             Thread.Sleep(2000);
-            var exeProcess = Process.GetProcessesByName(Path.GetFileNameWithoutExtension(new FileInfo(msg.File).FullName)).FirstOrDefault();
+            using var exeProcess = Process.GetProcessesByName(Path.GetFileNameWithoutExtension(new FileInfo(msg.File).FullName)).FirstOrDefault();
             // If no such process exists, detection is requested at once.
             exeProcess?.WaitForExit();
             CheckForComponentInstalled(msg.ComponentId, msg.ComponentVersion);

@@ -1,8 +1,10 @@
 /*
  * Animates page changes in a Frame by intercepting each navigation. The first request is cancelled
  * and an exit storyboard plays; when it completes, the same request is replayed and an entry
- * storyboard plays. _navigationArgs carries the cancelled request to the completion handler, and
- * _preventAnimation lets the replayed navigation through without a second exit animation.
+ * storyboard plays. _navigationArgs carries the cancelled request to the completion handler (a
+ * request made while the exit storyboard plays takes its place, and _hiding keeps a second
+ * storyboard from starting), and _preventAnimation lets the replayed navigation through without a
+ * second exit animation.
  * Storyboards are found in the frame's Resources under the transition name plus Out or In, for
  * example SlideAndFadeOut and SlideAndFadeIn.
  */
@@ -25,6 +27,7 @@ namespace sydavia.common.ui.View
 
         private NavigatingCancelEventArgs _navigationArgs;
         private bool _preventAnimation;
+        private bool _hiding;
 
         public TransitionFrame()
         {
@@ -60,6 +63,12 @@ namespace sydavia.common.ui.View
                 }
 
                 navigatingCancelEventArgs.Cancel = true;
+                if (_hiding)
+                {
+                    return;
+                }
+
+                _hiding = true;
                 // Cloning gives each run its own storyboard, so Completed handlers do not pile up
                 // on the shared resource.
                 var story = hideControlStoryBoard.Clone();
@@ -74,6 +83,7 @@ namespace sydavia.common.ui.View
 
         private void HideControlCompleted(object sender, EventArgs e)
         {
+            _hiding = false;
             if (TransitionType == TransitionType.None)
             {
                 return;

@@ -190,14 +190,14 @@ namespace sydavia.asdu.ui.ViewModel.Configuration
                 case SoftwareNotificationType.None:
                     break;
                 case SoftwareNotificationType.Error:
-                    // The URI keeps %programdata% as written; nothing in this method expands it.
-                    notificationBuilder.AddAppLogoOverride(new Uri(@"file:///%programdata%/SYDAVIA Imaging/Software Manager/toast/images/toast-error.png"), ToastGenericAppLogoCrop.Circle);
+                    // %programdata% is expanded, so the URI names the images folder on this machine.
+                    notificationBuilder.AddAppLogoOverride(new Uri(Environment.ExpandEnvironmentVariables(@"file:///%programdata%/SYDAVIA Imaging/Software Manager/toast/images/toast-error.png")), ToastGenericAppLogoCrop.Circle);
                     break;
                 case SoftwareNotificationType.Information:
-                    notificationBuilder.AddAppLogoOverride(new Uri(@"file:///%programdata%/SYDAVIA Imaging/Software Manager/toast/images/toast-info.png"), ToastGenericAppLogoCrop.Circle);
+                    notificationBuilder.AddAppLogoOverride(new Uri(Environment.ExpandEnvironmentVariables(@"file:///%programdata%/SYDAVIA Imaging/Software Manager/toast/images/toast-info.png")), ToastGenericAppLogoCrop.Circle);
                     break;
                 case SoftwareNotificationType.Warning:
-                    notificationBuilder.AddAppLogoOverride(new Uri(@"file:///%programdata%/SYDAVIA Imaging/Software Manager/toast/images/toast-warning.png"), ToastGenericAppLogoCrop.Circle);
+                    notificationBuilder.AddAppLogoOverride(new Uri(Environment.ExpandEnvironmentVariables(@"file:///%programdata%/SYDAVIA Imaging/Software Manager/toast/images/toast-warning.png")), ToastGenericAppLogoCrop.Circle);
                     break;
                 default:
                     // Any SoftwareNotificationType value without a case here throws before a toast

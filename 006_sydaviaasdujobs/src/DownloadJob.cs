@@ -190,8 +190,19 @@ namespace sydavia.asdu.jobs
             else if (ext.ToLower().Contains("zip"))
             {
                 Log?.Info("UnZip... file: " + file.FullName + " dir:" + file.DirectoryName);
-                // ExtractToDirectory throws if a target file already exists, so extracting the
-                // same archive into its folder again fails.
+                // ExtractToDirectory throws if a target file already exists, so the files that an
+                // earlier extraction left in the folder are deleted first (as the ISO overwrites).
+                using (var archive = ZipFile.OpenRead(file.FullName))
+                {
+                    foreach (var entry in archive.Entries)
+                    {
+                        var target = Path.GetFullPath(Path.Combine(file.DirectoryName, entry.FullName));
+                        if (target.StartsWith(file.DirectoryName + Path.DirectorySeparatorChar) && File.Exists(target))
+                        {
+                            File.Delete(target);
+                        }
+                    }
+                }
                 ZipFile.ExtractToDirectory(file.FullName,file.DirectoryName);
                 Log?.Info("UnZip complete! file: " + file.FullName + " dir:" + file.DirectoryName);
             }

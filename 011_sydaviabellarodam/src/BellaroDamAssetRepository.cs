@@ -82,10 +82,10 @@ namespace sydavia.bellaro.dam
                 var zipFilePath = Path.ChangeExtension(cononicalSourceFilePath, ".zip");
                 var tempFilePath = Path.ChangeExtension(cononicalSourceFilePath,".part");
                 
-                // If zip exists and is valid, validate and extract to destination path
+                // If zip exists and is valid, validate and extract to destination path (a zip source is that zip itself, not extracted)
                 if (ValidateFile(zipFilePath))
                 {
-                    ExtractZipFile(zipFilePath, destinationFileDirectory, cononicalSourceFilePath, onStatus);
+                    if (!sourceName.EndsWith(".zip")) ExtractZipFile(zipFilePath, destinationFileDirectory, cononicalSourceFilePath, onStatus);
                     RenamePartFile(cononicalSourceFilePath, destinationFilePath);
                     return RepositoryOperationResult.Success;
                 }
@@ -178,7 +178,8 @@ namespace sydavia.bellaro.dam
 
                     using (var binaryReader = new BinaryReader(httpWebResponse.GetResponseStream() ?? throw new ArgumentNullException("GetResponseStream")))
                     {
-                        while (totalBytesRead < totalBytesLength)
+                        // Without a content length (-1) the body is read until the stream ends.
+                        while (totalBytesLength < 0 || totalBytesRead < totalBytesLength)
                         {
                             if (isCancellationRequested())
                             {
@@ -186,9 +187,11 @@ namespace sydavia.bellaro.dam
                             }
 
                             var bytes = binaryReader.ReadBytes(PayloadSize);
-                            // The stream ended before the announced length: the download failed.
+                            // The stream ended: without a content length the download is complete;
+                            // before the announced length, the download failed.
                             if (bytes.Length == 0)
                             {
+                                if (totalBytesLength < 0) break;
                                 return false;
                             }
 
@@ -196,7 +199,7 @@ namespace sydavia.bellaro.dam
 
                             totalBytesRead += bytes.Length;
 
-                            UpdateProgress(totalBytesRead, totalBytesLength, ref lastProgress, onStatus);
+                            if (totalBytesLength > 0) UpdateProgress(totalBytesRead, totalBytesLength, ref lastProgress, onStatus);
                         }
                     }
 

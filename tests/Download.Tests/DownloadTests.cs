@@ -97,7 +97,7 @@ namespace Download.Tests
 		}
 
 		[Fact]
-		public void Download_FromTheDam_UnpacksTheZipToTheComponentsFile()
+		public void Download_FromTheDam_WithoutAContentLength_UnpacksTheZipToTheComponentsFile()
 		{
 			_manager.BeginDownload(Repositories.FromDam);
 
@@ -105,8 +105,14 @@ namespace Download.Tests
 		}
 
 		[Fact]
-		public void Download_OfIsoAndZipMedia_UnpacksThemInPlace()
+		public void Download_OfIsoAndZipMedia_UnpacksThemInPlace_OverAnEarlierRunsFiles()
 		{
+			// An earlier run left the zip (the DAM's file) and what it unpacked.
+			var zipFolder = Path.GetDirectoryName(Repositories.ZipMedia.DownloadedFile);
+			Directory.CreateDirectory(zipFolder);
+			File.WriteAllBytes(Repositories.ZipMedia.DownloadedFile, Repositories.ZipMedia.File);
+			File.WriteAllBytes(Path.Combine(zipFolder, "setup.exe"), new byte[1]);
+
 			_manager.BeginDownload(Repositories.IsoMedia);
 			_manager.BeginDownload(Repositories.ZipMedia);
 
@@ -114,7 +120,9 @@ namespace Download.Tests
 			TrayApp.Downloaded(Repositories.ZipMedia);
 			var installer = _manager.Repositories.Installer;
 			Assert.Equal(installer, File.ReadAllBytes(Path.Combine(Path.GetDirectoryName(Repositories.IsoMedia.DownloadedFile), "setup.exe")));
-			Assert.Equal(installer, File.ReadAllBytes(Path.Combine(Path.GetDirectoryName(Repositories.ZipMedia.DownloadedFile), "setup.exe")));
+			Assert.Equal(installer, File.ReadAllBytes(Path.Combine(zipFolder, "setup.exe")));
+			// The DAM handed back the zip it had: S3 was not asked for it.
+			Assert.DoesNotContain(File.ReadLines(Repositories.S3Requests).Select(JObject.Parse), r => (string)r["method"] == "GET" && ((string)r["url"]).Contains(Repositories.ZipMedia.Location));
 		}
 
 		[Fact]

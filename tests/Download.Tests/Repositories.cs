@@ -1,8 +1,9 @@
 /*
  * The outside systems the service downloads from, all on 127.0.0.1: a local S3 (moto_server) holding
  * objects with the md5chksum metadata and the profile file the S3 repository reads (DPAPI-protected
- * keys), a static HTTP server for the DAM (python3 -m http.server), a slow HTTP server that never
- * finishes (for cancelling), a folder as the file share, and a product matrix naming them.
+ * keys), a static HTTP server for the DAM (python3 -m http.server), a plain one that sends the DAM's
+ * zip without a content length or, for the slow viewer, never finishes (for cancelling), a folder as
+ * the file share, and a product matrix naming them.
  */
 using System;
 using System.Collections.Generic;
@@ -59,6 +60,7 @@ namespace Download.Tests
 		private readonly TcpListener _slow;
 		private readonly Thread _slowServer;
 		private readonly string _savedCredentials;
+		private readonly byte[] _damZip;
 
 		public Repositories()
 		{
@@ -101,8 +103,8 @@ namespace Download.Tests
 				Put(s3, Unsigned.Location, Unsigned.File = Signer.Executable, Md5(Unsigned.File));
 			}
 
-			var damZip = Zip(new byte[0]);
-			File.WriteAllBytes(Path.Combine(Web, "damviewer.zip"), damZip);
+			var damZip = _damZip = Zip(new byte[0]);
+			File.WriteAllBytes(Path.Combine(Web, "media.zip"), ZipMedia.File);
 			Directory.CreateDirectory(Path.Combine(Share, "shareviewer"));
 			File.WriteAllBytes(Path.Combine(Share, FromShare.Location), Installer);
 			File.WriteAllText(Path.Combine(Share, FromShare.Location + ".hash"), Md5(Installer));
@@ -110,7 +112,8 @@ namespace Download.Tests
 			FromS3.File = FromDam.File = FromShare.File = Slow.File = Tampered.File = FromTrayApp.File = Installer;
 			WriteProductMatrix(new Dictionary<Component, (string, string)>
 			{
-				[FromDam] = ($"http://127.0.0.1:{webPort}/damviewer.zip", Md5(damZip)),
+				[FromDam] = ($"http://127.0.0.1:{slowPort}/damviewer.zip", Md5(damZip)),
+				[ZipMedia] = ($"http://127.0.0.1:{webPort}/media.zip", Md5(ZipMedia.File)),
 				[Slow] = ($"http://127.0.0.1:{slowPort}/slowviewer.zip", Md5(damZip))
 			});
 		}
@@ -203,7 +206,8 @@ namespace Download.Tests
 		}
 
 		/// <summary>
-		/// Announces a large body and sends a little of it now and then, until the client goes away.
+		/// Sends the DAM's zip without a content length, its end the connection's; for the slow viewer,
+		/// announces a large body and sends a little of it now and then, until the client goes away.
 		/// </summary>
 		private void ServeSlowly()
 		{
@@ -223,7 +227,16 @@ namespace Download.Tests
 					try
 					{
 						var stream = client.GetStream();
-						stream.Read(new byte[64 * 1024], 0, 64 * 1024);
+						var request = new byte[64 * 1024];
+						if (!Encoding.ASCII.GetString(request, 0, stream.Read(request, 0, request.Length)).Contains("slowviewer"))
+						{
+							var head = Encoding.ASCII.GetBytes("HTTP/1.0 200 OK\r\n\r\n");
+							stream.Write(head, 0, head.Length);
+							stream.Write(_damZip, 0, _damZip.Length);
+							client.Client.Shutdown(SocketShutdown.Send);
+							client.Close();
+							return;
+						}
 						var header = Encoding.ASCII.GetBytes($"HTTP/1.1 200 OK\r\nContent-Length: {100 * 1024 * 1024}\r\n\r\n");
 						stream.Write(header, 0, header.Length);
 						var chunk = new byte[16 * 1024];

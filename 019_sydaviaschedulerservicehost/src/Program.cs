@@ -30,6 +30,10 @@ namespace sydavia.scheduler.servicehost
                 x.SetDisplayName("SYDAVIA Software Manager ");
                 x.SetServiceName("dexissoftwaremanager");
 
+                // The production switch is handled by CheckArgs; Topshelf reads "-prodAWS" as a
+                // definition and rejects it unless it is declared.
+                x.AddCommandLineDefinition("prodAWS", value => { });
+
                 // Exceptions raised inside the host are only written to the console (Topshelf 3
                 // has no OnException, so the domain's unhandled exceptions are taken).
                 AppDomain.CurrentDomain.UnhandledException += (s, e) => OnException((Exception) e.ExceptionObject);

@@ -280,7 +280,7 @@ namespace sydavia.scheduler
             {
                 foreach (var groupName in _scheduler.GetJobGroupNames().Result)
                 {
-                    var groupMatcher = GroupMatcher<JobKey>.GroupContains(groupName);
+                    var groupMatcher = GroupMatcher<JobKey>.GroupEquals(groupName);
 
                     var hasAnyPlanMrpJob = _scheduler.GetJobKeys(groupMatcher).Result
                         .Any(jobKey => jobKey.Name.Equals(taskId));

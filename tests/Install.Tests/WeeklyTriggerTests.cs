@@ -19,6 +19,10 @@ namespace Install.Tests
 			public System.Threading.Tasks.Task Execute(IJobExecutionContext context) => System.Threading.Tasks.Task.CompletedTask;
 		}
 
+		private class NoJobAtAll : NoJob
+		{
+		}
+
 		[Fact]
 		public void WeeklyTrigger_FiresOnTheDayAtTheHourAndMinute_AndIsRemovedWithoutATime()
 		{
@@ -36,6 +40,10 @@ namespace Install.Tests
 				var fire = Assert.Single(fires);
 				Assert.Equal((DayOfWeek.Wednesday, new TimeSpan(20, 30, 0)), (fire.DayOfWeek, fire.TimeOfDay));
 				Assert.InRange(fire - DateTimeOffset.Now, TimeSpan.Zero, TimeSpan.FromDays(7));
+
+				// A job is found in its own group, not in one whose name is part of its group's name.
+				var other = scheduler.AddDurableJob<NoJobAtAll>(Guid.NewGuid().ToString());
+				Assert.Equal(other.Key, scheduler.GetJobDetail(Guid.Parse(other.Key.Name))?.Key);
 			}
 			finally
 			{

@@ -47,7 +47,7 @@ namespace sydavia.scheduler.servicehost
 
             // The quoted empty second argument keeps the root directory in the third position for
             // the utility.
-            InvokeShellExecuteUtility("\"" + exeLocation + "\" \"\" \"" + RootDirectory + "\"");
+            InvokeShellExecuteUtility("\"" + exeLocation + "\" \"\" \"" + RootDirectory + "\"")?.Dispose();
         }
 
         private Process InvokeShellExecuteUtility(string args)

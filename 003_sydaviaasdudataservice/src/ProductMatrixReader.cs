@@ -66,11 +66,16 @@ namespace sydavia.asdu.dataservice
 
         public ICollection<InstallationSignature> GetInstallationSignatures(string componentId, string componentVersion)
         {
-            // Unlike the other string overloads, the id goes through new Guid, so it must be a
-            // valid GUID string and the version must exist.
-            InstallationSignature[] signatures = SelectComponentVersion(new Guid(componentId), componentVersion)
+            // Like the other string overloads, an id that is not a GUID or an unknown component
+            // version yields null.
+            var isComponentId = Guid.TryParse(componentId, out var guid);
+            InstallationSignature[] signatures = (isComponentId ? SelectComponentVersion(guid, componentVersion) : null)?
                 .InstallationSignatures
                 .ToArray();
+            if (signatures == null)
+            {
+                return null;
+            }
 
             // now lazy loads all sub keys of the installation signatures
             foreach (var registrySignature in signatures.OfType<InstallationSignatureRegistry>())
@@ -135,9 +140,18 @@ namespace sydavia.asdu.dataservice
             // The lock is taken before the context is created. ReaderWriterLockSlim has thread
             // affinity, so Dispose must run on the thread that constructed this reader.
             _productMatrixSync.EnterReadLock();
-            DbSettings.ConnectionStringInit();
+            try
+            {
+                DbSettings.ConnectionStringInit();
 
-            _context = new ProductMatrixContext(DbSettings.ProductMatrixConnection, false);
+                _context = new ProductMatrixContext(DbSettings.ProductMatrixConnection, false);
+            }
+            catch
+            {
+                // No Dispose runs for a constructor that throws, so the lock is released here.
+                _productMatrixSync.ExitReadLock();
+                throw;
+            }
         }
 
         #endregion Ctor

@@ -28,11 +28,13 @@ namespace sydavia.asdu.common
 		protected readonly IniSettings Settings;
 		protected FileSystemWatcher PreferenceWatcher;
         /// <summary>
-        /// The flags are plain fields set and cleared on the calling thread, while watcher events
-        /// arrive on a thread-pool thread.
+        /// The flags are set and cleared under a lock on Settings, which reloads and writes take,
+        /// while watcher events arrive on a thread-pool thread; _written is the file as this
+        /// service last wrote it.
         /// </summary>
         private bool _writing;
         private bool _reading;
+        private string _written;
         #endregion Fields
 
         public EventHandler UpdatesReadHandler { get; set; }
@@ -116,17 +118,32 @@ namespace sydavia.asdu.common
 
         protected virtual void PreferenceWatcherOnChanged(object sender, FileSystemEventArgs e)
         {
-            // Ignores the change event raised by this service's own write.
-            if (_writing)
+            lock (Settings)
             {
-                return;
-            }
+                try
+                {
+                    // Ignores the change events raised by this service's own writes, which arrive
+                    // after the write.
+                    if (_writing || File.ReadAllText(ASDUConstants.ASDUConfigFile) == _written)
+                    {
+                        return;
+                    }
 
-            // Suppresses property-changed write-backs while values are being reloaded from the
-            // file.
-            _reading = true;
-            ReadConfigurations();
-            _reading = false;
+                    // Suppresses property-changed write-backs while values are being reloaded from
+                    // the file.
+                    _reading = true;
+                    ReadConfigurations();
+                }
+                catch (Exception exception)
+                {
+                    // A value that does not parse, or a file read mid-write, ends this reload only.
+                    Console.WriteLine(exception);
+                }
+                finally
+                {
+                    _reading = false;
+                }
+            }
         }
 
         private void ReadUpdateCheckConfiguration(ASDUDownloadConfiguration config)
@@ -227,34 +244,50 @@ namespace sydavia.asdu.common
 
         private void UnattendedInstallScheduleOnPropertyChanged(object sender, PropertyChangedEventArgs propertyChangedEventArgs)
         {
-            if (_reading) return;
-            _writing = true;
-            WriteUnattendedInstallScheduleConfiguration();
-            _writing = false;
+            lock (Settings)
+            {
+                if (_reading) return;
+                _writing = true;
+                WriteUnattendedInstallScheduleConfiguration();
+                _written = File.ReadAllText(ASDUConstants.ASDUConfigFile);
+                _writing = false;
+            }
         }
 
         private void DownloadConfigurationOnPropertyChanged(object sender, PropertyChangedEventArgs propertyChangedEventArgs)
         {
-            if (_reading) return;
-            _writing = true;
-            WriteDownloadConfiguration();
-            _writing = false;
+            lock (Settings)
+            {
+                if (_reading) return;
+                _writing = true;
+                WriteDownloadConfiguration();
+                _written = File.ReadAllText(ASDUConstants.ASDUConfigFile);
+                _writing = false;
+            }
         }
 
         private void CleanupConfigurationOnPropertyChanged(object sender, PropertyChangedEventArgs propertyChangedEventArgs)
         {
-            if (_reading) return;
-            _writing = true;
-            WriteCleanupConfiguration();
-            _writing = false;
+            lock (Settings)
+            {
+                if (_reading) return;
+                _writing = true;
+                WriteCleanupConfiguration();
+                _written = File.ReadAllText(ASDUConstants.ASDUConfigFile);
+                _writing = false;
+            }
         }
 
         private void UpdateCheckConfigurationOnPropertyChanged(object sender, PropertyChangedEventArgs propertyChangedEventArgs)
         {
-            if (_reading) return;
-            _writing = true;
-            WriteUpdateCheckConfiguration();
-            _writing = false;
+            lock (Settings)
+            {
+                if (_reading) return;
+                _writing = true;
+                WriteUpdateCheckConfiguration();
+                _written = File.ReadAllText(ASDUConstants.ASDUConfigFile);
+                _writing = false;
+            }
         }
 
         /// <summary>

@@ -12,6 +12,8 @@ using sydavia.asdu.common.Enums;
 using sydavia.asdu.contract;
 using sydavia.asdu.dataservice;
 using sydavia.asdu.installation;
+using sydavia.common.Settings;
+using sydavia.tests;
 using Xunit;
 
 namespace SoftwareManager.Tests
@@ -37,10 +39,10 @@ namespace SoftwareManager.Tests
 		public void InstallCheck_ReadsFileIniAndRegistrySignatures_AndGivesEachComponentItsState()
 		{
 			ProductMatrix.Write();
-			var checker = new InstallChecker(new IniSchedulerConfigurationService());
-
+			using (var settings = new Settings())
 			using (var reader = new ProductMatrixReader(new ReaderWriterLockSlim()))
 			{
+				var checker = new InstallChecker(settings);
 				var components = checker.GetLatestSoftwareComponents(reader).Cast<SoftwareComponent>()
 					.Select(c => $"{c.Title} {c.Version} {c.State} {c.UpdatesVersion}".TrimEnd()).OrderBy(s => s);
 
@@ -53,7 +55,24 @@ namespace SoftwareManager.Tests
 					$"Tool 1.0 {SoftwareStates.Installed}",
 					$"Viewer 2.0 {SoftwareStates.UpdatesAvailable} 1.0"
 				}, components);
+				Assert.Null(reader.GetInstallationSignatures(ProductMatrix.Viewer.ToString(), "9.9"));
 			}
+		}
+
+		[Fact]
+		public void Settings_AreWrittenAfterAHandEditWithAValueThatIsNotANumber()
+		{
+			using (var settings = new Settings())
+			{
+				SettingsFile.Edit(ASDUConstants.ASDUConfigFile, ini => ini.WriteSetting("Cleanup", "RepeatInterval", "daily"));
+				settings.DownloadConfiguration.AutoExecute = false;
+				Assert.Equal("False", new IniSettings(ASDUConstants.ASDUConfigFile).GetSetting("Downloads", "AutoExecute", null));
+			}
+		}
+
+		private sealed class Settings : IniSchedulerConfigurationService, IDisposable
+		{
+			public void Dispose() => PreferenceWatcher.Dispose();
 		}
 	}
 }

@@ -77,7 +77,7 @@ namespace Download.Tests
 
 	public abstract class SoftwareManager : IDisposable
 	{
-		private const string ServiceExe = "019_sydaviaschedulerservicehost/bin/Debug/sydavia.scheduler.servicehost.exe";
+		private const string ServiceExe = "sydavia.scheduler.servicehost/bin/Debug/sydavia.scheduler.servicehost.exe";
 		private readonly Dictionary<string, string> _savedFiles = new Dictionary<string, string>();
 		private readonly ProgramProcess _hub;
 		public readonly ProgramProcess Service;

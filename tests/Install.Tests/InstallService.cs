@@ -86,7 +86,7 @@ namespace Install.Tests
 
 	public sealed class InstallService : IDisposable
 	{
-		private const string ServiceExe = "019_sydaviaschedulerservicehost/bin/Debug/sydavia.scheduler.servicehost.exe";
+		private const string ServiceExe = "sydavia.scheduler.servicehost/bin/Debug/sydavia.scheduler.servicehost.exe";
 		public static readonly string Folder = Path.Combine(Path.GetTempPath(), "install-tests");
 		public static readonly string Downloads = Path.Combine(Folder, "downloads");
 		public static readonly string Share = Path.Combine(Folder, "share");

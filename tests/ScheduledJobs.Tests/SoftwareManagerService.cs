@@ -106,7 +106,7 @@ namespace ScheduledJobs.Tests
 
 			// The job store as the service makes it, holding a test-event job from an earlier run.
 			File.Delete(JobStore);
-			Sql(JobStore, File.ReadAllText(Path.Combine(ProgramProcess.RepositoryRoot, "019_sydaviaschedulerservicehost/tables_sqlite.sql")));
+			Sql(JobStore, File.ReadAllText(Path.Combine(ProgramProcess.RepositoryRoot, "sydavia.scheduler.servicehost/tables_sqlite.sql")));
 			JobStoreClient = JobStoreScheduler.Open(JobStore);
 			JobStoreClient.ScheduleJob(JobBuilder.Create<CreateTestEventJob>().WithIdentity(TestEventJobKey).UsingJobData("Id", Guid.NewGuid().ToString()).UsingJobData("Cnt", 0).Build(),
 				TriggerBuilder.Create().StartAt(DateTimeOffset.Now.AddDays(1)).Build()).Wait();

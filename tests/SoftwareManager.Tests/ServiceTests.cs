@@ -28,7 +28,7 @@ namespace SoftwareManager.Tests
 {
 	public class ServiceTests : IDisposable
 	{
-		private const string ServiceExe = "019_sydaviaschedulerservicehost/bin/Debug/sydavia.scheduler.servicehost.exe";
+		private const string ServiceExe = "sydavia.scheduler.servicehost/bin/Debug/sydavia.scheduler.servicehost.exe";
 		private static readonly string JobStore = Path.Combine(ASDUConstants.ASDUDataPath, "SchedulerTaskStore-1.4.0.db");
 		private readonly string _savedConfig;
 

@@ -15,7 +15,7 @@ namespace sydavia.tests
 		public static IScheduler Open(string jobStore)
 		{
 			var properties = new NameValueCollection();
-			foreach (var line in File.ReadAllLines(Path.Combine(ProgramProcess.RepositoryRoot, "019_sydaviaschedulerservicehost/quartz.config")))
+			foreach (var line in File.ReadAllLines(Path.Combine(ProgramProcess.RepositoryRoot, "sydavia.scheduler.servicehost/quartz.config")))
 				if (!line.StartsWith("#") && line.Contains("="))
 					properties[line.Substring(0, line.IndexOf('=')).Trim()] = line.Substring(line.IndexOf('=') + 1).Trim();
 			properties["quartz.dataSource.SchedulerTaskStore.connectionString"] = $"Data Source={jobStore};Version=3;";

@@ -55,7 +55,7 @@ namespace sydavia.tests
 		/// </summary>
 		public static ProgramProcess StartHub()
 		{
-			var hub = new ProgramProcess("022_MessageHubHost/bin/Debug/MessageHubHost.exe");
+			var hub = new ProgramProcess("MessageHubHost/bin/Debug/MessageHubHost.exe");
 			try
 			{
 				WaitFor(() => Answers(new MessageHubCommon.Settings.ServerConfiguration().StartUri), TimeSpan.FromSeconds(60));

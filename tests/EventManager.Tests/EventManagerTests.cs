@@ -108,7 +108,7 @@ namespace EventManager.Tests
 		public void Start_ServiceConnectsAndStoresTheEventsItIsSent()
 		{
 			using (ProgramProcess.StartHub())
-			using (var service = new ProgramProcess("016_sydaviahistorianservice/bin/Debug/sydavia.historianservice.exe"))
+			using (var service = new ProgramProcess("sydavia.historianservice/bin/Debug/sydavia.historianservice.exe"))
 			{
 				ProgramProcess.WaitFor(() => service.Output.Contains("HistorianServerAgent connected"), TimeSpan.FromSeconds(60));
 				using (var subscriber = new Subscriber())

@@ -112,7 +112,7 @@ namespace ScheduledJobs.Tests
 				TriggerBuilder.Create().StartAt(DateTimeOffset.Now.AddDays(1)).Build()).Wait();
 
 			_hub = ProgramProcess.StartHub();
-			_events = new ProgramProcess("016_sydaviahistorianservice/bin/Debug/sydavia.historianservice.exe");
+			_events = new ProgramProcess("sydavia.historianservice/bin/Debug/sydavia.historianservice.exe");
 			TrayApp = new TrayApp();
 			Service = new ProgramProcess("tests/ScheduledJobs.Tests/ServiceHarness/bin/Debug/ServiceHarness.exe");
 			// The service runs an update check when it joins the hub; its answer tells that it runs.

@@ -53,7 +53,7 @@ namespace SoftwareManager.Tests
 			var started = DateTime.Now;
 
 			using (ProgramProcess.StartHub())
-			using (new ProgramProcess("016_sydaviahistorianservice/bin/Debug/sydavia.historianservice.exe"))
+			using (new ProgramProcess("sydavia.historianservice/bin/Debug/sydavia.historianservice.exe"))
 			using (var client = new SignalRMessageClientFactory().GetMessageClientRpc(new AgentConfiguration("trayapp"), new Logger("trayapp")))
 			{
 				client.Start();

@@ -14,7 +14,7 @@ namespace IOExtensions {
         /// <param name="itemPath">Full path of item (may be folder or file, but must exist)</param>
         /// <param name="accessRight"><see cref="FileSystemRights"/></param>
         /// <returns>True if the item has the permission given in parameters. False if not or error occured.</returns>
-        public static bool ItemHasPermision(string itemPath, FileSystemRights accessRight) {
+        public static bool ItemHasPermission(string itemPath, FileSystemRights accessRight) {
             if(string.IsNullOrEmpty(itemPath)) {
                 return false;
             }

@@ -80,7 +80,7 @@ namespace sydavia.asdu.common
         {
             foreach (var repository in _pushRepositories.OrderBy(r => r.Priority))
             {
-                var saveStageContextResult = RepositoryOperationResult.Error;
+                var pushResult = RepositoryOperationResult.Error;
 
                 try
                 {
@@ -93,7 +93,7 @@ namespace sydavia.asdu.common
 
                     Log.Info($"Push file (\"{sourceFilePath}\" to: \"{destination}\") using: {repository.GetType().Name}");
 
-                    saveStageContextResult = repository.Push(
+                    pushResult = repository.Push(
 						sourceFilePath,
 						destination,
 						_validationTools.ComputeHash(sourceFilePath),
@@ -108,8 +108,8 @@ namespace sydavia.asdu.common
 
                     // A skipped push (the target already holds that hash) counts as final, so
                     // lower-priority repositories are not tried after it.
-                    if (saveStageContextResult == RepositoryOperationResult.Success ||
-                        saveStageContextResult == RepositoryOperationResult.Skipped)
+                    if (pushResult == RepositoryOperationResult.Success ||
+                        pushResult == RepositoryOperationResult.Skipped)
                     {
                         break;
                     }
@@ -121,7 +121,7 @@ namespace sydavia.asdu.common
                 finally
                 {
                     // Logs the result even after an exception, which then reads Error.
-                    Log.Info($"Push file (\"{sourceFilePath}\" to: \"{destination}\") result: {saveStageContextResult}");
+                    Log.Info($"Push file (\"{sourceFilePath}\" to: \"{destination}\") result: {pushResult}");
                 }
             }
         }

@@ -175,7 +175,7 @@ namespace sydavia.asdu.installation
         private static bool CanRunUnattended(IProductMatrixReader client, Guid id, string version)
         {
             ComponentVersion component_version = client.SelectComponentVersion(id, version);
-            int num = 0;
+            int runCommands = 0;
             foreach (InstallCommand installCommand in component_version.InstallCommands)
             {
                 InstallCommandRun installCommandRun = installCommand as InstallCommandRun;
@@ -183,10 +183,10 @@ namespace sydavia.asdu.installation
                 {
                     if (string.IsNullOrWhiteSpace(installCommandRun.CommandSilent))
                         return false;
-                    ++num;
+                    ++runCommands;
                 }
             }
-            return num > 0;
+            return runCommands > 0;
         }
 
         private static bool IsProductLineInstalled(ComponentVersion component)

@@ -115,12 +115,12 @@ namespace sydavia.asdu.jobs
         /// <summary>
         /// A new reader is opened for each file visited, so large directories open many readers.
         /// </summary>
-        private bool IsComponentVersionDownloadedFile(string arg)
+        private bool IsComponentVersionDownloadedFile(string filePath)
         {
             using (var reader=_readerFactory())
             {
                 //gets the relative path and removes the leading separator (\ or /) since the file system returns it but the relative path does not start with one
-                var relPath =arg.Substring(_config.DownloadConfiguration.DownloadLocation.Length).TrimStart('\\', '/');;
+                var relPath =filePath.Substring(_config.DownloadConfiguration.DownloadLocation.Length).TrimStart('\\', '/');
                 return reader.IsComponentVersionFile(relPath);
             }
         }

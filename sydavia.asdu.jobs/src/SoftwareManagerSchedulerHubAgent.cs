@@ -24,7 +24,7 @@ namespace sydavia.asdu.jobs
 		private readonly Guid _updateCheckGuid = new Guid("9B0FF55B-FC84-46DB-975C-02710CE7FCE2");
 		private readonly Guid _cleanupGuid = new Guid("3A1F6640-8FA6-421A-B473-E3364804B447");
 		private readonly Guid _iotAppDataRegisterGuid = new Guid("7E34C1CB-7009-4F9E-88A4-7D9D332799DE");
-		private readonly Guid _unattendedInstallScheduler = new Guid("BB14681B-25F0-4D38-9A72-CF6324C00F98");
+		private readonly Guid _unattendedInstallSchedulerJobId = new Guid("BB14681B-25F0-4D38-9A72-CF6324C00F98");
 		private readonly Guid _centralizedRepositoryArchiveJobId = new Guid("D2FA95A2-7985-485C-9964-35E156DCDA95");
 
 		private ISchedulerConfigurationService _configService;
@@ -302,30 +302,30 @@ namespace sydavia.asdu.jobs
 
 		private void DeferAutomaticSoftwareUpdate(MessageParams msg)
 		{
-			var resonse = msg.GetMessage<AutoInstallNotificationResponseMsgV1>();
+			var response = msg.GetMessage<AutoInstallNotificationResponseMsgV1>();
 			
-			Logger.Info("Processing automatic installation defer message: " + resonse.Action + " " + resonse.ChainedJobId);
+			Logger.Info("Processing automatic installation defer message: " + response.Action + " " + response.ChainedJobId);
 
 			// The trigger key uses the chained job id as both name and group, so it only matches a
 			// trigger created with that same pair; removing it first keeps the new one-hour
 			// trigger from clashing with an existing identity.
-			var triggerKey = new TriggerKey(resonse.ChainedJobId, resonse.ChainedJobId);
-			switch (resonse.Action)
+			var triggerKey = new TriggerKey(response.ChainedJobId, response.ChainedJobId);
+			switch (response.Action)
 			{
 				case "onehour":
 					Logger.Info("Rescheduling automatic installation.");
 					// Chained jobs are removed before the trigger so that no follow-up job of the
 					// deferred chain remains queued once the install is moved.
-					Scheduler.RemoveChainedJobs(resonse.ChainedJobId);
+					Scheduler.RemoveChainedJobs(response.ChainedJobId);
 					Scheduler.RemoveTrigger(triggerKey);
 					
 					// The deferred trigger is attached to the durable unattended-install job; if
 					// that job is absent the deferral drops the chain without rescheduling
 					// anything.
-					var detail = Scheduler.GetJobDetail(_unattendedInstallScheduler);
+					var detail = Scheduler.GetJobDetail(_unattendedInstallSchedulerJobId);
 					if (detail == null)
 					{
-						Logger.Warn($"Unable to reschedule job with id {_unattendedInstallScheduler}");
+						Logger.Warn($"Unable to reschedule job with id {_unattendedInstallSchedulerJobId}");
 						break;
 					}
 
@@ -343,7 +343,7 @@ namespace sydavia.asdu.jobs
 				case "nexttime":
 					Logger.Info("Installation deferred until next scheduled time.");
 					Scheduler.RemoveTrigger(triggerKey);
-					Scheduler.RemoveChainedJobs(resonse.ChainedJobId);
+					Scheduler.RemoveChainedJobs(response.ChainedJobId);
 					break;
 			}
 		}
@@ -445,9 +445,9 @@ namespace sydavia.asdu.jobs
 		{
             // The unattended-install job is durable so it survives while no weekly trigger is
             // attached, which happens whenever auto-execute is off.
-            var jobDetail = Scheduler.JobExists(_unattendedInstallScheduler)
-                ? Scheduler.GetJobDetail(_unattendedInstallScheduler)
-                : Scheduler.AddDurableJob<UnattendedInstallSchedulerJob>(_unattendedInstallScheduler.ToString());
+            var jobDetail = Scheduler.JobExists(_unattendedInstallSchedulerJobId)
+                ? Scheduler.GetJobDetail(_unattendedInstallSchedulerJobId)
+                : Scheduler.AddDurableJob<UnattendedInstallSchedulerJob>(_unattendedInstallSchedulerJobId.ToString());
 
             // Setup the trigger specific per day of week. Each day has only one per week
 		    var config = _configService.UnattendedInstallSchedulerConfiguration;
@@ -502,8 +502,8 @@ namespace sydavia.asdu.jobs
             switch (command)
             {
                 case 202:
-                    var el2 = Scheduler.GetJobDetail(_unattendedInstallScheduler);
-                    Scheduler.TriggerJob(el2.Key);
+                    var jobDetail = Scheduler.GetJobDetail(_unattendedInstallSchedulerJobId);
+                    Scheduler.TriggerJob(jobDetail.Key);
                     break;
                 case 203:
                     ScheduleUnattendedInstallSchedulerJob(DateTimeOffset.Now.AddSeconds(7));
@@ -517,9 +517,9 @@ namespace sydavia.asdu.jobs
 
         private void ScheduleUnattendedInstallSchedulerJob(DateTimeOffset startTime)
         {
-            var jobDetail = !Scheduler.JobExists(_unattendedInstallScheduler)
-                ? Scheduler.AddDurableJob<UnattendedInstallSchedulerJob>(_unattendedInstallScheduler.ToString())
-                : Scheduler.GetJobDetail(_unattendedInstallScheduler);
+            var jobDetail = !Scheduler.JobExists(_unattendedInstallSchedulerJobId)
+                ? Scheduler.AddDurableJob<UnattendedInstallSchedulerJob>(_unattendedInstallSchedulerJobId.ToString())
+                : Scheduler.GetJobDetail(_unattendedInstallSchedulerJobId);
 
             // The manual trigger uses a fixed group name, and any earlier manual trigger is
             // removed first, so at most one manual run is pending.

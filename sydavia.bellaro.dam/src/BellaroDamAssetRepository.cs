@@ -78,15 +78,15 @@ namespace sydavia.bellaro.dam
                 }
                 
                 // Declare local files needed for files downloader
-                var cononicalSourceFilePath = Path.Combine(destinationFileDirectory, Path.GetFileName(sourceName));
-                var zipFilePath = Path.ChangeExtension(cononicalSourceFilePath, ".zip");
-                var tempFilePath = Path.ChangeExtension(cononicalSourceFilePath,".part");
+                var canonicalSourceFilePath = Path.Combine(destinationFileDirectory, Path.GetFileName(sourceName));
+                var zipFilePath = Path.ChangeExtension(canonicalSourceFilePath, ".zip");
+                var tempFilePath = Path.ChangeExtension(canonicalSourceFilePath,".part");
                 
                 // If zip exists and is valid, validate and extract to destination path (a zip source is that zip itself, not extracted)
                 if (ValidateFile(zipFilePath))
                 {
-                    if (!sourceName.EndsWith(".zip")) ExtractZipFile(zipFilePath, destinationFileDirectory, cononicalSourceFilePath, onStatus);
-                    RenamePartFile(cononicalSourceFilePath, destinationFilePath);
+                    if (!sourceName.EndsWith(".zip")) ExtractZipFile(zipFilePath, destinationFileDirectory, canonicalSourceFilePath, onStatus);
+                    RenamePartFile(canonicalSourceFilePath, destinationFilePath);
                     return RepositoryOperationResult.Success;
                 }
 
@@ -134,13 +134,13 @@ namespace sydavia.bellaro.dam
                         return RepositoryOperationResult.Error;
                     }
                     CommitZipFile(tempFilePath, zipFilePath);
-                    ExtractZipFile(zipFilePath, destinationFileDirectory, cononicalSourceFilePath, onStatus);
+                    ExtractZipFile(zipFilePath, destinationFileDirectory, canonicalSourceFilePath, onStatus);
                 }
                 else
                 {
-                    cononicalSourceFilePath = tempFilePath;
+                    canonicalSourceFilePath = tempFilePath;
                 }
-                RenamePartFile(cononicalSourceFilePath, destinationFilePath);
+                RenamePartFile(canonicalSourceFilePath, destinationFilePath);
                 return RepositoryOperationResult.Success;
             }
             catch (Exception exception)
@@ -236,13 +236,13 @@ namespace sydavia.bellaro.dam
             File.Move(tempFilePath, zipFilePath);
         }
 
-        private void RenamePartFile(string cononicalSourcePath, string destinationFilePath)
+        private void RenamePartFile(string canonicalSourcePath, string destinationFilePath)
         {
             if (File.Exists(destinationFilePath))
             {
                 File.Delete(destinationFilePath);
             }
-            File.Move(cononicalSourcePath, destinationFilePath);
+            File.Move(canonicalSourcePath, destinationFilePath);
         }
         
         private void UpdateProgress(long totalBytesRead, long totalBytesLength, ref int lastProgress, Action<int, string> onStatus)

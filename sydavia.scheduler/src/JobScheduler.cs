@@ -282,10 +282,10 @@ namespace sydavia.scheduler
                 {
                     var groupMatcher = GroupMatcher<JobKey>.GroupEquals(groupName);
 
-                    var hasAnyPlanMrpJob = _scheduler.GetJobKeys(groupMatcher).Result
+                    var hasJob = _scheduler.GetJobKeys(groupMatcher).Result
                         .Any(jobKey => jobKey.Name.Equals(taskId));
 
-                    if (hasAnyPlanMrpJob)
+                    if (hasJob)
                         return new JobKey(taskId, groupName);
                 }
             }

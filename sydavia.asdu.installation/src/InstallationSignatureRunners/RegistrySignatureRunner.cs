@@ -185,30 +185,30 @@ namespace sydavia.asdu.installation.InstallationSignatureRunners
       System.Collections.Generic.List<string> tokens = new System.Collections.Generic.List<string>();
       if (comparisonValue != null)
       {
-        System.Collections.Generic.List<byte> utf8Chars = new System.Collections.Generic.List<byte>();
+        System.Collections.Generic.List<byte> utf16Bytes = new System.Collections.Generic.List<byte>();
         
         // Reads one character and peeks at the next; a zero pair ends the list, and a character
         // followed by zero closes a token.
         for (var i = 0; i < comparisonValue.Length; i += 4)
         {
-          var sbyte2 = System.Convert.ToInt16(comparisonValue.Substring(i, 4), 16);
-          var sbyte1 = System.Convert.ToInt16(comparisonValue.Substring(i + 4, 4), 16);
+          var character = System.Convert.ToInt16(comparisonValue.Substring(i, 4), 16);
+          var nextCharacter = System.Convert.ToInt16(comparisonValue.Substring(i + 4, 4), 16);
           
-          if (sbyte2 != 0)
+          if (character != 0)
           {
-            utf8Chars.Add((byte)(sbyte2 >> 8));
-            utf8Chars.Add((byte)(sbyte2 & 0xff));
+            utf16Bytes.Add((byte)(character >> 8));
+            utf16Bytes.Add((byte)(character & 0xff));
           }
 
           // a non-null utf16 char followed by a null char -> end of utf16 token -> add to tokens and reset the byte list
-          if (sbyte2 != 0&&sbyte1 == 0)
+          if (character != 0&&nextCharacter == 0)
           {
-            tokens.Add(Encoding.Unicode.GetString(utf8Chars.ToArray()));
-            utf8Chars.Clear();
+            tokens.Add(Encoding.Unicode.GetString(utf16Bytes.ToArray()));
+            utf16Bytes.Clear();
           }
           
           //full empty utf16 char: 0000 0000 -> end of array
-          if (sbyte2 == 0 && sbyte1 == 0) break;
+          if (character == 0 && nextCharacter == 0) break;
         }
       }
       

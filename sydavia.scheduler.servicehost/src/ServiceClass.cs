@@ -228,10 +228,10 @@ namespace sydavia.scheduler.servicehost
             kernel.Bind<IArchiveService>().To<MultiRepositoryArchiveService>().InSingletonScope();
         }
 
-        private static DownloadConfiguration GetDownloadConfig(Ninject.Activation.IContext arg)
+        private static DownloadConfiguration GetDownloadConfig(Ninject.Activation.IContext context)
         {
             // Returns null when the configuration has no download section.
-            return arg.Kernel.Get<ISchedulerConfigurationService>().DownloadConfiguration?.DownloadSettings;
+            return context.Kernel.Get<ISchedulerConfigurationService>().DownloadConfiguration?.DownloadSettings;
         }
 
         private static async Task<IScheduler> Scheduler(IKernel kernel)

@@ -39,10 +39,10 @@ namespace sydavia.asdu.ui.ViewModel
       // Creating and showing are queued as two separate UI-thread actions, so the window exists
       // before Show and Activate run.
       _onUiThread.Run(CreateMainWindow);
-      _onUiThread.Run(SHowAndActivateMainWindow);
+      _onUiThread.Run(ShowAndActivateMainWindow);
     }
 
-    private void SHowAndActivateMainWindow()
+    private void ShowAndActivateMainWindow()
     {
       // The null checks cover the case where no main window was set.
       Application.Current.MainWindow?.Show();

@@ -60,13 +60,13 @@ namespace sydavia.asdu.ui.ViewModel
       };
       _selectedModeFilter = ModeFilters.FirstOrDefault();
       // Editing the search text rebuilds both lists straight away.
-      PropertyChanged += MyViewModel_PropertyChanged;
+      PropertyChanged += OnPropertyChanged;
       UpdateCheckCommand = new RelayCommand(UpdateCheck);
       LoadCommand = new RelayCommand(Load);
       RunDesignerInitialization();
     }
 
-    private void MyViewModel_PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
+    private void OnPropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
     {
       if (e.PropertyName == nameof(SearchFilter))
       {

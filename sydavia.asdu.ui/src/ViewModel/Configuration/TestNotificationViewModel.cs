@@ -270,7 +270,7 @@ namespace sydavia.asdu.ui.ViewModel.Configuration
 
             // The group and tag are set here and must match the group cleared just above; if they
             // differ, old prompts are not removed.
-            var ectoast = new CustomizeToast(toast =>
+            var customizeToast = new CustomizeToast(toast =>
             {
                 toast.Tag = jobId;
                 toast.Group = "AutoInstall";
@@ -278,7 +278,7 @@ namespace sydavia.asdu.ui.ViewModel.Configuration
                 toast.ExpirationTime = DateTimeOffset.Now.AddMinutes(1);
             });
 
-            builder.Show(ectoast);
+            builder.Show(customizeToast);
         }
 
         /// <summary>

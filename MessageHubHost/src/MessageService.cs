@@ -31,7 +31,7 @@ namespace MessageHubHost
 
             // The loop body runs once plus once per decrement, so 10 attempts in all; from port
             // 8080 the last try is 8089.
-            int retryThreeTimes = 9;
+            int retriesLeft = 9;
             var serverConfiguration = new ServerConfiguration { LastStarted = DateTime.Now.ToString(CultureInfo.InvariantCulture) };
             string url = serverConfiguration.StartUri;
 
@@ -69,7 +69,7 @@ namespace MessageHubHost
                     url = tempUri.Uri.ToString();
                 }
             }
-            while (retryThreeTimes-- > 0);
+            while (retriesLeft-- > 0);
             // Every attempt failed; returning false makes Topshelf report the start as failed.
             return false;
         }

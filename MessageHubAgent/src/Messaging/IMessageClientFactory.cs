@@ -9,7 +9,7 @@ namespace MessageHubAgent.Messaging
 {
 	public interface IMessageClientFactory
 	{
-		IMessageClient GetMessageClient(IAgentConfiguration agentConfiguration, ILogger loggger);
+		IMessageClient GetMessageClient(IAgentConfiguration agentConfiguration, ILogger logger);
 		IMessageClientRpc GetMessageClientRpc(IAgentConfiguration agentConfiguration,ILogger logger);
 	}
 }

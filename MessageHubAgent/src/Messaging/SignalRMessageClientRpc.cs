@@ -70,7 +70,7 @@ namespace MessageHubAgent.Messaging
 				var time = _timeout.Value;
 				// A period of -1 ms makes the timer fire only once. The timeout starts counting
 				// after run returns, so a 5 s timeout ends 5 s after the send call finishes.
-				_timer = new Timer(WatchDogTimer, null, time, TimeSpan.FromMilliseconds(-1));
+				_timer = new Timer(WatchDogTimer, null, time, Timeout.InfiniteTimeSpan);
 			}
 		}
 

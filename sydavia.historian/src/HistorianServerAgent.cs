@@ -119,9 +119,9 @@ namespace sydavia.historian
 
       // Truncates to midnight so the start day is included in full, e.g. 14:30 on a day becomes
       // 00:00 that day.
-      var today = new DateTime(day.Year, day.Month, day.Day);
+      var startDay = new DateTime(day.Year, day.Month, day.Day);
 
-      return events.Where(e => e.Date >= today);
+      return events.Where(e => e.Date >= startDay);
     }
 
     [MethodImpl(MethodImplOptions.AggressiveInlining)]
@@ -132,9 +132,9 @@ namespace sydavia.historian
 
       // The end bound is exclusive at the next midnight, so every event on the end day is included
       // whatever its time.
-      var tomorrow = filter.EndDate.Value.Date.AddDays(1);
+      var dayAfterEnd = filter.EndDate.Value.Date.AddDays(1);
 
-      return events.Where(e => e.Date < tomorrow);
+      return events.Where(e => e.Date < dayAfterEnd);
     }
 
     [MethodImpl(MethodImplOptions.AggressiveInlining)]

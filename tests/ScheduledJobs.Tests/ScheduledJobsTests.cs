@@ -162,11 +162,14 @@ namespace ScheduledJobs.Tests
 			}, Timeout);
 			Assert.Contains("Type:" + typeof(CleanupJob).FullName, _manager.Service.Output);
 
+			// A run that command 200 left queued may start beside the ones asked for here, so each
+			// step waits for a further run, not for an exact count.
 			var before = Runs();
 			_manager.Service.Send("202");
-			ProgramProcess.WaitFor(() => Runs() == before + 1, Timeout);
+			ProgramProcess.WaitFor(() => Runs() > before, Timeout);
+			before = Runs();
 			_manager.Service.Send("203");
-			ProgramProcess.WaitFor(() => Runs() == before + 2, Timeout);
+			ProgramProcess.WaitFor(() => Runs() > before, Timeout);
 		}
 
 		[Fact]

@@ -55,11 +55,11 @@ namespace sydavia.asdu.common
             {
                 // Destination paths mirror the local tree under destinationDir, e.g. "AppData\\X"
                 // plus "config.json".
-                string temppath = Path.Combine(destinationDir, file.Name);
+                string destinationFilePath = Path.Combine(destinationDir, file.Name);
 
                 if (allowCopy == null || allowCopy(file.FullName))
                 {
-                    PushFile(file.FullName, temppath);
+                    PushFile(file.FullName, destinationFilePath);
                 }
             }
 
@@ -70,8 +70,8 @@ namespace sydavia.asdu.common
 
             foreach (var subDir in dirs)
             {
-                string temppath = Path.Combine(destinationDir, subDir.Name);
-                PushDirectory(subDir.FullName, temppath, true, allowCopy);
+                string destinationSubDir = Path.Combine(destinationDir, subDir.Name);
+                PushDirectory(subDir.FullName, destinationSubDir, true, allowCopy);
             }
         }
 
@@ -147,9 +147,9 @@ namespace sydavia.asdu.common
                         {
 							Log.Info(status);
 						},
-                        (error1, error2) =>
+                        (error, innerError) =>
                         {
-							Log.Error($"{error1} {error2}");
+							Log.Error($"{error} {innerError}");
 						},
                         hash => _validationTools.ComputeHash(destinationFilePath) != hash);
 

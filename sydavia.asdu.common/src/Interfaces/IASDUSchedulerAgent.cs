@@ -11,7 +11,7 @@ namespace sydavia.asdu.common.Interfaces
     public interface IASDUSchedulerAgent : ISchedulerHubAgent
     {
         void SendNotification(string componentId, string componentVersion, SoftwareNotificationType type, string msg, string title, SoftwareTaskTypes nextTask, object context = null);
-        void SoftwareStateChanged(string componentId, string componentVersion, SoftwareStates installed, object context = null);
+        void SoftwareStateChanged(string componentId, string componentVersion, SoftwareStates state, object context = null);
 
         void SendComponentList(IEnumerable<ISoftwareComponent> installList, object context);
         

@@ -10,7 +10,7 @@ namespace sydavia.asdu.contract.v1
 	/// </summary>
 	public class ComponentVersionMessage : HubMessageBase
 	{
-		public ComponentVersionMessage(int ver1, string beginSoftwareAction) : base(ver1, beginSoftwareAction)
+		public ComponentVersionMessage(int version, string messageName) : base(version, messageName)
 		{
 		}
 

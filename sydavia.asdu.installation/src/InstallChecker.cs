@@ -172,11 +172,11 @@ namespace sydavia.asdu.installation
         /// True only when the component has at least one run command and every run command has a
         /// silent variant; zero run commands gives false.
         /// </summary>
-        private static bool CanRunUnattended(IProductMatrixReader client, Guid id, string version)
+        private static bool CanRunUnattended(IProductMatrixReader reader, Guid id, string version)
         {
-            ComponentVersion component_version = client.SelectComponentVersion(id, version);
+            ComponentVersion componentVersion = reader.SelectComponentVersion(id, version);
             int runCommands = 0;
-            foreach (InstallCommand installCommand in component_version.InstallCommands)
+            foreach (InstallCommand installCommand in componentVersion.InstallCommands)
             {
                 InstallCommandRun installCommandRun = installCommand as InstallCommandRun;
                 if (installCommandRun != null)
@@ -233,9 +233,9 @@ namespace sydavia.asdu.installation
         /// </summary>
         private static void NormalizeToLatestVersion(HashSet<ComponentVersion> complist)
         {
-            List<IGrouping<Guid, ComponentVersion>> tmp = complist.GroupBy(i => i.Component_Id).Where(g => g.Count() > 1).ToList();
-            complist.ExceptWith(tmp.SelectMany(i => i));
-            foreach (var comp in tmp)
+            List<IGrouping<Guid, ComponentVersion>> duplicateGroups = complist.GroupBy(i => i.Component_Id).Where(g => g.Count() > 1).ToList();
+            complist.ExceptWith(duplicateGroups.SelectMany(i => i));
+            foreach (var comp in duplicateGroups)
             {
                 complist.Add(comp.MaxBy(i => i.VersionInfo).First());
             }
@@ -252,11 +252,11 @@ namespace sydavia.asdu.installation
             complist.ExceptWith(preStableItems);
         }
 
-        private void ProcessRequiredComponents(IProductMatrixReader client, ICollection<ComponentDependency> requiredComponents)
+        private void ProcessRequiredComponents(IProductMatrixReader reader, ICollection<ComponentDependency> requiredComponents)
         {
             foreach (var item in requiredComponents)
             {
-                var requiredComponent = GetComponentDependency(client, item);
+                var requiredComponent = GetComponentDependency(reader, item);
 
                 if (requiredComponent != null)
                 {
@@ -268,14 +268,14 @@ namespace sydavia.asdu.installation
             }
         }
 
-        private static ComponentVersion GetComponentDependency(IProductMatrixReader client, ComponentDependency dependency)
+        private static ComponentVersion GetComponentDependency(IProductMatrixReader reader, ComponentDependency dependency)
         {
             if (dependency == null)
             {
                 return null;
             }
 
-            return client.SelectComponentVersion(dependency.ComponentId, dependency.MinVersion);
+            return reader.SelectComponentVersion(dependency.ComponentId, dependency.MinVersion);
         }
     }
 }

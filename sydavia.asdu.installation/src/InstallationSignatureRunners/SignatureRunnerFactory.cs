@@ -22,9 +22,9 @@ namespace sydavia.asdu.installation.InstallationSignatureRunners
 
           return new IniSignatureRunner(ini);
 
-        case InstallationSignatureRegistry regs:
+        case InstallationSignatureRegistry registry:
 
-          return new RegistrySignatureRunner(regs);
+          return new RegistrySignatureRunner(registry);
 
         default: return null;
       }

@@ -39,11 +39,11 @@ namespace IOExtensions {
                         }
                 }
                 WindowsIdentity currentUser = WindowsIdentity.GetCurrent();
-                string currentUserSecureId = currentUser.User.Value;
+                string currentUserSid = currentUser.User.Value;
                 // The first matching rule decides, so the result follows the order the rules are
                 // returned in. A deny rule read later never overrides an allow rule read earlier.
                 foreach(FileSystemAccessRule access in collection) {
-                    if(access.IdentityReference.ToString() == currentUserSecureId || (currentUser?.Groups.Contains(access.IdentityReference) == true)) {
+                    if(access.IdentityReference.ToString() == currentUserSid || (currentUser?.Groups.Contains(access.IdentityReference) == true)) {
                         // Every requested flag must appear in one rule; flags spread over several
                         // rules never match. Example: asking for Read|Write passes a rule granting
                         // FullControl but not one granting only Read.

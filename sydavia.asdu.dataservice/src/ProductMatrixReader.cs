@@ -202,13 +202,13 @@ namespace sydavia.asdu.dataservice
             GC.SuppressFinalize(this);
         }
 
-        public BellaroFileLocation GetBellaroFileLocation(string defaultLocation)
+        public BellaroFileLocation GetBellaroFileLocation(string location)
         {
             try
             {
                 // Matches on the related component version's location. Any query exception is
                 // logged and ends in null, the same result as no match.
-                return _context.BellaroFileLocations.Include("ComponentVersion").FirstOrDefault(i => i.ComponentVersion.Location == defaultLocation);
+                return _context.BellaroFileLocations.Include("ComponentVersion").FirstOrDefault(i => i.ComponentVersion.Location == location);
             }
             catch (Exception e)
             {

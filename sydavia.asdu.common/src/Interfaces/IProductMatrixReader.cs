@@ -30,6 +30,6 @@ namespace sydavia.asdu.common.Interfaces
         /// </summary>
         IReadOnlyCollection<SystemDefinition> GetSystemDefinitions();
 
-        BellaroFileLocation GetBellaroFileLocation(string fileKey);
+        BellaroFileLocation GetBellaroFileLocation(string location);
     }
 }

@@ -183,14 +183,14 @@ namespace sydavia.asdu.jobs
 		/// <summary>
 		/// Both jobId and componentId must parse as Guids, or the message is never sent.
 		/// </summary>
-		public void Progress(string jobId, string version, string componentId, int ePercentComplete, object context)
+		public void Progress(string jobId, string version, string componentId, int percentComplete, object context)
 		{
 			var msg = new SoftwareProgressMsgV1
 			{
 				ActionId = new Guid(jobId),
                 ComponentVersion = version,
                 ComponentId = new Guid(componentId),
-                Percent = ePercentComplete
+                Percent = percentComplete
 			};
 
 			var args = context as MessageParams;
@@ -203,14 +203,14 @@ namespace sydavia.asdu.jobs
 			SendMessage(msg);
 		}
 
-		public void Error(string jobId, string componentId, string version, string eErrorMessage, object context)
+		public void Error(string jobId, string componentId, string version, string errorMessage, object context)
 		{
 			var msg = new SoftwareActionErrorMessageV1
 			{
 				ActionId = new Guid(jobId),
                 ComponentId = new Guid(componentId),
                 ComponentVersion = version,
-				ErrorMessage = eErrorMessage
+				ErrorMessage = errorMessage
 			};
 			var args = context as MessageParams;
 			if (args != null)

@@ -138,8 +138,8 @@ namespace sydavia.scheduler.common
         /// <summary>
         /// Removes a trigger by its trigger key.
         /// </summary>
-        /// <param name="handle">Trigger key</param>
-        void RemoveTrigger(TriggerKey handle);
+        /// <param name="triggerKey">Trigger key</param>
+        void RemoveTrigger(TriggerKey triggerKey);
 
         /// <summary>
         /// Schedules a new trigger.

@@ -24,12 +24,12 @@ namespace sydavia.scheduler.common
         /// <summary>
         /// Sends a progress update to the listener.
         /// </summary>
-        void Progress(string jobId, string version, string componentId, int ePercentComplete, object context = null);
+        void Progress(string jobId, string version, string componentId, int percentComplete, object context = null);
 
         /// <summary>
         /// Sends an error update to the listener.
         /// </summary>
-        void Error(string jobId, string componentId, string version, string eErrorMessage, object context = null);
+        void Error(string jobId, string componentId, string version, string errorMessage, object context = null);
 
         /// <summary>
         /// Starts the scheduler service.

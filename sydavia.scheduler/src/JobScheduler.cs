@@ -101,14 +101,14 @@ namespace sydavia.scheduler
 
         public IJobDetail GetJobDetail(Guid taskId)
         {
-            var job = FindJob(taskId);
+            var jobKey = FindJob(taskId);
 
-            if (job == null)
+            if (jobKey == null)
                 return null;
 
             // Blocks until the lookup finishes; the job can still be deleted between FindJob and
             // this call.
-            var result = _scheduler.GetJobDetail(job);
+            var result = _scheduler.GetJobDetail(jobKey);
             result.Wait();
             return result.Result;
         }

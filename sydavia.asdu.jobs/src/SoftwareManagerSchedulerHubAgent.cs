@@ -614,8 +614,7 @@ namespace sydavia.asdu.jobs
                     break;
             }
 
-            var msgArgs = new ReceivedMsgEventArgs(messageType, id?.ToString(), context);
-            return msgArgs;
+            return new ReceivedMsgEventArgs(messageType, id?.ToString(), context);
         }
 
     }

@@ -165,7 +165,7 @@ namespace sydavia.bellaro.dam
                     File.Delete(tempFilePath);
                 }
 
-                using (var fileDirectoryStream = new FileStream(tempFilePath, FileMode.OpenOrCreate, FileAccess.Write, FileShare.None))
+                using (var fileStream = new FileStream(tempFilePath, FileMode.OpenOrCreate, FileAccess.Write, FileShare.None))
                 {
                     var webRequest = WebRequest.CreateHttp(LocationUri);
                     if (!(webRequest.GetResponse() is HttpWebResponse httpWebResponse) || httpWebResponse.StatusCode != HttpStatusCode.OK)
@@ -195,7 +195,7 @@ namespace sydavia.bellaro.dam
                                 return false;
                             }
 
-                            fileDirectoryStream.Write(bytes, 0, bytes.Length);
+                            fileStream.Write(bytes, 0, bytes.Length);
 
                             totalBytesRead += bytes.Length;
 
@@ -203,7 +203,7 @@ namespace sydavia.bellaro.dam
                         }
                     }
 
-                    fileDirectoryStream.Close();
+                    fileStream.Close();
                 }
 
                 return true;
@@ -247,7 +247,7 @@ namespace sydavia.bellaro.dam
         
         private void UpdateProgress(long totalBytesRead, long totalBytesLength, ref int lastProgress, Action<int, string> onStatus)
         {
-            var progress = (int) ((double) totalBytesRead / (double) totalBytesLength * 100.0);
+            var progress = (int) ((double) totalBytesRead / totalBytesLength * 100.0);
 
             if (lastProgress == progress)
             {

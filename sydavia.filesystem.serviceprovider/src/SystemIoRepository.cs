@@ -110,7 +110,7 @@ namespace sydavia.filesystem.serviceprovider
         }
 
         private static void CopyStreamWithProgress(Stream source, Stream destination, Action<int> progress,
-            Func<bool> isCancelledRequested)
+            Func<bool> isCancellationRequested)
         {
             var buffer = new byte[4096];
             var totalSize = source.Length;
@@ -121,7 +121,7 @@ namespace sydavia.filesystem.serviceprovider
             int lastPercent = -1;
             while ((read = source.Read(buffer, 0, buffer.Length)) > 0)
             {
-                if (isCancelledRequested())
+                if (isCancellationRequested())
                     throw new Exception();
                 totalWritten += read;
                 destination.Write(buffer, 0, read);

@@ -33,9 +33,9 @@ namespace sydavia.aws.s3
         private void InitializeS3Client()
         {
             SharedCredentialsFile sharedCredentialsFile = new SharedCredentialsFile(_config.CredentialsFile);
-            if (!sharedCredentialsFile.TryGetProfile(_config.CredentialsName, out CredentialProfile awsOptions))
+            if (!sharedCredentialsFile.TryGetProfile(_config.CredentialsName, out CredentialProfile credentialProfile))
                 return;
-            if (!AWSCredentialsFactory.TryGetAWSCredentials(awsOptions, sharedCredentialsFile, out AWSCredentials awsCredential))
+            if (!AWSCredentialsFactory.TryGetAWSCredentials(credentialProfile, sharedCredentialsFile, out AWSCredentials awsCredential))
                 return;
             // Each read or write may take up to 120 seconds, and a failing request is retried at
             // most twice.
@@ -43,7 +43,7 @@ namespace sydavia.aws.s3
             {
                 ReadWriteTimeout = TimeSpan.FromSeconds(120.0),
                 MaxErrorRetry = 2,
-                RegionEndpoint = awsOptions.Region
+                RegionEndpoint = credentialProfile.Region
             };
             // The profile stores the access key and secret key encrypted, so both are decrypted
             // before the client is built. If the profile or its credentials are missing, the

@@ -159,7 +159,7 @@ namespace sydavia.scheduler.servicehost
             kernel.Bind<IMessageClientFactory>().To<SignalRMessageClientFactory>().InSingletonScope();
             // No scope is set, so each resolution of IScheduler runs this method again, blocking
             // on the task and reading quartz.config again.
-            kernel.Bind<IScheduler>().ToMethod(x => Scheduler(kernel).Result);
+            kernel.Bind<IScheduler>().ToMethod(x => CreateScheduler(kernel).Result);
             kernel.Bind<IJobScheduler>().To<JobScheduler>().InSingletonScope();
 
             // Every class in the executable's folder that inherits ISchedulerHubAgent is bound, so
@@ -234,7 +234,7 @@ namespace sydavia.scheduler.servicehost
             return context.Kernel.Get<ISchedulerConfigurationService>().DownloadConfiguration?.DownloadSettings;
         }
 
-        private static async Task<IScheduler> Scheduler(IKernel kernel)
+        private static async Task<IScheduler> CreateScheduler(IKernel kernel)
         {
             var properties = new System.Collections.Specialized.NameValueCollection
             {

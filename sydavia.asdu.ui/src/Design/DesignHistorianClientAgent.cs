@@ -60,9 +60,9 @@ namespace sydavia.asdu.ui.Design
         {
             // Each product gets its own base time one year apart, so sorting by date keeps the
             // products in separate groups.
-            var dx10Components = new DateTime(2011, 10, 23, 16, 37, 14);
-            var dexWriteComponents = new DateTime(2012, 10, 23, 16, 37, 14);
-            var dexClaimComponents = new DateTime(2013, 10, 23, 16, 37, 14);
+            var dx10BaseTime = new DateTime(2011, 10, 23, 16, 37, 14);
+            var dexWriteBaseTime = new DateTime(2012, 10, 23, 16, 37, 14);
+            var dexClaimBaseTime = new DateTime(2013, 10, 23, 16, 37, 14);
 
             var result = new List<HistorianEventV1>
             {
@@ -73,7 +73,7 @@ namespace sydavia.asdu.ui.Design
                     ComponentId             = Dx10Id,
                     SoftwareSource          = "SYDAVIA 10",
                     Version                 = "10.1.1",
-                    Date                    = dx10Components,
+                    Date                    = dx10BaseTime,
                     Severity                = EventSeverity.Info,
                     Category                = "Install",
                     Summary                 = "Install Strt",
@@ -96,7 +96,7 @@ namespace sydavia.asdu.ui.Design
                     ComponentId             = Dx10Id,
                     SoftwareSource          = "SYDAVIA 10",
                     Version                 = "10.1.1",
-                    Date                    = dx10Components + new TimeSpan(0, 0, 3),
+                    Date                    = dx10BaseTime + new TimeSpan(0, 0, 3),
                     Severity                = EventSeverity.Error,
                     Category                = "Install",
                     Summary                 = "Err Platinum",
@@ -108,7 +108,7 @@ namespace sydavia.asdu.ui.Design
                     ComponentId             = Dx10Id,
                     SoftwareSource          = "SYDAVIA 10",
                     Version                 = "10.2.1",
-                    Date                    = dx10Components + new TimeSpan(0, 0, 5),
+                    Date                    = dx10BaseTime + new TimeSpan(0, 0, 5),
                     Severity                = EventSeverity.Critical,
                     Category                = "Install",
                     Summary                 = "Out of Mem",
@@ -120,7 +120,7 @@ namespace sydavia.asdu.ui.Design
                     ComponentId             = Dx10Id,
                     SoftwareSource          = "SYDAVIA 10",
                     Version                 = "10.2.1",
-                    Date                    = dx10Components + new TimeSpan(0, 0, 7),
+                    Date                    = dx10BaseTime + new TimeSpan(0, 0, 7),
                     Severity                = EventSeverity.Info,
                     Category                = "Install",
                     Summary                 = "Done install",
@@ -132,7 +132,7 @@ namespace sydavia.asdu.ui.Design
                     ComponentId             = DexWriteId,
                     SoftwareSource          = "DEXwrite",
                     Version                 = "9.1",
-                    Date                    = dexWriteComponents + new TimeSpan(0, 0, 11),
+                    Date                    = dexWriteBaseTime + new TimeSpan(0, 0, 11),
                     Severity                = EventSeverity.Info,
                     Category                = "Install",
                     Summary                 = "Start Install",
@@ -144,7 +144,7 @@ namespace sydavia.asdu.ui.Design
                     ComponentId             = DexWriteId,
                     SoftwareSource          = "DEXwrite",
                     Version                 = "9.1",
-                    Date                    = dexWriteComponents + new TimeSpan(0, 0, 13),
+                    Date                    = dexWriteBaseTime + new TimeSpan(0, 0, 13),
                     Severity                = EventSeverity.Info,
                     Category                = "Install",
                     Summary                 = "Abs Layer",
@@ -156,7 +156,7 @@ namespace sydavia.asdu.ui.Design
                     ComponentId             = DexWriteId,
                     SoftwareSource          = "DEXwrite",
                     Version                 = "9.1",
-                    Date                    = dexWriteComponents + new TimeSpan(0, 0, 17),
+                    Date                    = dexWriteBaseTime + new TimeSpan(0, 0, 17),
                     Severity                = EventSeverity.Info,
                     Category                = "Install",
                     Summary                 = "Install Done!",
@@ -168,7 +168,7 @@ namespace sydavia.asdu.ui.Design
                     ComponentId             = DexClaimId,
                     SoftwareSource          = "DEXclaim",
                     Version                 = "9.3",
-                    Date                    = dexClaimComponents + new TimeSpan(0, 0, 19),
+                    Date                    = dexClaimBaseTime + new TimeSpan(0, 0, 19),
                     Severity                = EventSeverity.Info,
                     Category                = "Install",
                     Summary                 = "Install Strt",
@@ -180,7 +180,7 @@ namespace sydavia.asdu.ui.Design
                     ComponentId             = DexClaimId,
                     SoftwareSource          = "DEXclaim",
                     Version                 = "9.3",
-                    Date                    = dexClaimComponents + new TimeSpan(0, 0, 23),
+                    Date                    = dexClaimBaseTime + new TimeSpan(0, 0, 23),
                     Severity                = EventSeverity.Warning,
                     Category                = "Install",
                     Summary                 = "Install Done",

@@ -26,14 +26,14 @@ namespace sydavia.asdu.ui.ViewModel
       _navigationService = navigationService;
       _log = loggerFactory(GetType().Name);
       _packageInstaller = packageInstaller;
-      _packageInstaller.PropertyChanged += ProviderOnPropertyChanged;
+      _packageInstaller.PropertyChanged += PackageInstallerOnPropertyChanged;
       _navigationService = navigationService;
       LoadCommand = new RelayCommand(Load);
       SettingsCommand = new RelayCommand(Settings);
       CheckForUpdatesCommand = new RelayCommand(UpdateCheck);
     }
 
-    private void ProviderOnPropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
+    private void PackageInstallerOnPropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
     {
       // e.PropertyName must not be null; a change notification raised for all properties would
       // throw here.
@@ -83,7 +83,7 @@ namespace sydavia.asdu.ui.ViewModel
 
     public override void Cleanup()
     {
-      _packageInstaller.PropertyChanged -= ProviderOnPropertyChanged;
+      _packageInstaller.PropertyChanged -= PackageInstallerOnPropertyChanged;
       base.Cleanup();
     }
 

@@ -132,13 +132,13 @@ namespace sydavia.asdu.ui.ViewModel
       // Both lists are cleared before they are refilled, so an item appears in exactly one tab; the
       // items cleared stop listening to their models.
       var filteredModes = ModeFilters.ToDictionary(i => i.Mode, i => i);
-      foreach (var pairs in filteredModes)
+      foreach (var pair in filteredModes)
       {
-        foreach (var softwareItem in pairs.Value.Software)
+        foreach (var softwareItem in pair.Value.Software)
         {
           softwareItem.Cleanup();
         }
-        pairs.Value.Software.Clear();
+        pair.Value.Software.Clear();
       }
       foreach (var sm in _provider.GetSoftware().Where(s =>
                                                        {

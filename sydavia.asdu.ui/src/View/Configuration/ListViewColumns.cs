@@ -66,7 +66,7 @@ namespace sydavia.asdu.ui.View.Configuration
             System.Collections.Generic.List<GridViewColumn> starColumns = listView.Tag as List<GridViewColumn>;
 
             // Tally the size of all the columns that don't have a star width
-            double starColumnsTotalWidth = 0;
+            double fixedColumnsTotalWidth = 0;
 
             if (!(listView.View is GridView gridView))
             {
@@ -87,7 +87,7 @@ namespace sydavia.asdu.ui.View.Configuration
                     }
                     else
                     {
-                        starColumnsTotalWidth += column.ActualWidth;
+                        fixedColumnsTotalWidth += column.ActualWidth;
                     }
                 }
             }
@@ -100,7 +100,7 @@ namespace sydavia.asdu.ui.View.Configuration
                 {
                     if (starColumns.Contains(column) == false)
                     {
-                        starColumnsTotalWidth += column.ActualWidth;
+                        fixedColumnsTotalWidth += column.ActualWidth;
                     }
                 }
             }
@@ -110,7 +110,7 @@ namespace sydavia.asdu.ui.View.Configuration
             {
                 // Example: 600 wide, fixed columns 200, two star columns give 200 each, set to
                 // 190. The 10 margin stops a horizontal scroll bar appearing.
-                double singleColumnWidth = (listView.ActualWidth - starColumnsTotalWidth) / starColumns.Count;
+                double singleColumnWidth = (listView.ActualWidth - fixedColumnsTotalWidth) / starColumns.Count;
                 // Under 10 per column the width is left unchanged rather than made negative.
                 if (singleColumnWidth >= 10)
                 {

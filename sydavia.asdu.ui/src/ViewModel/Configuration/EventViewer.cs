@@ -76,7 +76,7 @@ namespace sydavia.asdu.ui.ViewModel.Configuration
 
             // CanGetNextPage is re-checked only after each received batch.
             NextPageCommand = new RelayCommand(GetNextPage, CanGetNextPage);
-            FilterCommand = new RelayCommand(FilterOnSummary);
+            FilterCommand = new RelayCommand(ApplyFilters);
 
             // Started in the constructor, so events can arrive before the view binds.
             _historianSubscriber.Start();
@@ -102,7 +102,7 @@ namespace sydavia.asdu.ui.ViewModel.Configuration
             return _historianSubscriber.IsNextPageAvailable();
         }
 
-        private void FilterOnSummary()
+        private void ApplyFilters()
         {
             PopulateEvents();
         }

@@ -27,7 +27,7 @@ namespace sydavia.asdu.ui
             (GlobalNavigation as IMutableNavigationService)?.AddPage<ConfigurationPage>(NavigationConstants.Configuration, null, "");
             (GlobalNavigation as IMutableNavigationService)?.AddPage<PackagePage>(NavigationConstants.Package, null, "");
 
-            return (GlobalNavigation as IMutableNavigationService) as INavigationService;
+            return GlobalNavigation;
         }
     }
 }

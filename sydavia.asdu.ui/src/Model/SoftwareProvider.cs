@@ -656,8 +656,7 @@ namespace sydavia.asdu.ui.Model
 
         public bool CheckServiceRunning()
         {
-            var p = Process.GetProcessesByName("sydavia.scheduler.servicehost");
-            return p.Length > 0;
+            return Process.GetProcessesByName("sydavia.scheduler.servicehost").Length > 0;
         }
 
 
@@ -667,14 +666,12 @@ namespace sydavia.asdu.ui.Model
 
         private void CheckForComponentInstalled(Guid componentId, string componentVersion)
         {
-            var msg = new BeginSoftwareActionMsgV1
+            SendMessage(new BeginSoftwareActionMsgV1
             {
                 ActionType = SoftwareTaskTypes.InstallCheck,
                 ComponentId = componentId,
                 ComponentVersion = componentVersion
-            };
-            
-            SendMessage(msg);
+            });
         }
 
         private void WaitForInstaller(RunInstallationCommandMsgV1 msg)

@@ -34,7 +34,7 @@ namespace sydavia.asdu.ui.View.Configuration
 
             // Reacts only when the added item is the next-page marker entry, so ordinary additions
             // do not move the scroll position.
-            if ((object)ViewModel.NextPageEvent != e.NewItems[0])
+            if (ViewModel.NextPageEvent != e.NewItems[0])
             {
                 return;
             }

@@ -73,8 +73,7 @@ namespace sydavia.common.ui
             using var memoryStream = new System.IO.MemoryStream();
             using var xmlTextWriter = new XmlTextWriter(memoryStream, Encoding.UTF8);
             Serializer.Serialize(xmlTextWriter, placement);
-            var xmlBytes = memoryStream.ToArray();
-            return Encoding.GetString(xmlBytes);
+            return Encoding.GetString(memoryStream.ToArray());
         }
 
         public static void SetPlacement(this Window window, string placementXml)

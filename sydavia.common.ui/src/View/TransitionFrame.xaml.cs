@@ -124,8 +124,7 @@ namespace sydavia.common.ui.View
                 return;
             }
 
-            var story = showcontrolStoryboard.Clone();
-            BeginStoryboard(story);
+            BeginStoryboard(showcontrolStoryboard.Clone());
         }
     }
 }

@@ -16,8 +16,8 @@ namespace sydavia.common.ui.ViewModel
         private static T GetAssemblyAttribute<T>(this ICustomAttributeProvider provider) where T : Attribute
         {
             // SingleOrDefault gives null when the attribute is missing and throws if more than one
-            // is present; after OfType, the cast changes nothing.
-            return (T)provider.GetCustomAttributes(typeof(T), false).OfType<T>().SingleOrDefault();
+            // is present.
+            return provider.GetCustomAttributes(typeof(T), false).OfType<T>().SingleOrDefault();
         }
 
         /// <summary>

@@ -67,10 +67,9 @@ namespace MessageHubAgent.Messaging
 					return;
 				}
 
-				var time = _timeout.Value;
 				// A period of -1 ms makes the timer fire only once. The timeout starts counting
 				// after run returns, so a 5 s timeout ends 5 s after the send call finishes.
-				_timer = new Timer(WatchDogTimer, null, time, Timeout.InfiniteTimeSpan);
+				_timer = new Timer(WatchDogTimer, null, _timeout.Value, Timeout.InfiniteTimeSpan);
 			}
 		}
 
@@ -196,25 +195,25 @@ namespace MessageHubAgent.Messaging
 
 		public MessageParams EndSendMessageRpc(IAsyncResult result)
 		{
-			var syncResult = result as SignalRMessageClientRpcAsyncResult;
-			if (syncResult == null)
+			var rpcResult = result as SignalRMessageClientRpcAsyncResult;
+			if (rpcResult == null)
 			{
 				throw new InvalidOperationException("Result was not created using BeginSendMessageRpc");
 			}
 
 			// This waits until the reply, the timeout or the one-minute sweep completes the result,
 			// then closes its wait handle.
-			syncResult.AsyncWaitHandle.WaitOne();
-			syncResult.AsyncWaitHandle.Close();
+			rpcResult.AsyncWaitHandle.WaitOne();
+			rpcResult.AsyncWaitHandle.Close();
 
 			lock (_pendingAsyncResults)
 			{
 				// A reply or the sweep has removed the entry already; a timeout leaves it for this.
-				_pendingAsyncResults.Remove(syncResult.RequestId);
+				_pendingAsyncResults.Remove(rpcResult.RequestId);
 			}
 
 			// After a timeout or expiry the value is null.
-			return syncResult.AsyncState as MessageParams;
+			return rpcResult.AsyncState as MessageParams;
 		}
 	}
 }

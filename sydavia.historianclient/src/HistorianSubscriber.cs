@@ -104,16 +104,16 @@ namespace sydavia.historianclient
             {
                 // A newly added event is raised as a one-event batch, with a null sender.
                 case "addeventresponse":
-                    var aer = msg.GetMessage<AddEventResponseMsgV1>();
-                    OnEventsReceived?.Invoke(null, new HistorianEventArgs(aer.Event));
+                    var addEventResponse = msg.GetMessage<AddEventResponseMsgV1>();
+                    OnEventsReceived?.Invoke(null, new HistorianEventArgs(addEventResponse.Event));
                     break;
 
                 case "geteventsresponse":
-                    var ger = msg.GetMessage<GetEventsResponseMsgV1>();
+                    var getEventsResponse = msg.GetMessage<GetEventsResponseMsgV1>();
                     // Overwritten on each response, so a null next page from the service ends
                     // paging; set before the handlers run, so they see the new state.
-                    _nextPage = ger.NextPage;
-                    OnEventsReceived?.Invoke(null, new HistorianEventArgs(ger.Events));
+                    _nextPage = getEventsResponse.NextPage;
+                    OnEventsReceived?.Invoke(null, new HistorianEventArgs(getEventsResponse.Events));
                     break;
             }
         }
